@@ -34,7 +34,7 @@ namespace MelbeMex.Transport.CE.Gui
 		}
 
 
-		public MelbeMex.Transport.CE.Core.WinCEProcess WinCEProcess
+		public WinCEProcess WinCEProcess
 		{
 			get
 			{

@@ -30,6 +30,11 @@ namespace MelbeMex.Transport.CE.Gui
         {
         }
 
+        public ControlCell(Control control, Alignment alignment, Rectangle margin)
+            : this(control, alignment, margin, -1, -1)
+        {
+        }
+
         public ControlCell(Control control)
             : this(control, Alignment.Left)
         {

@@ -29,6 +29,10 @@ namespace MelbeMex.Transport.CE.Gui
 			:this(image, alignment, Rectangle.Empty, -1, -1)
 		{
 		}
+		public ImageCell(Image image, Alignment alignment, Rectangle margin)
+			:this(image, alignment, margin, -1, -1)
+		{
+		}
 		public ImageCell(Image image) : this(image, Alignment.Left)
 		{
 		}

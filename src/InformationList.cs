@@ -144,7 +144,7 @@ namespace MelbeMex.Transport.CE.Gui
 				{
 					// Labels run 1 to 9 and then 0: index 9 gives (9+1)%10 = 0. Buttons stay
 					// hidden until a paint places them.
-					PictureButtonColor button = new PictureButtonColor((KeyCodesASCII)(KeyCodesASCII.ZERO + ((index+1)%NUMBER_BUTTONS_COUNT)), PictureButtonColor.ButtonColor.Number);
+					PictureButtonColor button = new PictureButtonColor((KeyCodesASCII)(KeyCodesASCII.D0 + ((index+1)%NUMBER_BUTTONS_COUNT)), PictureButtonColor.ButtonColor.Number);
 					button.Index = index;
 					button.Parent = this;
 					button.Visible = false;

@@ -64,6 +64,10 @@ namespace MelbeMex.Transport.CE.Gui
 		{
 		}
 
+		public TextCell(string text, Font font, Brush brush, Alignment alignment, Rectangle margin) : this((object)text, font, brush, alignment, margin, -1, -1)
+		{
+		}
+
 		public TextCell(string text, Font font, Brush brush) : this(text, font, brush, Alignment.Left)
 		{
             

@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Win32;
 
 using MelbeMex.Sys.IO;
 using MelbeMex.Sys.IO.Nec;
@@ -32,11 +33,6 @@ using TimeZone = MelbeMex.Transport.CE.Core.TimeZone;
 
 namespace MelbeMex.Transport.CE.Gui
 {
-    public interface ITranslateKeyPress
-    {
-        bool Translate(char keyASCII);
-    }
-
 	public class WinCEProcess : BaseControl, IBackgroundControl, ITranslateKeyPress, IVersion
 	{
         static private readonly ILog _log = LogManager.GetLogger(typeof(WinCEProcess));
@@ -602,7 +598,7 @@ namespace MelbeMex.Transport.CE.Gui
                 Utility.HardwareType == Utility.HardwareTypes.Streamlink)
             {
                 _screenController.SetStatusText("Shutting Down...");
-                Application.Exit();
+                System.Windows.Forms.Application.Exit();
             }
             else
             {

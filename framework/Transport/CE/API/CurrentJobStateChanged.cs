@@ -1,0 +1,7 @@
+namespace MelbeMex.Transport.CE.API
+{
+	/// <summary>
+	/// The current job state changed.
+	/// </summary>
+	public delegate void CurrentJobStateChanged(IJobState currentState);
+}

@@ -1,0 +1,7 @@
+namespace MelbeMex.Transport.CE.API
+{
+	/// <summary>
+	/// The driver's points changed.
+	/// </summary>
+	public delegate void DriverCurrentPointsChanged(IDriverPoints driverPoints);
+}

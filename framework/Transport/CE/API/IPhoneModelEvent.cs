@@ -1,0 +1,7 @@
+namespace MelbeMex.Transport.CE.API
+{
+	/// <summary>
+	/// Phone model state change.
+	/// </summary>
+	public delegate void IPhoneModelEvent(IPhoneModel phoneModel);
+}

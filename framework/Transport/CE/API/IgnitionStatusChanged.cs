@@ -1,0 +1,7 @@
+namespace MelbeMex.Transport.CE.API
+{
+	/// <summary>
+	/// The ignition state changed.
+	/// </summary>
+	public delegate void IgnitionStatusChanged(TriStateStatus ignition);
+}

@@ -1,0 +1,7 @@
+namespace MelbeMex.Transport.CE.API
+{
+	/// <summary>
+	/// The mute state changed.
+	/// </summary>
+	public delegate void MuteChanged(bool mute);
+}

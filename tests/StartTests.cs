@@ -1,0 +1,3 @@
+namespace MelbeMex.Transport.CE.Tests
+{
+}
