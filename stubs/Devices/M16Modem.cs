@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Net;
+using System.Threading;
 
 using log4net;
 
@@ -15,7 +16,8 @@ namespace MelbeMex.Stubs.Devices
 {
 	/// <summary>
 	/// Settings: Port, FleetId, UnitId, MdtServerAddress ("host:port"), WatchList. The fleet and
-	/// unit ids are reported when the terminal asks for them, the MDT server address likewise.
+	/// unit ids are reported when the terminal asks for them, the MDT server address likewise, half
+	/// a second after the request (the modem answers over its line, not within the call).
 	/// Tester lines: "LOGIN driverId pin" reports a driver logged in on the modem, "REMOVED driverId"
 	/// one removed from it. Every request and login report the terminal sends is written to the log.
 	/// </summary>
@@ -85,10 +87,22 @@ namespace MelbeMex.Stubs.Devices
 			_log.Info("M16 request: MDT server address");
 			string address = _config["MdtServerAddress", ""];
 			int colon = address.LastIndexOf(':');
-			MDTServerAddress handler = OnMDTServerAddress;
-			if (colon > 0 && handler != null)
+			if (colon > 0)
 			{
-				handler(new IPEndPoint(IPAddress.Parse(address.Substring(0, colon)), int.Parse(address.Substring(colon + 1))));
+				IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(address.Substring(0, colon)), int.Parse(address.Substring(colon + 1)));
+				Timer timer = null;
+				timer = new Timer(delegate(object state)
+				{
+					timer.Dispose();
+					UISafeInvoker.Instance.BeginInvoke(delegate(object[] arguments)
+					{
+						MDTServerAddress handler = OnMDTServerAddress;
+						if (handler != null)
+						{
+							handler(endPoint);
+						}
+					});
+				}, null, 500, Timeout.Infinite);
 			}
 		}
 

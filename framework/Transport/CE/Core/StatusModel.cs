@@ -12,8 +12,9 @@ namespace MelbeMex.Transport.CE.Core
 {
 	/// <summary>
 	/// The "Status" model: unit facts (serial, builds, hardware version, distance setting,
-	/// odometer, fuel, battery) from its configuration section, the ignition from the NEC link,
-	/// and the shell configuration's name and version. Other device states keep plain defaults.
+	/// odometer, fuel, battery) from its configuration section, the ignition from the NEC link, the
+	/// GPS state and clock synchronisation from the GPS service, and the shell configuration's name
+	/// and version. Other device states keep plain defaults.
 	/// </summary>
 	/// <remarks>
 	/// The NEC link reports the ignition as a CommandRecord packet whose first payload byte is 1
@@ -56,7 +57,9 @@ namespace MelbeMex.Transport.CE.Core
 		private TriStateStatus _ignition = TriStateStatus.Disconnected;
 		private TriStateStatus _motionSensor = TriStateStatus.Disconnected;
 		private TriStateStatus _simCard = TriStateStatus.Disconnected;
-		private ClockSyncStatus _clockSync = ClockSyncStatus.Synced;
+		private ClockSyncStatus _clockSync = ClockSyncStatus.NotSynced;
+		private System.Threading.Timer _clockCheck;
+		private bool _clockSyncReported;
 		private GPRMCPosition.ModeIndicatorTypes _gpsModeIndicator = GPRMCPosition.ModeIndicatorTypes.DataNotValid;
 		private bool _gpsActive;
 		private bool _gpsAntennaConnected;
@@ -101,10 +104,19 @@ namespace MelbeMex.Transport.CE.Core
 		}
 
 		/// <summary>
-		/// Listens to the NEC link for ignition reports.
+		/// Listens to the NEC link for ignition reports and to the GPS for fixes, and checks the
+		/// clock's synchronisation every 5 s from the first second on.
 		/// </summary>
 		public void Run()
 		{
+			IGPSService gps = ServicesList.Instance["GPS"] as IGPSService;
+			if (gps != null)
+			{
+				_gpsAntennaConnected = true;
+				gps.Processed.GPRMCReceived += new GPSValueChanged(GPS_GPRMCReceived);
+			}
+			_clockCheck = new System.Threading.Timer(CheckClockSync, null, 1000, 5000);
+
 			INECComs nec = ServicesList.Instance["NEC"] as INECComs;
 			if (nec == null)
 			{
@@ -112,6 +124,45 @@ namespace MelbeMex.Transport.CE.Core
 				return;
 			}
 			nec.PacketReceived += new PacketHandler(NEC_PacketReceived);
+		}
+
+		private void GPS_GPRMCReceived(IGPSProcessed sender, GPRMCPosition position)
+		{
+			bool active = position.ModeIndicator != GPRMCPosition.ModeIndicatorTypes.DataNotValid;
+			_gpsTime = position.UTCDateTime;
+			if (position.ModeIndicator != _gpsModeIndicator)
+			{
+				_gpsModeIndicator = position.ModeIndicator;
+				Raise(OnGpsModeIndicatorChanged);
+			}
+			if (active != _gpsActive)
+			{
+				_gpsActive = active;
+				Raise(OnGpsActiveChanged);
+			}
+		}
+
+		/// <summary>
+		/// The clock counts as synchronised while the GPS gives valid fixes. The first check always
+		/// reports the state; later ones only a change.
+		/// </summary>
+		private void CheckClockSync(object state)
+		{
+			ClockSyncStatus clockSync = _gpsActive ? ClockSyncStatus.Synced : ClockSyncStatus.NotSynced;
+			if (clockSync != _clockSync || !_clockSyncReported)
+			{
+				_clockSync = clockSync;
+				_clockSyncReported = true;
+				UISafeInvoker.Instance.BeginInvoke(delegate(object[] arguments) { Raise(OnClockSyncChanged); });
+			}
+		}
+
+		private void Raise(StatusModelEvent statusEvent)
+		{
+			if (statusEvent != null)
+			{
+				statusEvent(this);
+			}
 		}
 
 		private void NEC_PacketReceived(NECPacket necPacket, ref bool handled)
