@@ -1,3 +1,82 @@
+using System.IO;
+using System.Text.RegularExpressions;
+
+using MelbeMex.Transport.CE.Gui;
+using MelbeMex.Transport.CE.Gui.Controls;
+using Xunit;
+
 namespace MelbeMex.Transport.CE.Tests
 {
+	/// <summary>
+	/// The jobs of the start: the main window, the menu and the M16 poll, through the program as
+	/// Program.Main joins it.
+	/// </summary>
+	[Collection("Shell")]
+	public class StartTests
+	{
+		private readonly ShellFixture _shell;
+
+		public StartTests(ShellFixture shell)
+		{
+			_shell = shell;
+		}
+
+		[Fact]
+		public void StartShowsStatusBarMenuScrollButtonsAndInitialScreen()
+		{
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null && _shell.CurrentScreen.Name == "About"; }, 10000);
+
+			Assert.True((bool)_shell.Invoke(delegate
+			{
+				return ShellFixture.Find<MelbeMex.Transport.CE.Gui.StatusBar.StatusBar>(_shell.Process, null) != null
+					&& ShellFixture.Find<Menu>(_shell.Process, null) != null
+					&& ShellFixture.Find<ScrollButtons>(_shell.Process, null) != null;
+			}));
+			string log = ShellFixture.ReadLog();
+			Assert.Contains("Loading screen About from config", log);
+			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) "), log);
+		}
+
+		[Fact]
+		public void MenuRevealsScreensStartsCommandsAndReportsUnknownScreens()
+		{
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
+
+			// The login screen first shows the disclaimer, whose own menu replaces the top level.
+			_shell.Press("Login");
+			Assert.Equal("Disclaimer", _shell.CurrentScreen.Name);
+			_shell.Press("Cancel");
+			Assert.Equal("About", _shell.CurrentScreen.Name);
+
+			_shell.Press("Terminal");
+			ShellFixture.Wait(delegate { return File.Exists(_shell.CommandMarker); }, 10000);
+
+			_shell.Invoke(delegate { _shell.Process.RevealScreen("Map"); return null; });
+			MessageScreen message = (MessageScreen)_shell.CurrentScreen;
+			Assert.Equal("ShowMessage", message.Name);
+			TextCell text = (TextCell)typeof(MessageScreen).GetField("_messageText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(message);
+			Assert.Equal("Can't find screen Map", text.Text);
+			_shell.Press("Ok");
+			Assert.Equal("About", _shell.CurrentScreen.Name);
+		}
+
+		[Fact]
+		public void M16IsPolledUntilItReportsItsIds()
+		{
+			ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Contains("M16 request: tracking flags"); }, 10000);
+			// The stand-in reports fleet 12 and unit 3456 half a second after the first poll, so
+			// the polls after it are a minute apart, not 3 s.
+			System.Threading.Thread.Sleep(7000);
+
+			string log = ShellFixture.ReadLog();
+			MatchCollection polls = Regex.Matches(log, @"^(\S+ \S+) .*M16 request: fleet and unit id", RegexOptions.Multiline);
+			System.DateTime first = System.DateTime.Parse(polls[0].Groups[1].Value.Replace(',', '.'));
+			double minutes = (System.DateTime.Now - first).TotalMinutes;
+			Assert.True(polls.Count <= (int)minutes + 1, polls.Count + " polls in " + minutes + " minutes");
+			foreach (string request in new string[] { "MDT server address", "listener", "revision", "comms", "satellite status", "tracking flags" })
+			{
+				Assert.Equal(polls.Count, Regex.Matches(log, "M16 request: " + request).Count);
+			}
+		}
+	}
 }

@@ -114,18 +114,25 @@ namespace MelbeMex.Transport.CE.Core
 		#endregion
 
 		/// <summary>
-		/// Great-circle (haversine) distance in metres between two positions in decimal degrees.
+		/// Great-circle (haversine) distance in metres between two positions in degrees and decimal
+		/// minutes (ddmm.mmmm, sign kept), the unit the callers hold positions in.
 		/// </summary>
 		public static double DistanceBetweenPoints(double latitude1, double longitude1, double latitude2, double longitude2)
 		{
-			double lat1 = latitude1 * Math.PI / 180.0;
-			double lat2 = latitude2 * Math.PI / 180.0;
+			double lat1 = ToDegrees(latitude1) * Math.PI / 180.0;
+			double lat2 = ToDegrees(latitude2) * Math.PI / 180.0;
 			double dLat = lat2 - lat1;
-			double dLon = (longitude2 - longitude1) * Math.PI / 180.0;
+			double dLon = (ToDegrees(longitude2) - ToDegrees(longitude1)) * Math.PI / 180.0;
 
 			double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) +
 				Math.Cos(lat1) * Math.Cos(lat2) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
 			return EARTH_RADIUS_METRES * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+		}
+
+		private static double ToDegrees(double degreesDecimalMinutes)
+		{
+			double value = Math.Abs(degreesDecimalMinutes);
+			return Math.Sign(degreesDecimalMinutes) * (Math.Floor(value / 100.0) + (value % 100.0) / 60.0);
 		}
 	}
 }

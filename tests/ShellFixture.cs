@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+
+using Screen = MelbeMex.Transport.CE.Gui.Screen;
+
+using MelbeMex.Transport.CE.Gui;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelbeMex.Transport.CE.Tests
+{
+	/// <summary>
+	/// Starts the program once, as Program.Main does, on a window thread of its own, with the
+	/// shipped TransportShell.config changed in two places: the initial screen asks for no login,
+	/// and the command menu item touches a marker file.
+	/// </summary>
+	public class ShellFixture : IDisposable
+	{
+		public static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+		public readonly string CommandMarker = Path.Combine(BaseDirectory, "command-ran.txt");
+
+		public Form Form;
+		public WinCEProcess Process;
+
+		public ShellFixture()
+		{
+			File.Delete(Path.Combine(BaseDirectory, "log.txt"));
+			File.Delete(CommandMarker);
+			string configFile = Path.Combine(BaseDirectory, "TransportShell.config");
+			XmlDocument config = new XmlDocument();
+			config.Load(configFile);
+			XmlNode login = config.SelectSingleNode("//Section[@Name='About']/Item[@Key='Login']");
+			if (login != null)
+			{
+				login.ParentNode.RemoveChild(login);
+			}
+			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='FileName']").Attributes["Value"].Value = "/bin/touch";
+			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='Arguments']").Attributes["Value"].Value = CommandMarker;
+			config.Save(configFile);
+
+			Thread window = new Thread(delegate() { MelbeMex.Transport.CE.Shell.Program.Main(); });
+			window.SetApartmentState(ApartmentState.STA);
+			window.IsBackground = true;
+			window.Start();
+			Wait(delegate { return Application.OpenForms.Count > 0 && Application.OpenForms[0].IsHandleCreated; }, 30000);
+			Form = Application.OpenForms[0];
+			Process = (WinCEProcess)Invoke(delegate { return Form.Controls[0]; });
+		}
+
+		public object Invoke(Func<object> call)
+		{
+			return Form.Invoke(call);
+		}
+
+		public static void Wait(Func<bool> condition, int timeoutMilliseconds)
+		{
+			DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < end, "timed out waiting");
+				Thread.Sleep(100);
+			}
+		}
+
+		public static string ReadLog()
+		{
+			using (FileStream stream = new FileStream(Path.Combine(BaseDirectory, "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				return new StreamReader(stream).ReadToEnd();
+			}
+		}
+
+		/// <summary>
+		/// The first visible control of type T under parent that matches (any if match is null).
+		/// </summary>
+		public static T Find<T>(Control parent, Func<T, bool> match) where T : Control
+		{
+			foreach (Control child in parent.Controls)
+			{
+				if (child is T && child.Visible && (match == null || match((T)child)))
+				{
+					return (T)child;
+				}
+				T found = Find<T>(child, match);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Taps the visible button showing text, on the window's thread.
+		/// </summary>
+		public void Press(string text)
+		{
+			Invoke(delegate
+			{
+				PictureButton button = Find<PictureButton>(Process, delegate(PictureButton b) { return text.Equals(b.TextObject); });
+				Assert.True(button != null, "no button " + text);
+				button.Press();
+				return null;
+			});
+		}
+
+		public Screen CurrentScreen
+		{
+			get { return (Screen)Invoke(delegate { return Find<Screen>(Process, null); }); }
+		}
+
+		public void Dispose()
+		{
+			Form.BeginInvoke(new MethodInvoker(Form.Close));
+		}
+	}
+
+	[CollectionDefinition("Shell")]
+	public class ShellCollection : ICollectionFixture<ShellFixture>
+	{
+	}
+}
