@@ -34,7 +34,8 @@ namespace MelbeMex.Transport.CE.Tests
 			}));
 			string log = ShellFixture.ReadLog();
 			Assert.Contains("Loading screen About from config", log);
-			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) "), log);
+			// The menu test's unknown screen is logged as an error; nothing else may be.
+			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) (?!MelbeMex.Transport.CE.Gui.ScreenController - Unknown Screen)"), log);
 		}
 
 		[Fact]
