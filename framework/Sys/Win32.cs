@@ -18,14 +18,6 @@ namespace MelbeMex.Sys
 		private static PrivateFontCollection _fonts = new PrivateFontCollection();
 
 		/// <summary>
-		/// The fonts added with AddFontResource.
-		/// </summary>
-		public static PrivateFontCollection Fonts
-		{
-			get { return _fonts; }
-		}
-
-		/// <summary>
 		/// Adds a font file to the shared font collection. Returns the number of fonts added
 		/// (1), or 0 when the file could not be loaded.
 		/// </summary>
