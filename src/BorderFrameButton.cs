@@ -143,7 +143,8 @@ namespace MelbeMex.Transport.CE.Gui
 
 	public class BorderDigitalFrameButton : BorderFrameButton
 	{
-		System.Collections.Generic.List<SevenSegment> segments;
+		// Created before the base constructor, whose InitButton sets the text colour on the digits.
+		System.Collections.Generic.List<SevenSegment> segments = new System.Collections.Generic.List<SevenSegment>();
 
 		private static ILog _log = LogManager.GetLogger(typeof(BorderDigitalFrameButton));
 		private static readonly bool _logIsDebugEnabled = _log.IsDebugEnabled;
@@ -171,6 +172,7 @@ namespace MelbeMex.Transport.CE.Gui
 					segment.GridHeight = 40;
 					segment.GridWidth = 20;
 					segment.DecimalShow = false;
+					segment.ColorLight = textColor;
 					segments.Add (segment);
 				}
 			}
@@ -192,8 +194,7 @@ namespace MelbeMex.Transport.CE.Gui
 				{
 					_textUnpressedBrush = new SolidBrush (value);
 					// The digit colour follows the unpressed text colour. The base constructor
-					// sets this colour before segments exists, in InitButton; that call's
-					// exception is swallowed.
+					// sets this colour before the digits exist, so the constructor colours them.
 					foreach (SevenSegment seg in segments)
 					{
 						seg.ColorLight = value;

@@ -82,6 +82,8 @@ namespace MelbeMex.Transport.CE.Gui
 				for (int column = 0; column < _layout[row].Length; column++)
 				{
 					PictureButton button = _keys[_layout[row][column]];
+					// A key image larger than its cell is cut to the cell, so keys never overlap.
+					button.Size = new Size(Math.Min(button.ImageUnpressed.Width, cellWidth - 2), Math.Min(button.ImageUnpressed.Height, cellHeight - 2));
 					button.Location = new Point(left + column * cellWidth + (cellWidth - button.Width) / 2,
 						row * cellHeight + (cellHeight - button.Height) / 2);
 				}
