@@ -14,9 +14,9 @@ using Xunit;
 namespace MelbeMex.Transport.CE.Tests
 {
 	/// <summary>
-	/// Starts the program once, as Program.Main does, on a window thread of its own, with the
-	/// shipped TransportShell.config changed in two places: the initial screen asks for no login,
-	/// and the command menu item touches a marker file.
+	/// Starts the MCC stand-in, then the program once, as Program.Main does, on a window thread of
+	/// its own, with the shipped TransportShell.config changed in two places: the initial screen
+	/// asks for no login, and the command menu item touches a marker file.
 	/// </summary>
 	public class ShellFixture : IDisposable
 	{
@@ -25,11 +25,14 @@ namespace MelbeMex.Transport.CE.Tests
 
 		public Form Form;
 		public WinCEProcess Process;
+		public System.Diagnostics.Process Server;
+		private readonly System.Text.StringBuilder _serverOutput = new System.Text.StringBuilder();
 
 		public ShellFixture()
 		{
 			File.Delete(Path.Combine(BaseDirectory, "log.txt"));
 			File.Delete(CommandMarker);
+			File.Delete(Path.Combine(BaseDirectory, "login.dat"));
 			string configFile = Path.Combine(BaseDirectory, "TransportShell.config");
 			XmlDocument config = new XmlDocument();
 			config.Load(configFile);
@@ -41,6 +44,7 @@ namespace MelbeMex.Transport.CE.Tests
 			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='FileName']").Attributes["Value"].Value = "/bin/touch";
 			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='Arguments']").Attributes["Value"].Value = CommandMarker;
 			config.Save(configFile);
+			StartServer();
 
 			Thread window = new Thread(delegate() { MelbeMex.Transport.CE.Shell.Program.Main(); });
 			window.SetApartmentState(ApartmentState.STA);
@@ -49,6 +53,40 @@ namespace MelbeMex.Transport.CE.Tests
 			Wait(delegate { return Application.OpenForms.Count > 0 && Application.OpenForms[0].IsHandleCreated; }, 30000);
 			Form = Application.OpenForms[0];
 			Process = (WinCEProcess)Invoke(delegate { return Form.Controls[0]; });
+		}
+
+		private void StartServer()
+		{
+			string server = Path.GetFullPath(Path.Combine(BaseDirectory, "../../../../stubs/MccServer/bin/Debug/net48/MelbeMex.Stubs.MccServer.exe"));
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + server + "\" 5100");
+			start.WorkingDirectory = Path.GetDirectoryName(server);
+			start.UseShellExecute = false;
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			Server = System.Diagnostics.Process.Start(start);
+			Server.OutputDataReceived += delegate(object sender, System.Diagnostics.DataReceivedEventArgs e)
+			{
+				lock (_serverOutput)
+				{
+					_serverOutput.AppendLine(e.Data);
+				}
+			};
+			Server.BeginOutputReadLine();
+			Wait(delegate { return ServerOutput.Contains("Commands:"); }, 20000);
+		}
+
+		/// <summary>
+		/// What the MCC stand-in has printed so far.
+		/// </summary>
+		public string ServerOutput
+		{
+			get { lock (_serverOutput) { return _serverOutput.ToString(); } }
+		}
+
+		public void ServerCommand(string command)
+		{
+			Server.StandardInput.WriteLine(command);
+			Server.StandardInput.Flush();
 		}
 
 		public object Invoke(Func<object> call)
@@ -115,6 +153,7 @@ namespace MelbeMex.Transport.CE.Tests
 
 		public void Dispose()
 		{
+			Server.Kill();
 			Form.BeginInvoke(new MethodInvoker(Form.Close));
 		}
 	}
