@@ -430,7 +430,7 @@ namespace MelbeMex.Transport.CE.Gui
             {
                 try
                 {
-                    IPEndPoint DisplayBrightnessAddres = new IPEndPoint(IPAddress.Parse("10.1.2.3"), 880);
+                    IPEndPoint DisplayBrightnessAddres = new IPEndPoint(IPAddress.Parse(_configSection["TD42DisplayAddress", "10.1.2.3"]), _configSection["TD42DisplayPort", 880]);
 
            
                     using (UdpClient overridePluginClient = new UdpClient())
@@ -474,7 +474,7 @@ namespace MelbeMex.Transport.CE.Gui
                 
                 try
                 {
-                    IPEndPoint DisplayBrightnessAddres = new IPEndPoint(IPAddress.Parse("10.1.2.3"), 880);
+                    IPEndPoint DisplayBrightnessAddres = new IPEndPoint(IPAddress.Parse(_configSection["TD42DisplayAddress", "10.1.2.3"]), _configSection["TD42DisplayPort", 880]);
 
                         using (UdpClient overridePluginClient = new UdpClient())
                         {

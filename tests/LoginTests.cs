@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Reflection;
 
@@ -11,7 +10,7 @@ using Xunit;
 namespace MelbeMex.Transport.CE.Tests
 {
 	/// <summary>
-	/// The driver login (J1) against the MCC stand-in, typed on the keypad as a driver would.
+	/// The driver login (J1) against the fixture's MCC stand-in, typed on the keypad as a driver would.
 	/// </summary>
 	[Collection("Shell")]
 	public class LoginTests
@@ -23,7 +22,7 @@ namespace MelbeMex.Transport.CE.Tests
 			_shell = shell;
 		}
 
-		private LoginService Logins
+		private static LoginService Logins
 		{
 			get { return (LoginService)ServicesList.Instance["LoginService"]; }
 		}

@@ -33,6 +33,7 @@ namespace MelbeMex.Transport.CE.Tests
 			File.Delete(Path.Combine(BaseDirectory, "log.txt"));
 			File.Delete(CommandMarker);
 			File.Delete(Path.Combine(BaseDirectory, "login.dat"));
+			File.Delete(Path.Combine(BaseDirectory, "list.dat"));
 			string configFile = Path.Combine(BaseDirectory, "TransportShell.config");
 			XmlDocument config = new XmlDocument();
 			config.Load(configFile);

@@ -34,8 +34,10 @@ namespace MelbeMex.Transport.CE.Tests
 			}));
 			string log = ShellFixture.ReadLog();
 			Assert.Contains("Loading screen About from config", log);
-			// The menu test's unknown screen is logged as an error; nothing else may be.
-			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) (?!MelbeMex.Transport.CE.Gui.ScreenController - Unknown Screen)"), log);
+			// The menu test's unknown screen, the predefined-function failure tests and the asset
+			// status's assemblies of the original product (one assembly here) are logged as errors;
+			// nothing else may be.
+			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) (?!MelbeMex.Transport.CE.Gui.ScreenController - Unknown Screen|MelbeMex.Transport.CE.Gui.WinCEProcess - Exception thrown trying to execute PredefinedFunction|MelbeMex.Transport.CE.Gui.Security.LogisticsDataHandler - can't find assembly)"), log);
 		}
 
 		[Fact]
@@ -43,8 +45,7 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
 
-			// The login screen first shows the disclaimer, whose own menu replaces the top level.
-			_shell.Press("Login");
+			_shell.Press("Disclaimer");
 			Assert.Equal("Disclaimer", _shell.CurrentScreen.Name);
 			_shell.Press("Cancel");
 			Assert.Equal("About", _shell.CurrentScreen.Name);

@@ -74,7 +74,15 @@ namespace MelbeMex.Stubs.MccServer
 						}
 						break;
 
+					case (int)Commands.LogisticsSegmentTypes.PreDefinedFunctionResult:
+						PredefinedFunctions.ResultReceived(segment);
+						break;
+
 					default:
+						if (Traffic.Received(this, segment))
+						{
+							break;
+						}
 						Console.WriteLine("SEGMENT {0} ({1} bytes) from unit {2}", SegmentName(segment.Type), segment.Data.Length, device.UnitId);
 						break;
 				}
@@ -227,7 +235,7 @@ namespace MelbeMex.Stubs.MccServer
 			Send(segment);
 		}
 
-		private void Send(SegmentLayer segment)
+		internal void Send(SegmentLayer segment)
 		{
 			DeviceLayer device = new DeviceLayer();
 			device.Type = (int)Commands.DeviceLayerTypes.MccDeviceLayer;

@@ -22,6 +22,8 @@ namespace MelbeMex.Stubs.MccServer
 			"  forcelogout [driverId]                 log the driver out (any driver without an id)\n" +
 			"  list <id> <version> [default]          send a list from lists/<id>v<version>.txt (version -1: highest)\n" +
 			"  multilist <id> <version> [<id> <version> ...]   send the fleet's default POI lists\n" +
+			PredefinedFunctions.HELP + "\n" +
+			Traffic.HELP + "\n" +
 			"  help                                   show this help\n" +
 			"  quit                                   stop the server";
 
@@ -95,6 +97,18 @@ namespace MelbeMex.Stubs.MccServer
 						lists.Add(new ListId(Int32.Parse(words[i]), Int32.Parse(words[i + 1])));
 					}
 					protocol.SendMultiList(lists);
+					break;
+
+				case "predef":
+					new PredefinedFunctions(protocol).Command(words);
+					break;
+
+				case "message":
+				case "trailerreply":
+				case "versions":
+				case "error":
+				case "download":
+					Traffic.Command(protocol, words);
 					break;
 
 				case "help":

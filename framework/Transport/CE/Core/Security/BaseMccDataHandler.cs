@@ -96,6 +96,11 @@ namespace MelbeMex.Transport.CE.Core.Security
 		public event OwnerListReceivedEvent OnFleetEmailAddress;
 		public event OwnerListReceivedEvent OnPhoneBook;
 
+		public event DriverMessageEvent OnDriverMessage;
+		public event TrailerQueryReplyEvent OnTrailerQueryReply;
+		public event ErrorMessageEvent OnErrorMessage;
+		public event MccPacketReceivedEvent OnPacketReceived;
+
 		#endregion
 
 		#region Properties
@@ -317,11 +322,20 @@ namespace MelbeMex.Transport.CE.Core.Security
 		}
 
 		/// <summary>
-		/// Called by the service each time it connects: sends a logout left over from a reboot.
+		/// Called by the service each time it connects: sends a logout left over from a reboot,
+		/// then the unit's asset report.
 		/// </summary>
 		internal void CommsOnline()
 		{
 			SendRebootLogout();
+			try
+			{
+				SendAssetPacket();
+			}
+			catch (Exception ex)
+			{
+				_log.Error(string.Format("{0}: the asset report could not be sent", _name), ex);
+			}
 		}
 
 		public abstract bool ParseDataPacket(byte[] payloadData);
@@ -813,20 +827,50 @@ namespace MelbeMex.Transport.CE.Core.Security
 		protected void SafePacketReceived(object[] arguments)
 		{
 			_log.DebugFormat("{0}: {1} received at {2}", _name, arguments[1], arguments[0]);
+			MccPacketReceivedEvent handler = OnPacketReceived;
+			if (handler != null)
+			{
+				handler((DateTime)arguments[0], (MCCPacketType)arguments[1]);
+			}
 		}
 
-		// What follows goes to the job, message and trailer models, which this build does not
-		// have: it is logged.
-
+		/// <summary>
+		/// A driver message: id, text, reply wanted, name, address, phone, latitude, longitude, expiry.
+		/// </summary>
 		protected void SafeDriverMessage(object[] arguments)
 		{
 			_log.InfoFormat("{0}: driver message {1} received: {2}", _name, arguments[0], arguments[1]);
+			DriverMessageEvent handler = OnDriverMessage;
+			if (handler != null)
+			{
+				handler((int)arguments[0], (string)arguments[1], (bool)arguments[2], (string)arguments[3], (string)arguments[4],
+					(string)arguments[5], Convert.ToDouble(arguments[6]), Convert.ToDouble(arguments[7]), (DateTime)arguments[8]);
+			}
 		}
 
+		/// <summary>
+		/// An error from the MCC: code, text, associated data.
+		/// </summary>
 		protected void SafeErrorMessage(object[] arguments)
 		{
 			_log.InfoFormat("{0}: error message {1} received: {2}", _name, arguments[0], arguments[1]);
+			ErrorMessageEvent handler = OnErrorMessage;
+			if (handler != null)
+			{
+				handler((int)arguments[0], (string)arguments[1], (string)arguments[2]);
+			}
 		}
+
+		protected void SafeTrailerQueryReply(object[] arguments)
+		{
+			TrailerQueryReplyEvent handler = OnTrailerQueryReply;
+			if (handler != null)
+			{
+				handler((TrailerItem)arguments[0]);
+			}
+		}
+
+		// What follows goes to the job models, which this build does not have: it is logged.
 
 		protected void SafeJob(object[] arguments) { NoModel("job", arguments); }
 		protected void SafeDeleteJob(object[] arguments) { NoModel("job cancel", arguments); }
@@ -837,7 +881,6 @@ namespace MelbeMex.Transport.CE.Core.Security
 		protected void SafeNewLegActionIds(object[] arguments) { NoModel("new leg action ids", arguments); }
 		protected void SafeJobHistory(object[] arguments) { NoModel("job history", arguments); }
 		protected void SafeJobHistoryDetailed(object[] arguments) { NoModel("detailed job history", arguments); }
-		protected void SafeTrailerQueryReply(object[] arguments) { NoModel("trailer query reply", arguments); }
 
 		private void NoModel(string what, object[] arguments)
 		{

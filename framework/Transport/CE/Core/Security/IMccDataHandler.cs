@@ -38,6 +38,11 @@ namespace MelbeMex.Transport.CE.Core.Security
 		event OwnerListReceivedEvent OnFleetEmailAddress;
 		event OwnerListReceivedEvent OnPhoneBook;
 
+		event DriverMessageEvent OnDriverMessage;
+		event TrailerQueryReplyEvent OnTrailerQueryReply;
+		event ErrorMessageEvent OnErrorMessage;
+		event MccPacketReceivedEvent OnPacketReceived;
+
 		#endregion
 
 		#region Login

@@ -35,12 +35,14 @@ namespace MelbeMex.Transport.CE.Core.Security
 	/// (split messages once all parts are in).
 	///
 	/// Settings: Host, Port, MaxPacketSize, AckTimeout, ReconnectInterval, IsSatelliteModemUsed (false).
+	/// The size of every frame sent and received goes to the logger "DataUsage" (DataUsageLog.txt).
 	/// </summary>
 	public class InterfaceCommsService : IService, IRunnable
 	{
 		public delegate void MccQueueSizeDelegate(int queueSize);
 
 		private static readonly ILog _log = LogManager.GetLogger(typeof(InterfaceCommsService));
+		private static readonly ILog _dataUsageLog = LogManager.GetLogger("DataUsage");
 
 		private const byte DATA_FRAME = (byte)'D';
 		private const byte ACK_FRAME = (byte)'A';
@@ -281,6 +283,7 @@ namespace MelbeMex.Transport.CE.Core.Security
 				{
 					return;
 				}
+				_dataUsageLog.InfoFormat("Received {0} bytes", length + 4);
 
 				int number = body[1];
 				int total = body[2];
@@ -491,6 +494,7 @@ namespace MelbeMex.Transport.CE.Core.Security
 			try
 			{
 				stream.Write(frame, 0, frame.Length);
+				_dataUsageLog.InfoFormat("Sent {0} bytes", frame.Length);
 			}
 			catch (Exception ex)
 			{
