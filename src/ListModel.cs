@@ -1337,6 +1337,8 @@ namespace MelbeMex.Transport.CE.Gui
         /// </summary>
         private void FinishPoiArrivedAlert(bool openAction)
         {
+            // the display timer of an alert acknowledged early would otherwise reveal a screen later
+            WinCEProcess.Timer.ClearTimer(POIARRIVED_ALERT);
             var massDeclaration = false;
             var phoneCall = false;
             var fuelStation = false;

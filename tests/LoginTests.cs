@@ -1,16 +1,33 @@
+using System;
+using System.Collections;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 
+using MelbeMex.Stubs.Devices;
+using MelbeMex.Sys.Config;
+using MelbeMex.Sys.IO;
 using MelbeMex.Sys.Services;
+using MelbeMex.Transport.CE.API;
 using MelbeMex.Transport.CE.Core.Security;
 using MelbeMex.Transport.CE.Gui;
 using MelbeMex.Transport.CE.Gui.Controls;
+using MelbeMex.Transport.CE.Gui.Security;
+using MelbeMex.Transport.GenericProtocol;
+using MelbeMex.Transport.GenericProtocol.Logistics;
+using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
+using MelbeMex.Transport.GenericProtocol.Logistics.Message;
 using Xunit;
 
 namespace MelbeMex.Transport.CE.Tests
 {
 	/// <summary>
-	/// The driver login (J1) against the fixture's MCC stand-in, typed on the keypad as a driver would.
+	/// The driver login and logout (J1, J2, J23) against the fixture's MCC stand-in, typed on the
+	/// keypad as a driver would, through the program's MccLoginProvider, LoginService and
+	/// LogisticsDataHandler; then the rules they rest on.
 	/// </summary>
 	[Collection("Shell")]
 	public class LoginTests
@@ -58,6 +75,154 @@ namespace MelbeMex.Transport.CE.Tests
 			return text.Text;
 		}
 
+		private const BindingFlags PRIVATE = BindingFlags.NonPublic | BindingFlags.Instance;
+		private const string PROVIDER = "MccLoginProvider";
+
+		private static MccLoginProvider Provider
+		{
+			get
+			{
+				foreach (object provider in (IEnumerable)Logins)
+				{
+					if (provider is MccLoginProvider)
+					{
+						return (MccLoginProvider)provider;
+					}
+				}
+				return null;
+			}
+		}
+
+		private static LogisticsDataHandler Handler
+		{
+			get { return (LogisticsDataHandler)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler; }
+		}
+
+		private static string LoggedIn()
+		{
+			IUser[] users = Logins.UsersLoggedIn(PROVIDER);
+			return users.Length == 0 ? null : users[0].UserName;
+		}
+
+		/// <summary>
+		/// Waits for the program and its MCC link, as every job starts.
+		/// </summary>
+		private void WaitForShell()
+		{
+			ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Contains("connected to the MCC at"); }, 20000);
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
+		}
+
+		/// <summary>
+		/// A driver logs in on the keypad (the disclaimer first when it is asked).
+		/// </summary>
+		private void LogIn(string driver, string pin)
+		{
+			_shell.Invoke(delegate { Logins.Login(PROVIDER, null, null); return null; });
+			if (_shell.CurrentScreen.Name == "Disclaimer")
+			{
+				_shell.Press("I agree");
+			}
+			TypeOnKeypad(driver);
+			TypeOnKeypad(pin);
+			ShellFixture.Wait(delegate { return driver == LoggedIn(); }, 10000);
+		}
+
+		private void LogOut()
+		{
+			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
+			ShellFixture.Wait(delegate { return LoggedIn() == null; }, 15000);
+		}
+
+		/// <summary>
+		/// What the MCC stand-in has printed since mark (a length of its output).
+		/// </summary>
+		private string ServerSince(int mark)
+		{
+			return _shell.ServerOutput.Substring(mark);
+		}
+
+		/// <summary>
+		/// login.dat as it is (empty while it is being replaced).
+		/// </summary>
+		private static string ReadLoginDat()
+		{
+			try
+			{
+				return File.ReadAllText(Path.Combine(ShellFixture.BaseDirectory, "login.dat"));
+			}
+			catch (IOException)
+			{
+				return string.Empty;
+			}
+		}
+
+		private void ServerCommand(string command, string answer)
+		{
+			int mark = _shell.ServerOutput.Length;
+			_shell.ServerCommand(command);
+			ShellFixture.Wait(delegate { return ServerSince(mark).Contains(answer); }, 5000);
+		}
+
+		/// <summary>
+		/// A tester's lines to the NEC stand-in, over its port (one connection keeps their order).
+		/// </summary>
+		private static void NecLines(params string[] lines)
+		{
+			NecLink nec = (NecLink)ServicesList.Instance["NEC"];
+			using (TcpClient client = new TcpClient("127.0.0.1", nec.Port))
+			{
+				byte[] bytes = Encoding.ASCII.GetBytes(string.Join("\n", lines) + "\n");
+				client.GetStream().Write(bytes, 0, bytes.Length);
+			}
+		}
+
+		/// <summary>
+		/// The section of a MccLoginProvider as TransportShell.config gives it, with the cache file
+		/// and the reboot setting of a test.
+		/// </summary>
+		private static ConfigurationSection ProviderSection(string fileName, bool saveLoginState)
+		{
+			ConfigurationSection section = new ConfigurationSection(PROVIDER);
+			section.GetStrings()["LoginCacheFileName"] = fileName;
+			section.GetStrings()["LoginCacheTimeoutDays"] = "7";
+			section.GetStrings()["SaveLoginStateBetweenReboots"] = saveLoginState ? "true" : "false";
+			return section;
+		}
+
+		/// <summary>
+		/// A MccLoginProvider as the program starts one, initialised from its section.
+		/// </summary>
+		private static MccLoginProvider NewProvider(string fileName, bool saveLoginState)
+		{
+			MccLoginProvider provider = new MccLoginProvider();
+			provider.Initialise(PROVIDER, ProviderSection(fileName, saveLoginState));
+			return provider;
+		}
+
+		/// <summary>
+		/// Takes target's private method off source's event (what Run subscribed).
+		/// </summary>
+		private static void Detach(object source, string eventName, object target, string methodName)
+		{
+			EventInfo info = source.GetType().GetEvent(eventName);
+			MethodInfo method = target.GetType().GetMethod(methodName, PRIVATE);
+			info.RemoveEventHandler(source, Delegate.CreateDelegate(info.EventHandlerType, target, method));
+		}
+
+		/// <summary>
+		/// Shows the initial screen, as the shell is left for the other tests.
+		/// </summary>
+		private void RevealInitialScreen()
+		{
+			_shell.Invoke(delegate
+			{
+				ScreenController controller = (ScreenController)typeof(WinCEProcess).GetField("_screenController", PRIVATE).GetValue(_shell.Process);
+				controller.RevealInitialScreen();
+				return null;
+			});
+		}
+
 		[Fact]
 		public void DriverLogsInOnTheKeypadAfterAWrongPin()
 		{
@@ -88,6 +253,470 @@ namespace MelbeMex.Transport.CE.Tests
 			// Logging out again leaves the shell as the other tests expect it: the disclaimer first.
 			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
 			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
+		}
+
+		[Fact]
+		public void DriverWhoLoggedInLatelyLogsInFromTheCacheWhileTheMccIsSilentAndTheMccGetsTheLoginOnceBack()
+		{
+			WaitForShell();
+			LogIn("123456", "1234");
+			LogOut();
+			ShellFixture.Wait(delegate { return ReadLoginDat().Contains("123456|1234|"); }, 10000);
+
+			ServerCommand("silent on", "Silent on");
+			int mark = _shell.ServerOutput.Length;
+			try
+			{
+				LogIn("123456", "1234");
+				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+				Assert.True(Handler.IsLoginCacheBeingProcessed);
+				Assert.DoesNotContain("LOGIN driver", ServerSince(mark));
+			}
+			finally
+			{
+				ServerCommand("silent off", "Silent off");
+			}
+
+			// The login not acked is sent again (every AckTimeout) until the MCC answers it.
+			ShellFixture.Wait(delegate { return ServerSince(mark).Contains("-> LOGIN RESPONSE LoggedIn driver 123456"); }, 30000);
+			Assert.Contains("LOGIN driver 123456 pin 1234 terminal True", ServerSince(mark));
+			ShellFixture.Wait(delegate { return !Handler.IsLoginCacheBeingProcessed; }, 5000);
+			Assert.Equal("123456", LoggedIn());
+			LogOut();
+		}
+
+		[Fact]
+		public void IgnitionOffWarnsOfTheAutoLogoffOkCancelsItAndLeftAloneTheDriverIsLoggedOut()
+		{
+			WaitForShell();
+			LogIn("123456", "1234");
+			// The shipped configuration has AutoLogoffAfterIgnitionTimeout 0 (off), read at
+			// Initialise only: this test sets the provider's field to one second.
+			FieldInfo timeout = typeof(MccLoginProvider).GetField("_autoLogoffAfterIgnitionTime", PRIVATE);
+			object shipped = timeout.GetValue(Provider);
+			timeout.SetValue(Provider, 1000);
+			try
+			{
+				const string warning = "You are about to be logged out, Press Ok to cancel";
+				NecLines("IGNITION_ON", "IGNITION_OFF");
+				ShellFixture.Wait(delegate { return warning.Equals(MessageText()); }, 10000);
+				int mark = _shell.ServerOutput.Length;
+				_shell.Press("Ok");
+				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+				Thread.Sleep(11000);
+				Assert.Equal("123456", LoggedIn());
+				Assert.DoesNotContain("LOGOUT", ServerSince(mark));
+
+				NecLines("IGNITION_ON", "IGNITION_OFF");
+				ShellFixture.Wait(delegate { return warning.Equals(MessageText()); }, 10000);
+				ShellFixture.Wait(delegate { return LoggedIn() == null; }, 20000);
+				Assert.Contains("LOGOUT odometer 120345", ServerSince(mark));
+				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+			}
+			finally
+			{
+				timeout.SetValue(Provider, shipped);
+			}
+		}
+
+		[Fact]
+		public void ForcedLogoutFromTheMccIsShownAndAfterOkTheLoginIsAskedAgain()
+		{
+			WaitForShell();
+			LogIn("123456", "1234");
+			// As the shipped configuration's initial screen asks for the login (the fixture's does not).
+			Screen about = _shell.CurrentScreen;
+			Assert.Equal("About", about.Name);
+			typeof(Screen).GetField("_loginProvider", PRIVATE).SetValue(about, PROVIDER);
+			typeof(Screen).GetField("_loginService", PRIVATE).SetValue(about, Logins);
+			try
+			{
+				int mark = _shell.ServerOutput.Length;
+				_shell.ServerCommand("forcelogout");
+				ShellFixture.Wait(delegate { return "You have been logged out of this unit as you have logged into another one.".Equals(MessageText()); }, 10000);
+				ShellFixture.Wait(delegate { return LoggedIn() == null; }, 10000);
+				ShellFixture.Wait(delegate { return ServerSince(mark).Contains("LOGOUT odometer"); }, 10000);
+
+				_shell.Press("Ok");
+				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "Disclaimer"; }, 5000);
+				_shell.Press("I agree");
+				TypeOnKeypad("123456");
+				TypeOnKeypad("1234");
+				ShellFixture.Wait(delegate { return "123456" == LoggedIn(); }, 10000);
+				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+			}
+			finally
+			{
+				typeof(Screen).GetField("_loginProvider", PRIVATE).SetValue(about, null);
+				typeof(Screen).GetField("_loginService", PRIVATE).SetValue(about, null);
+			}
+			LogOut();
+		}
+
+		[Fact]
+		public void AfterARestartTheDriverIsStillLoggedInWithSaveLoginStateElseLoggedOutOnTheMcc()
+		{
+			// The program runs once per test run: a restart is a second MccLoginProvider initialised
+			// from the same section keys and a copy of login.dat written while the driver was in.
+			WaitForShell();
+			LogIn("123456", "1234");
+			string loginDat = Path.Combine(ShellFixture.BaseDirectory, "login.dat");
+			string kept = Path.Combine(ShellFixture.BaseDirectory, "restart-kept-login.dat");
+			string notKept = Path.Combine(ShellFixture.BaseDirectory, "restart-login.dat");
+			ShellFixture.Wait(delegate
+			{
+				try
+				{
+					File.Copy(loginDat, kept, true);
+				}
+				catch (IOException)
+				{
+					return false;
+				}
+				return NewProvider(kept, true).UsersLoggedIn().Length == 1;
+			}, 15000);
+			File.Copy(kept, notKept, true);
+			LogOut();
+
+			MccLoginProvider restarted = NewProvider(kept, true);
+			Assert.Equal("123456", restarted.UsersLoggedIn()[0].UserName);
+
+			restarted = NewProvider(notKept, false);
+			Assert.Empty(restarted.UsersLoggedIn());
+			int mark = _shell.ServerOutput.Length;
+			_shell.Invoke(delegate { restarted.Run(); return null; });
+			try
+			{
+				ShellFixture.Wait(delegate { return ServerSince(mark).Contains("LOGOUT odometer 120345"); }, 10000);
+				Assert.Contains("driver 123456 fleet", ServerSince(mark));
+				ShellFixture.Wait(delegate { return Handler.Status == LoginStatus.LoggedOut; }, 5000);
+			}
+			finally
+			{
+				Detach(Handler, "OnMccLoginStatus", restarted, "OnMccLoginStatusChanged");
+				Detach(Handler, "OnPredefinedFunction", restarted, "PredefinedFunctionStart");
+				Detach(ServicesList.Instance["M16"], "OnM16LoginStateChanged", restarted, "OnM16LoginStateChanged");
+				Detach(_shell.Process.Timer, "ResponseTimedOut", restarted, "Timer_ResponseTimedOut");
+			}
+			Assert.Null(LoggedIn());
+		}
+
+		[Fact]
+		public void DriverReportedByTheM16IsLoggedInWithoutTheScreenAndRemovedLogsOut()
+		{
+			WaitForShell();
+			// The shipped start asks for the login on the initial screen, which attaches the
+			// provider's screen handlers; the fixture's does not, so a logout of nobody does it.
+			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
+			M16Modem m16 = (M16Modem)ServicesList.Instance["M16"];
+			int mark = _shell.ServerOutput.Length;
+			m16.LineReceived("LOGIN 222222 2222");
+			ShellFixture.Wait(delegate { return "222222" == LoggedIn(); }, 10000);
+			Assert.Equal("About", _shell.CurrentScreen.Name);
+			Assert.Contains("LOGIN driver 222222 pin 2222 terminal False", ServerSince(mark));
+
+			mark = _shell.ServerOutput.Length;
+			m16.LineReceived("REMOVED 222222");
+			ShellFixture.Wait(delegate { return LoggedIn() == null; }, 10000);
+			Assert.Contains("LOGOUT odometer", ServerSince(mark));
+			ShellFixture.Wait(delegate { return "You have been logged out as you have logged into another vehicle".Equals(MessageText()); }, 5000);
+			_shell.Press("Ok");
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+		}
+
+		#region Rules
+
+		[Fact]
+		public void CachedLoginNeedsTheSamePinWithinLoginCacheTimeoutDays()
+		{
+			WaitForShell();
+			MccLoginProvider provider = NewProvider("no-such-login.dat", false);
+			Type cachedType = typeof(MccLoginProvider).GetNestedType("CachedLogin", BindingFlags.NonPublic);
+			IDictionary cache = (IDictionary)typeof(MccLoginProvider).GetField("_cachedLogins", PRIVATE).GetValue(provider);
+			MethodInfo check = typeof(MccLoginProvider).GetMethod("CheckChacheForUser", PRIVATE);
+			Func<int, string, bool> cachedAfter = delegate(int days, string pin)
+			{
+				object login = Activator.CreateInstance(cachedType);
+				cachedType.GetField("UserName").SetValue(login, "123456");
+				cachedType.GetField("Password").SetValue(login, "1234");
+				cachedType.GetField("LoginTime").SetValue(login, DateTime.Now.AddDays(-days).AddMinutes(1));
+				cache["123456"] = login;
+				object processing = Activator.CreateInstance(cachedType);
+				cachedType.GetField("UserName").SetValue(processing, "123456");
+				cachedType.GetField("Password").SetValue(processing, pin);
+				typeof(MccLoginProvider).GetField("_loginProcessing", PRIVATE).SetValue(provider, processing);
+				return (bool)check.Invoke(provider, null);
+			};
+
+			Assert.True(cachedAfter(0, "1234"));
+			Assert.True(cachedAfter(7, "1234"));
+			Assert.False(cachedAfter(8, "1234"));
+			Assert.False(cachedAfter(0, "9999"));
+		}
+
+		[Fact]
+		public void AckOfALoginAwaitsItsResponseAndSplitPacketsAreDoneWithTheirLastPart()
+		{
+			WaitForShell();
+			// A handler of its own, in a Mcc service that is not started (what it sends stays queued).
+			using (InterfaceCommsService service = new InterfaceCommsService())
+			{
+				service.Initialise("Mcc", new ConfigurationSection("Mcc"));
+				LogisticsDataHandler handler = new LogisticsDataHandler();
+				handler.Initialise("LogisticsDataHandler", new ConfigurationSection("LogisticsDataHandler"));
+				service.AddProvider(handler);
+				AcksAndRetries(handler);
+			}
+		}
+
+		private static void AcksAndRetries(LogisticsDataHandler handler)
+		{
+			Assert.False(handler.AcknowledgeReceived(Packet(new LoginSegment())));
+			Assert.Equal(MccDataHandlerLoginStatus.LoginPacketLatched, handler.AwaitingLoginResponse);
+			Assert.False(handler.AcknowledgeReceived(Packet(new KeepAliveSegment())));
+			Assert.True(handler.AcknowledgeReceived(Packet(new MessageSendSegment())));
+
+			byte[] bytes = Packet(new MessageSendSegment()).Payload;
+			Assert.False(handler.AcknowledgeReceived(new MccLayer(bytes, 1, 2)));
+			Assert.True(handler.AcknowledgeReceived(new MccLayer(bytes, 2, 2)));
+
+			// Not acked: a login and other traffic are sent again, keep-alives are not.
+			Assert.True(handler.PayloadRetryFail(Packet(new LoginSegment())));
+			Assert.Equal(MccDataHandlerLoginStatus.NotInProgress, handler.AwaitingLoginResponse);
+			Assert.True(handler.PayloadRetryFail(Packet(new MessageSendSegment())));
+			Assert.False(handler.PayloadRetryFail(Packet(new KeepAliveSegment())));
+		}
+
+		/// <summary>
+		/// A packet as LogisticsDataHandler builds it: the logistics header, then the segment.
+		/// </summary>
+		private static MccLayer Packet(SegmentLayer segment)
+		{
+			DeviceLayer device = new DeviceLayer();
+			device.Type = (int)Commands.DeviceLayerTypes.MobileDeviceLayer;
+			device.UnitId = 3456;
+			device.StandardDeviceFlag = true;
+			device.Segments.Add(new LogisticsHeaderSegment());
+			device.Segments.Add(segment);
+			return new MccLayer(device.GetBytes(), 1, 1);
+		}
+
+		[Fact]
+		public void MccServiceResendsAPacketNotAckedAsTheHandlerSaysAndSendsASplitPacketPartByPart()
+		{
+			WaitForShell();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			ConfigurationSection section = new ConfigurationSection("Mcc");
+			section.GetStrings()["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+			section.GetStrings()["AckTimeout"] = "500";
+			section.GetStrings()["MaxPacketSize"] = "400";
+			ConfigurationSection handlerSection = new ConfigurationSection("LogisticsDataHandler");
+			handlerSection.GetStrings()["KeepAliveMilliSeconds"] = "600000";
+			InterfaceCommsService service = new InterfaceCommsService();
+			service.Initialise("Mcc", section);
+			LogisticsDataHandler handler = new LogisticsDataHandler();
+			handler.Initialise("LogisticsDataHandler", handlerSection);
+			service.AddProvider(handler);
+			try
+			{
+				service.Run();
+				listener.Server.ReceiveTimeout = 10000;
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					NetworkStream stream = client.GetStream();
+					stream.ReadTimeout = 10000;
+
+					// The asset report on connecting, not acked: dropped, never sent again.
+					byte[] frame = ReadFrame(stream);
+					Assert.Equal((int)Commands.LogisticsSegmentTypes.Asset5080, SegmentType(frame));
+					Thread.Sleep(1500);
+
+					// A message not acked comes again after AckTimeout, until acked.
+					handler.SendMessage("hello");
+					frame = ReadFrame(stream);
+					Assert.Equal((int)Commands.LogisticsSegmentTypes.MessageSend, SegmentType(frame));
+					byte[] again = ReadFrame(stream);
+					Assert.Equal(frame, again);
+					Ack(stream, again);
+
+					// A message longer than MaxPacketSize goes in numbered parts, each after the
+					// ack of the one before.
+					string text = new string('x', 1000);
+					handler.SendMessage(text);
+					MemoryStream joined = new MemoryStream();
+					for (int part = 1; part <= 3; part++)
+					{
+						frame = ReadFrame(stream);
+						Assert.Equal((byte)'D', frame[0]);
+						Assert.Equal(part, frame[1]);
+						Assert.Equal(3, frame[2]);
+						joined.Write(frame, 3, frame.Length - 3);
+						Ack(stream, frame);
+					}
+					DeviceLayer device = new DeviceLayer();
+					device.Decode(joined.ToArray());
+					Assert.Equal(text, new MessageSendSegment(device.Segments[1]).Message);
+				}
+			}
+			finally
+			{
+				service.Dispose();
+				listener.Stop();
+			}
+		}
+
+		/// <summary>
+		/// One frame of InterfaceCommsService's framing, without its length: kind, number, total,
+		/// payload.
+		/// </summary>
+		private static byte[] ReadFrame(NetworkStream stream)
+		{
+			byte[] header = ReadExactly(stream, 4);
+			int length = (header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3];
+			return ReadExactly(stream, length);
+		}
+
+		private static byte[] ReadExactly(NetworkStream stream, int count)
+		{
+			byte[] buffer = new byte[count];
+			int read = 0;
+			while (read < count)
+			{
+				int n = stream.Read(buffer, read, count - read);
+				Assert.True(n > 0, "connection closed");
+				read += n;
+			}
+			return buffer;
+		}
+
+		private static void Ack(NetworkStream stream, byte[] frame)
+		{
+			byte[] ack = new byte[] { 0, 0, 0, 3, (byte)'A', frame[1], frame[2] };
+			stream.Write(ack, 0, ack.Length);
+		}
+
+		private static int SegmentType(byte[] frame)
+		{
+			byte[] payload = new byte[frame.Length - 3];
+			Array.Copy(frame, 3, payload, 0, payload.Length);
+			DeviceLayer device = new DeviceLayer();
+			device.Decode(payload);
+			return device.Segments[device.Segments.Count - 1].Type;
+		}
+
+		#endregion
+	}
+
+	/// <summary>
+	/// The login and logout segments encoded and decoded again, where their encoding has rules.
+	/// </summary>
+	public class LoginSegmentTests
+	{
+		private static SegmentLayer RoundTrip(SegmentLayer segment)
+		{
+			SegmentLayer read = SegmentLayer.Read(new ByteStreamReader(segment.GetBytes()));
+			Assert.Equal(segment.Type, read.Type);
+			return read;
+		}
+
+		[Fact]
+		public void LoginKeepsEveryValueAndItsListIdsNullOrSet()
+		{
+			LoginSegment login = new LoginSegment();
+			login.DriverId = 123456;
+			login.Pin = 1234;
+			login.TerminalLogin = true;
+			login.Serial = "100200";
+			login.HardwareType = 4000;
+			login.HardwareVersion = new VersionInfo(2, 1);
+			login.WinCEShell = new VersionInfo(1, 0);
+			login.ShellConfigVersion = new VersionInfo(1, 2);
+			login.Odometer = 120345;
+			login.TotalFuel = 5400;
+			login.PreTripQuestions = new ListId(7, 3);
+			login.VehicleUsages = new ListId(9, 1);
+
+			LoginSegment read = new LoginSegment(RoundTrip(login));
+			Assert.Equal(123456, read.DriverId);
+			Assert.Equal(1234, read.Pin);
+			Assert.True(read.TerminalLogin);
+			Assert.Equal("100200", read.Serial);
+			Assert.Equal(4000, read.HardwareType);
+			Assert.Equal("2.1 1.0 1.2", read.HardwareVersion + " " + read.WinCEShell + " " + read.ShellConfigVersion);
+			Assert.Equal(120345, read.Odometer);
+			Assert.Equal(5400, read.TotalFuel);
+			Assert.Equal(new ListId(7, 3), read.PreTripQuestions);
+			Assert.Equal(new ListId(9, 1), read.VehicleUsages);
+			Assert.Null(read.DelayReasons);
+			Assert.Null(read.PostTripQuestions);
+		}
+
+		[Fact]
+		public void LogoutKeepAliveAndTheHeaderKeepTheirValues()
+		{
+			LogoutSegment logout = new LogoutSegment();
+			logout.Odometer = 120345;
+			logout.TotalFuel = 5400;
+			logout.Serial = "100200";
+			LogoutSegment readLogout = new LogoutSegment(RoundTrip(logout));
+			Assert.Equal("120345 5400 0 100200", string.Join(" ", readLogout.Odometer, readLogout.TotalFuel, readLogout.PalletsCount, readLogout.Serial));
+
+			Assert.Equal((int)Commands.LogisticsSegmentTypes.KeepAlive, RoundTrip(new KeepAliveSegment()).Type);
+
+			LogisticsHeaderSegment header = new LogisticsHeaderSegment();
+			header.DriverId = 123456;
+			header.Fleet = 12;
+			header.Vehicle = 3456;
+			header.GpsTime = new DateTime(2024, 5, 6, 7, 8, 9);
+			header.DeviceTimer = -90;
+			header.Latitude = -3749.098;
+			header.Longitude = 14458.026;
+			header.Heading = 270;
+			header.Speed = 16;
+			LogisticsHeaderSegment read = new LogisticsHeaderSegment(RoundTrip(header));
+			Assert.Equal("123456 12 3456 -90 270 16", string.Join(" ", read.DriverId, read.Fleet, read.Vehicle, read.DeviceTimer, read.Heading, read.Speed));
+			Assert.Equal(header.GpsTime, read.GpsTime);
+			Assert.Equal(-3749.098, read.Latitude, 6);
+			Assert.Equal(14458.026, read.Longitude, 6);
+			Assert.Equal(DateTime.MinValue, new LogisticsHeaderSegment(RoundTrip(new LogisticsHeaderSegment())).GpsTime);
+		}
+
+		[Fact]
+		public void LoginResponseAndForceLogoutKeepTheirValues()
+		{
+			SendLoginResponseSegment response = new SendLoginResponseSegment();
+			response.LoginResult = SendLoginResponseSegment.ELoginResult.LoggedIn;
+			response.DriverId = 123456;
+			response.DriverName = "Jane Citizen";
+			response.VehicleType = "Truck";
+			response.LoadType = "General";
+			response.TimeOffset = -600;
+			response.NewPreTripQuestions = true;
+			response.AllowFreeDial = true;
+			response.FirmwareVersion = new VersionInfo(3, 4);
+			response.NecVersion = new VersionInfo(5, 6);
+			response.ShellConfigVersion = new VersionInfo(7, 8);
+			response.WebServiceUrl = "user:password@http://127.0.0.1/ws";
+			SendLoginResponseSegment read = new SendLoginResponseSegment(RoundTrip(response));
+			Assert.Equal(SendLoginResponseSegment.ELoginResult.LoggedIn, read.LoginResult);
+			Assert.Equal("123456 Jane Citizen Truck General -600 True True", string.Join(" ", read.DriverId, read.DriverName, read.VehicleType, read.LoadType, read.TimeOffset, read.NewPreTripQuestions, read.AllowFreeDial));
+			Assert.Equal("3.4 5.6 7.8", read.FirmwareVersion + " " + read.NecVersion + " " + read.ShellConfigVersion);
+			Assert.Equal("user:password@http://127.0.0.1/ws", read.WebServiceUrl);
+
+			SendLoginResponseSegment refused = new SendLoginResponseSegment();
+			refused.LoginResult = SendLoginResponseSegment.ELoginResult.InvalidPin;
+			refused.FirmwareVersion = new VersionInfo(0, 0);
+			refused.NecVersion = new VersionInfo(0, 0);
+			refused.ShellConfigVersion = new VersionInfo(0, 0);
+			Assert.Equal(SendLoginResponseSegment.ELoginResult.InvalidPin, new SendLoginResponseSegment(RoundTrip(refused)).LoginResult);
+
+			SendForceLogoutSegment force = new SendForceLogoutSegment();
+			force.Version = 2;
+			force.DriverUserId = 222222;
+			SendForceLogoutSegment readForce = new SendForceLogoutSegment(RoundTrip(force));
+			Assert.Equal(2, readForce.Version);
+			Assert.Equal(222222, readForce.DriverUserId);
 		}
 	}
 }

@@ -54,7 +54,14 @@ namespace MelbeMex.Transport.CE.Tests
 			Wait(delegate { return Application.OpenForms.Count > 0 && Application.OpenForms[0].IsHandleCreated; }, 30000);
 			Form = Application.OpenForms[0];
 			Process = (WinCEProcess)Invoke(delegate { return Form.Controls[0]; });
+			Wait(delegate { return ReadLog().Contains("connected to the MCC at") && CurrentScreen != null; }, 30000);
+			StartLog = ReadLog();
 		}
+
+		/// <summary>
+		/// The log as it stood once the program had started and reached the MCC, before any test.
+		/// </summary>
+		public readonly string StartLog;
 
 		private void StartServer()
 		{

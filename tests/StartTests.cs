@@ -32,12 +32,11 @@ namespace MelbeMex.Transport.CE.Tests
 					&& ShellFixture.Find<Menu>(_shell.Process, null) != null
 					&& ShellFixture.Find<ScrollButtons>(_shell.Process, null) != null;
 			}));
-			string log = ShellFixture.ReadLog();
+			string log = _shell.StartLog;
 			Assert.Contains("Loading screen About from config", log);
-			// The menu test's unknown screen, the predefined-function failure tests and the asset
-			// status's assemblies of the original product (one assembly here) are logged as errors;
-			// nothing else may be.
-			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) (?!MelbeMex.Transport.CE.Gui.ScreenController - Unknown Screen|MelbeMex.Transport.CE.Gui.WinCEProcess - Exception thrown trying to execute PredefinedFunction|MelbeMex.Transport.CE.Gui.Security.LogisticsDataHandler - can't find assembly)"), log);
+			// The asset report sent on connecting logs each assembly of the original product that
+			// is not here (one assembly here) as an error; nothing else may be.
+			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) (?!MelbeMex.Transport.CE.Gui.Security.LogisticsDataHandler - can't find assembly)"), log);
 		}
 
 		[Fact]

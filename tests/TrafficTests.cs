@@ -225,6 +225,7 @@ namespace MelbeMex.Transport.CE.Tests
 			public JobsModel()
 			{
 				_usages.Id = new ListId(8, 3);
+				_none.Id = new ListId(0, 0);
 			}
 
 			public event IJobsModelEvent OnDriverMessageReadChanged { add { } remove { } }

@@ -8,7 +8,7 @@ namespace MelbeMex.Examples.MccTraffic
 	/// <summary>
 	/// The part of the terminal's jobs model the vehicle usage report reads: the id of its vehicle
 	/// usage list (items VehicleUsageListId, VehicleUsageListVersion). It holds no jobs, and its
-	/// other lists are empty, without an id.
+	/// other lists are empty, with id 0 version 0 (protocol 2's login reads every list's id).
 	/// </summary>
 	public class JobsModel : BaseModel, IJobsModel
 	{
@@ -23,6 +23,7 @@ namespace MelbeMex.Examples.MccTraffic
 		{
 			base.Initialise(name, configSection);
 			_vehicleUsages.Id = new ListId(configSection["VehicleUsageListId", 0], configSection["VehicleUsageListVersion", 0]);
+			_none.Id = new ListId(0, 0);
 		}
 
 		public ListId GetDriversEmailAddressListId(int driverId) { return null; }

@@ -19,7 +19,7 @@ using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 namespace MelbeMex.Examples.MccTraffic
 {
 	/// <summary>
-	/// MelbeMex.Examples.MccTraffic.exe [values file]: creates the services of MccTraffic.config as
+	/// MelbeMex.Examples.MccTraffic.exe [values file] [--protocol2]: creates the services of MccTraffic.config as
 	/// the shell does, logs the driver of the values file (MccTraffic.txt) in with the MCC, makes
 	/// each call of the MCC traffic once with the file's values, and prints each event the data
 	/// handler raises until Enter is pressed (or standard input ends); then logs out.
@@ -34,8 +34,12 @@ namespace MelbeMex.Examples.MccTraffic
 			BasicConfigurator.Configure();
 			((log4net.Repository.Hierarchy.Hierarchy)LogManager.GetRepository()).Root.Level = log4net.Core.Level.Warn;
 
-			Dictionary<string, string> values = ReadValues(SatelliteFile.ResolveFileName(args.Length > 0 ? args[0] : "MccTraffic.txt"));
-			ConfigurationSettings settings = new ConfigurationSettings(SatelliteFile.ResolveFileName("MccTraffic.config"), null, null);
+			// --protocol2 keeps the config's protocol-2 data handler (Environment="Protocol2"), else protocol 1's.
+			bool protocol2 = Array.IndexOf(args, "--protocol2") >= 0;
+			List<string> files = new List<string>(args);
+			files.Remove("--protocol2");
+			Dictionary<string, string> values = ReadValues(SatelliteFile.ResolveFileName(files.Count > 0 ? files[0] : "MccTraffic.txt"));
+			ConfigurationSettings settings = new ConfigurationSettings(SatelliteFile.ResolveFileName("MccTraffic.config"), protocol2 ? "Protocol2" : "Protocol1", null);
 			ServicesList.InitialiseFromConfig(settings.GetConfigSection("Services"));
 			// As the shell's WinCEProcess does: the status model reports the configuration's name and
 			// version (in the login and the asset report).
@@ -45,6 +49,7 @@ namespace MelbeMex.Examples.MccTraffic
 			status.ShellConfigVersionMinor = settings.VersionMinor ?? -1;
 			BaseMccDataHandler handler = (BaseMccDataHandler)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler;
 			PrintEvents(handler);
+			JobTraffic.PrintEvents(handler);
 			ServicesList.Instance.Start();
 
 			Console.WriteLine("logging in driver {0}", values["driver"]);
@@ -57,6 +62,14 @@ namespace MelbeMex.Examples.MccTraffic
 			}
 
 			MakeCalls(handler, values);
+			if (protocol2)
+			{
+				Protocol2Calls.MakeCalls(handler, values);
+			}
+			else
+			{
+				JobTraffic.MakeCalls(handler, values);
+			}
 
 			Console.WriteLine("calls made; events follow (Enter ends)");
 			Console.ReadLine();

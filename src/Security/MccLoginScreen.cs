@@ -525,11 +525,11 @@ namespace MelbeMex.Transport.CE.Gui.Security
 				{
 					
 					_forcedLogout = false;
-					_screenController.RevealInitialScreen();
 					if (OnForceLogoutAck != null)
 					{
 						OnForceLogoutAck();
 					}
+					_screenController.RevealInitialScreen();
 				}
 				else if(_autoLogoffMessage)
 				{

@@ -79,7 +79,7 @@ namespace MelbeMex.Stubs.MccServer
 						break;
 
 					default:
-						if (Traffic.Received(this, segment))
+						if (Traffic.Received(this, segment) || Jobs.Received(this, segment))
 						{
 							break;
 						}

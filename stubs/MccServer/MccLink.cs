@@ -116,6 +116,11 @@ namespace MelbeMex.Stubs.MccServer
 				{
 					return;
 				}
+				if (Silence.On)
+				{
+					Console.WriteLine("Silent: frame of {0} bytes dropped", length + 4);
+					continue;
+				}
 				byte[] payload = new byte[length - 3];
 				Array.Copy(body, 3, payload, 0, payload.Length);
 

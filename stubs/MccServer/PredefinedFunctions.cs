@@ -29,10 +29,16 @@ namespace MelbeMex.Stubs.MccServer
 		private static int _results;
 
 		private readonly LogisticsProtocol _protocol;
+		private readonly Protocol2 _protocol2;
 
 		public PredefinedFunctions(LogisticsProtocol protocol)
 		{
 			_protocol = protocol;
+		}
+
+		public PredefinedFunctions(Protocol2 protocol2)
+		{
+			_protocol2 = protocol2;
 		}
 
 		/// <summary>
@@ -81,6 +87,11 @@ namespace MelbeMex.Stubs.MccServer
 
 		private void Send(PredefinedFunction function, byte[] parameters)
 		{
+			if (_protocol2 != null)
+			{
+				_protocol2.SendPredefinedFunction(function, parameters);
+				return;
+			}
 			PreDefinedFunctionSegment segment = new PreDefinedFunctionSegment();
 			segment.Function = function;
 			segment.Start = true;

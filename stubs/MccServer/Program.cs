@@ -9,7 +9,7 @@ using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 namespace MelbeMex.Stubs.MccServer
 {
 	/// <summary>
-	/// MelbeMex.Stubs.MccServer.exe [port] [--drivers path]: listens on 127.0.0.1 at port (5100),
+	/// MelbeMex.Stubs.MccServer.exe [port] [--drivers path] [--protocol2]: listens on 127.0.0.1 at port (5100),
 	/// answers the terminal from drivers.txt and the lists folder beside the program, prints what
 	/// it receives and takes commands on standard input, one a line.
 	/// </summary>
@@ -24,6 +24,8 @@ namespace MelbeMex.Stubs.MccServer
 			"  multilist <id> <version> [<id> <version> ...]   send the fleet's default POI lists\n" +
 			PredefinedFunctions.HELP + "\n" +
 			Traffic.HELP + "\n" +
+			Jobs.HELP + "\n" +
+			Silence.HELP + "\n" +
 			"  help                                   show this help\n" +
 			"  quit                                   stop the server";
 
@@ -32,11 +34,16 @@ namespace MelbeMex.Stubs.MccServer
 			string folder = AppDomain.CurrentDomain.BaseDirectory;
 			int port = DEFAULT_PORT;
 			string driversPath = Path.Combine(folder, "drivers.txt");
+			bool protocol2 = false;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--drivers" && i + 1 < args.Length)
 				{
 					driversPath = args[++i];
+				}
+				else if (args[i] == "--protocol2")
+				{
+					protocol2 = true;
 				}
 				else
 				{
@@ -45,6 +52,10 @@ namespace MelbeMex.Stubs.MccServer
 			}
 
 			MccLink link = new MccLink(port);
+			if (protocol2)
+			{
+				return Protocol2Main(link, new Protocol2(link, new DriversFile(driversPath)), driversPath);
+			}
 			LogisticsProtocol protocol = new LogisticsProtocol(link, new DriversFile(driversPath), new ListFiles(Path.Combine(folder, "lists")));
 			link.MessageReceived += protocol.MessageReceived;
 			link.Start();
@@ -74,6 +85,43 @@ namespace MelbeMex.Stubs.MccServer
 			}
 
 			// Without standard input (started in the background) the server runs until stopped.
+			Thread.Sleep(Timeout.Infinite);
+			return 0;
+		}
+
+		/// <summary>
+		/// The server speaking protocol 2 (--protocol2): the same loop over its own commands.
+		/// </summary>
+		private static int Protocol2Main(MccLink link, Protocol2 protocol, string driversPath)
+		{
+			link.MessageReceived += protocol.MessageReceived;
+			link.Start();
+			Console.WriteLine("Drivers from {0}", driversPath);
+			Console.WriteLine(Protocol2.HELP);
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+				if (words.Length == 0)
+				{
+					continue;
+				}
+				if (words[0] == "quit")
+				{
+					return 0;
+				}
+				try
+				{
+					if (!protocol.Command(words))
+					{
+						Console.WriteLine(words[0] == "help" ? Protocol2.HELP : "Unknown command " + words[0] + "; type help");
+					}
+				}
+				catch (Exception ex)
+				{
+					Console.WriteLine("{0}: {1}", line, ex.Message);
+				}
+			}
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}
@@ -109,6 +157,21 @@ namespace MelbeMex.Stubs.MccServer
 				case "error":
 				case "download":
 					Traffic.Command(protocol, words);
+					break;
+
+				case "job":
+				case "canceljob":
+				case "addlegs":
+				case "deletelegs":
+				case "legreply":
+				case "jobactionreply":
+				case "legactionreply":
+				case "history":
+					Jobs.Command(protocol, words);
+					break;
+
+				case "silent":
+					Silence.Command(words);
 					break;
 
 				case "help":

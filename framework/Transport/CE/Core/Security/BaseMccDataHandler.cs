@@ -13,6 +13,7 @@ using MelbeMex.Transport.CE.API;
 using MelbeMex.Transport.CE.Core.M16;
 using MelbeMex.Transport.GenericProtocol.Logistics;
 using MelbeMex.Transport.GenericProtocol.Logistics.Jobs;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs.History;
 using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 using MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction;
 
@@ -100,6 +101,16 @@ namespace MelbeMex.Transport.CE.Core.Security
 		public event TrailerQueryReplyEvent OnTrailerQueryReply;
 		public event ErrorMessageEvent OnErrorMessage;
 		public event MccPacketReceivedEvent OnPacketReceived;
+
+		public event JobEvent OnJob;
+		public event DeleteJobEvent OnDeleteJob;
+		public event LegsEvent OnLegs;
+		public event DeleteLegEvent OnDeleteLeg;
+		public event NewLegIdsEvent OnNewLegIds;
+		public event NewJobActionIdsEvent OnNewJobActionIds;
+		public event NewLegActionIdsEvent OnNewLegActionIds;
+		public event JobHistoryEvent OnJobHistory;
+		public event JobHistoryDetailedEvent OnJobHistoryDetailed;
 
 		#endregion
 
@@ -658,11 +669,76 @@ namespace MelbeMex.Transport.CE.Core.Security
 		}
 
 		/// <summary>
-		/// The asset report of protocol 2 (its trigger and layout are not part of this build).
+		/// The assemblies whose versions the asset report carries.
+		/// </summary>
+		private static readonly string[] ASSET_ASSEMBLIES = new string[]
+		{
+			"MelbeMex.Transport.CE.API.dll", "MelbeMex.Transport.CE.Core.dll", "MelbeMex.Transport.CE.Core.UI.dll",
+			"MelbeMex.Services.DownloadUpdates.dll", "MelbeMex.Transport.CE.Gui.dll", "MelbeMex.Transport.CE.IAP.dll",
+			"MelbeMex.Transport.CE.Jobs.dll", "MelbeMex.Transport.CE.Map.dll", "MelbeMex.Transport.Platform.CE.dll",
+			"MelbeMex.Services.Phone.dll", "MelbeMex.Transport.CE.PreTrip.dll", "MelbeMex.Transport.CE.Resources.dll",
+			"MelbeMex.Transport.CE.Route.dll", "MelbeMex.Transport.CE.Screen.dll", "MelbeMex.Transport.CE.Shell.exe",
+			"MelbeMex.Sys.dll", "MelbeMex.Transport.CE.WebService.dll"
+		};
+
+		/// <summary>
+		/// The asset report of protocol 2, after its header: battery x10 (2), MCC queue (2), "C:\"
+		/// capacity and free MB (4 each); then name (ended by 0x12), major (1), minor (1) of the
+		/// customer build, map data, shell configuration and WinCE image; map DLL and OS major, minor;
+		/// then a count (1) and each assembly as file name, major, minor (0.0 when not found).
 		/// </summary>
 		protected void BuildAssetPacket(ByteStreamWriter writer)
 		{
-			throw new NotImplementedException("The protocol 2 asset report is not implemented");
+			IStatusModel status = GetModel("Status") as IStatusModel;
+			writer.Write2ByteInteger((int)(status.Battery * 10));
+			writer.Write2ByteInteger(0);
+			int capacity = 0;
+			int freeSpace = 0;
+			foreach (DriveInfo drive in DriveInfo.GetDrives())
+			{
+				if (drive.Name.Equals("C:\\"))
+				{
+					capacity = (int)(drive.TotalSize / (1024 * 1024));
+					freeSpace = (int)(drive.AvailableFreeSpace / (1024 * 1024));
+				}
+			}
+			writer.Write4ByteInteger(capacity);
+			writer.Write4ByteInteger(freeSpace);
+
+			WriteAssetVersion(writer, status.CustomerBuild.BuildName, status.CustomerBuild.BuildMajor, status.CustomerBuild.BuildMinor);
+			WriteAssetVersion(writer, status.MapDataBuild.BuildName, status.MapDataBuild.BuildMajor, status.MapDataBuild.BuildMinor);
+			WriteAssetVersion(writer, status.ShellConfigName, status.ShellConfigVersionMajor, status.ShellConfigVersionMinor);
+			string[] image = Utility.WinCeImageVersion.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
+			WriteAssetVersion(writer, Utility.WinCeImageProduct, Convert.ToInt32(image[0]), image.Length > 1 ? Convert.ToInt32(image[1]) : 0);
+			writer.WriteByte((byte)status.MapDllBuild.BuildMajor);
+			writer.WriteByte((byte)status.MapDllBuild.BuildMinor);
+			writer.WriteByte((byte)Environment.OSVersion.Version.Major);
+			writer.WriteByte((byte)Environment.OSVersion.Version.Minor);
+
+			writer.WriteByte((byte)ASSET_ASSEMBLIES.Length);
+			foreach (string assemblyName in ASSET_ASSEMBLIES)
+			{
+				int major = 0;
+				int minor = 0;
+				try
+				{
+					Version version = System.Reflection.AssemblyName.GetAssemblyName(SatelliteFile.ResolveFileName(assemblyName)).Version;
+					major = version.Major;
+					minor = version.Minor;
+				}
+				catch (Exception)
+				{
+					_log.DebugFormat("can't find assembly {0}", assemblyName);
+				}
+				WriteAssetVersion(writer, assemblyName, major, minor);
+			}
+		}
+
+		private static void WriteAssetVersion(ByteStreamWriter writer, string name, int major, int minor)
+		{
+			writer.WriteASCIIStringDelimited(name, -1, 0x12);
+			writer.WriteByte((byte)major);
+			writer.WriteByte((byte)minor);
 		}
 
 		/// <summary>
@@ -870,21 +946,101 @@ namespace MelbeMex.Transport.CE.Core.Security
 			}
 		}
 
-		// What follows goes to the job models, which this build does not have: it is logged.
-
-		protected void SafeJob(object[] arguments) { NoModel("job", arguments); }
-		protected void SafeDeleteJob(object[] arguments) { NoModel("job cancel", arguments); }
-		protected void SafeLegs(object[] arguments) { NoModel("legs", arguments); }
-		protected void SafeDeleteLeg(object[] arguments) { NoModel("leg delete", arguments); }
-		protected void SafeNewLegIds(object[] arguments) { NoModel("new leg ids", arguments); }
-		protected void SafeNewJobActionIds(object[] arguments) { NoModel("new job action ids", arguments); }
-		protected void SafeNewLegActionIds(object[] arguments) { NoModel("new leg action ids", arguments); }
-		protected void SafeJobHistory(object[] arguments) { NoModel("job history", arguments); }
-		protected void SafeJobHistoryDetailed(object[] arguments) { NoModel("detailed job history", arguments); }
-
-		private void NoModel(string what, object[] arguments)
+		/// <summary>
+		/// A job from the MCC: the job (with its legs and actions), its original dispatch id.
+		/// </summary>
+		protected void SafeJob(object[] arguments)
 		{
-			_log.InfoFormat("{0}: {1} received ({2}), no model takes it in this build", _name, what, arguments != null && arguments.Length > 0 ? arguments[0] : null);
+			IJob job = (IJob)arguments[0];
+			_log.InfoFormat("{0}: job {1} received", _name, job.DispatchId);
+			JobEvent handler = OnJob;
+			if (handler != null)
+			{
+				handler(job, Convert.ToInt32(arguments[1]));
+			}
+		}
+
+		/// <summary>
+		/// A job cancelled: dispatch id, message (null when none).
+		/// </summary>
+		protected void SafeDeleteJob(object[] arguments)
+		{
+			_log.InfoFormat("{0}: job {1} cancelled", _name, arguments[0]);
+			DeleteJobEvent handler = OnDeleteJob;
+			if (handler != null)
+			{
+				handler((int)arguments[0], (string)arguments[1]);
+			}
+		}
+
+		/// <summary>
+		/// Legs added to jobs.
+		/// </summary>
+		protected void SafeLegs(object[] arguments)
+		{
+			LegsEvent handler = OnLegs;
+			if (handler != null)
+			{
+				handler((List<ILeg>)arguments[0]);
+			}
+		}
+
+		/// <summary>
+		/// Legs deleted: dispatch id, leg ids, message (null when none).
+		/// </summary>
+		protected void SafeDeleteLeg(object[] arguments)
+		{
+			_log.InfoFormat("{0}: legs of job {1} deleted", _name, arguments[0]);
+			DeleteLegEvent handler = OnDeleteLeg;
+			if (handler != null)
+			{
+				handler((int)arguments[0], (List<int>)arguments[1], (string)arguments[2]);
+			}
+		}
+
+		protected void SafeNewLegIds(object[] arguments)
+		{
+			NewLegIdsEvent handler = OnNewLegIds;
+			if (handler != null)
+			{
+				handler((SendCreatedLegIdSegment)arguments[0]);
+			}
+		}
+
+		protected void SafeNewJobActionIds(object[] arguments)
+		{
+			NewJobActionIdsEvent handler = OnNewJobActionIds;
+			if (handler != null)
+			{
+				handler((SendCreatedJobActionIdSegment)arguments[0]);
+			}
+		}
+
+		protected void SafeNewLegActionIds(object[] arguments)
+		{
+			NewLegActionIdsEvent handler = OnNewLegActionIds;
+			if (handler != null)
+			{
+				handler((SendCreatedLegActionIdSegment)arguments[0]);
+			}
+		}
+
+		protected void SafeJobHistory(object[] arguments)
+		{
+			JobHistoryEvent handler = OnJobHistory;
+			if (handler != null)
+			{
+				handler((SendJobHistorySegment)arguments[0]);
+			}
+		}
+
+		protected void SafeJobHistoryDetailed(object[] arguments)
+		{
+			JobHistoryDetailedEvent handler = OnJobHistoryDetailed;
+			if (handler != null)
+			{
+				handler((SendJobHistoryDetailedSegment)arguments[0]);
+			}
 		}
 
 		#endregion

@@ -43,6 +43,16 @@ namespace MelbeMex.Transport.CE.Core.Security
 		event ErrorMessageEvent OnErrorMessage;
 		event MccPacketReceivedEvent OnPacketReceived;
 
+		event JobEvent OnJob;
+		event DeleteJobEvent OnDeleteJob;
+		event LegsEvent OnLegs;
+		event DeleteLegEvent OnDeleteLeg;
+		event NewLegIdsEvent OnNewLegIds;
+		event NewJobActionIdsEvent OnNewJobActionIds;
+		event NewLegActionIdsEvent OnNewLegActionIds;
+		event JobHistoryEvent OnJobHistory;
+		event JobHistoryDetailedEvent OnJobHistoryDetailed;
+
 		#endregion
 
 		#region Login
