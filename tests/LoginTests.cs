@@ -241,6 +241,11 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.Contains("LOGIN driver 123456 pin 9999", _shell.ServerOutput);
 			_shell.Press("Ok");
 
+			TypeOnKeypad("777777");
+			TypeOnKeypad("1234");
+			ShellFixture.Wait(delegate { return "Login Failed: Invalid Driver Id".Equals(MessageText()); }, 10000);
+			_shell.Press("Ok");
+
 			TypeOnKeypad("123456");
 			TypeOnKeypad("1234");
 			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 1; }, 10000);
