@@ -368,19 +368,27 @@ namespace MelbeMex.Transport.CE.Tests
 			string loginDat = Path.Combine(ShellFixture.BaseDirectory, "login.dat");
 			string kept = Path.Combine(ShellFixture.BaseDirectory, "restart-kept-login.dat");
 			string notKept = Path.Combine(ShellFixture.BaseDirectory, "restart-login.dat");
+			string probe = Path.Combine(ShellFixture.BaseDirectory, "restart-probe-login.dat");
+			// A provider may rewrite its cache file on a thread of its own, so each copy is taken
+			// from login.dat and the check reads a copy of its own.
 			ShellFixture.Wait(delegate
 			{
 				try
 				{
+					File.Copy(loginDat, probe, true);
+					if (NewProvider(probe, true).UsersLoggedIn().Length != 1)
+					{
+						return false;
+					}
 					File.Copy(loginDat, kept, true);
+					File.Copy(loginDat, notKept, true);
+					return true;
 				}
 				catch (IOException)
 				{
 					return false;
 				}
-				return NewProvider(kept, true).UsersLoggedIn().Length == 1;
 			}, 15000);
-			File.Copy(kept, notKept, true);
 			LogOut();
 
 			MccLoginProvider restarted = NewProvider(kept, true);
