@@ -39,7 +39,7 @@ namespace MelbeMex.Transport.CE.Tests
 			_shell = shell;
 		}
 
-		private static LoginService Logins
+		internal static LoginService Logins
 		{
 			get { return (LoginService)ServicesList.Instance["LoginService"]; }
 		}
@@ -47,7 +47,7 @@ namespace MelbeMex.Transport.CE.Tests
 		/// <summary>
 		/// Taps the keypad's buttons for each digit, then Ok.
 		/// </summary>
-		private void TypeOnKeypad(string digits)
+		internal void TypeOnKeypad(string digits)
 		{
 			_shell.Invoke(delegate
 			{
@@ -64,7 +64,7 @@ namespace MelbeMex.Transport.CE.Tests
 			});
 		}
 
-		private string MessageText()
+		internal string MessageText()
 		{
 			MessageScreen message = _shell.CurrentScreen as MessageScreen;
 			if (message == null)
@@ -98,7 +98,7 @@ namespace MelbeMex.Transport.CE.Tests
 			get { return (LogisticsDataHandler)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler; }
 		}
 
-		private static string LoggedIn()
+		internal static string LoggedIn()
 		{
 			IUser[] users = Logins.UsersLoggedIn(PROVIDER);
 			return users.Length == 0 ? null : users[0].UserName;
@@ -116,7 +116,7 @@ namespace MelbeMex.Transport.CE.Tests
 		/// <summary>
 		/// A driver logs in on the keypad (the disclaimer first when it is asked).
 		/// </summary>
-		private void LogIn(string driver, string pin)
+		internal void LogIn(string driver, string pin)
 		{
 			_shell.Invoke(delegate { Logins.Login(PROVIDER, null, null); return null; });
 			if (_shell.CurrentScreen.Name == "Disclaimer")
@@ -128,7 +128,7 @@ namespace MelbeMex.Transport.CE.Tests
 			ShellFixture.Wait(delegate { return driver == LoggedIn(); }, 10000);
 		}
 
-		private void LogOut()
+		internal void LogOut()
 		{
 			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
 			ShellFixture.Wait(delegate { return LoggedIn() == null; }, 15000);

@@ -93,8 +93,9 @@ namespace MelbeMex.Transport.CE.Tests
 	}
 
 	/// <summary>
-	/// The jobs of protocol 2 (issue 10) through LogisticsDataHandlerProtocol2 and the MCC stand-in
-	/// started with --protocol2; then its frame rules.
+	/// A job over protocol 2 (issue 10) through LogisticsDataHandlerProtocol2 and the MCC stand-in
+	/// started with --protocol2, with a jobs model as the jobs part would hold it; then the frame
+	/// rules. The other jobs run in the program started with protocol 2 (Protocol2ShellTests).
 	/// </summary>
 	[Collection("Shell")]
 	public class Protocol2Tests : IClassFixture<Protocol2Fixture>
@@ -157,11 +158,6 @@ namespace MelbeMex.Transport.CE.Tests
 			ShellFixture.Wait(delegate { lock (_events) { return _events.Contains(text); } }, 10000);
 		}
 
-		private static ListModel Lists
-		{
-			get { return (ListModel)((ModelList)ServicesList.Instance["Models"]).GetModel("Lists"); }
-		}
-
 		/// <summary>
 		/// A frame as the MCC sends it: [ver][len16][pktNo][total][data][07][03].
 		/// </summary>
@@ -216,120 +212,6 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		#endregion
-
-		[Fact]
-		public void DriverLogsInAndOutWithTheFailuresOfProtocol1AndIsForcedOut()
-		{
-			MccLoginStatusEvent status = delegate(bool success, string message) { Event("{0}|{1}|{2}", success, message, Handler.Status); };
-			Handler.OnMccLoginStatus += status;
-			try
-			{
-				Handler.Login("123456", "9999", 0, false);
-				WaitForEvent("False|Invalid Pin|LoggedOut");
-				_unit.WaitFor("LOGIN driver 123456 pin 9999 unit 100200 build");
-				Handler.Login("999999", "1234", 0, false);
-				WaitForEvent("False|Invalid Driver Id|LoggedOut");
-
-				Handler.Login("123456", "1234", 120345, false);
-				WaitForEvent("True||LoggedIn");
-				_unit.WaitFor("-> LOGIN RESPONSE LoggedIn driver 123456 Jane Citizen");
-				Assert.Contains("odometer 120345 fuel 5400", _unit.Output);
-				Assert.Equal(123456, Handler.LoginData.DriverId);
-				Assert.Equal("Jane", Handler.LoginData.DriverName);
-				Assert.True(Handler.AllowFreeDial);
-				Assert.Equal("123456", Handler.UserName);
-
-				Handler.Logout(120400);
-				WaitForEvent("True||LoggedOut");
-				_unit.WaitFor("LOGOUT odometer 120400 fuel 5400");
-				Assert.Null(Handler.LoginData);
-
-				lock (_events)
-				{
-					_events.Clear();
-				}
-				Handler.Login("222222", "2222", 0, false);
-				WaitForEvent("True||LoggedIn");
-				_unit.Command("forcelogout");
-				WaitForEvent("True|You have been logged out of this unit as you have logged into another one.|NotLoggedIn");
-				Assert.False(Handler.AllowFreeDial);
-			}
-			finally
-			{
-				Handler.OnMccLoginStatus -= status;
-			}
-		}
-
-		[Fact]
-		public void ListsAndQuestionsReachTheListModelAndTheHandlersEvents()
-		{
-			// As ListModel.Run joins the Mcc service's handler.
-			ListReceivedEvent toModel = (ListReceivedEvent)Delegate.CreateDelegate(typeof(ListReceivedEvent), Lists, "ListReceived");
-			ListReceivedEvent preTripToModel = (ListReceivedEvent)Delegate.CreateDelegate(typeof(ListReceivedEvent), Lists, "PreTripReceived");
-			ListReceivedEvent received = delegate(object data) { Event("{0}", ((IList)data).Id); };
-			ListReceivedEvent[] lists = new ListReceivedEvent[] { toModel, received };
-			foreach (ListReceivedEvent handler in lists)
-			{
-				Handler.OnDivisionList += handler;
-				Handler.OnDelayReasonList += handler;
-				Handler.OnTrailerList += handler;
-				Handler.OnPredefinedMessagesList += handler;
-				Handler.OnPickupQuestions += handler;
-				Handler.OnFuelStations += handler;
-			}
-			Handler.OnPreTrip += preTripToModel;
-			Handler.OnPreTrip += received;
-			try
-			{
-				_unit.Command("list divisions 201 1");
-				_unit.Command("list delays 202 3");
-				_unit.Command("list trailers 203 1");
-				_unit.Command("list messages 204 2");
-				_unit.Command("questions pretrip 205 1");
-				_unit.Command("questions pickup 206 1");
-				_unit.Command("questions fuel 207 1");
-				WaitForEvent("201v1");
-				WaitForEvent("202v3");
-				WaitForEvent("203v1");
-				WaitForEvent("204v2");
-				WaitForEvent("205v1");
-				WaitForEvent("206v1");
-				WaitForEvent("207v1");
-
-				IList divisions = Lists.GetListNoDownload(new ListId(201, 1));
-				Assert.Equal("1 North|2 South", string.Join("|", divisions.ListItems.ConvertAll(delegate(IListItem i) { return i.ItemId + " " + i.Name; }).ToArray()));
-				Assert.Equal(2, Lists.GetListNoDownload(new ListId(202, 3)).ListItems.Count);
-				TrailerItem trailer = (TrailerItem)Lists.GetListNoDownload(new ListId(203, 1)).ListItems[0];
-				Assert.Equal("Flat top 12m 0A-1B-2C-3D-4E-50", trailer.Name + " " + BitConverter.ToString(trailer.TrailerEsn));
-				Assert.Equal("Call me", Lists.GetListNoDownload(new ListId(204, 2)).ListItems[2].Name);
-
-				QuestionList preTrip = (QuestionList)Lists.GetListNoDownload(new ListId(205, 1));
-				Assert.True(preTrip.RequireSignature);
-				QuestionItem tyres = (QuestionItem)preTrip.ListItems[0];
-				Assert.Equal("1 Tyres checked? YesNo Y True Check the tyres before you go",
-					string.Join(" ", new object[] { tyres.ItemId, tyres.Name, tyres.QuestionType, tyres.CorrectAnswer, tyres.IsAnswerChecked, tyres.IncorrectAnswerMessage }));
-				QuestionList pickup = (QuestionList)Lists.GetListNoDownload(new ListId(206, 1));
-				Assert.Equal(QuestionTypes.FreeText, ((QuestionItem)pickup.ListItems[1]).QuestionType);
-				Assert.Equal(QuestionTypes.Display, ((QuestionItem)pickup.ListItems[2]).QuestionType);
-				FuelStationItem station = (FuelStationItem)Lists.GetListNoDownload(new ListId(207, 1)).ListItems[0];
-				Assert.Equal("Depot bowser -37.9874 145.2149 50", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1:0.####} {2:0.####} {3}",
-					station.Name, station.Latitude, station.Longitude, station.Radius));
-			}
-			finally
-			{
-				foreach (ListReceivedEvent handler in lists)
-				{
-					Handler.OnDivisionList -= handler;
-					Handler.OnDelayReasonList -= handler;
-					Handler.OnTrailerList -= handler;
-					Handler.OnPredefinedMessagesList -= handler;
-					Handler.OnPickupQuestions -= handler;
-					Handler.OnFuelStations -= handler;
-				}
-				Handler.OnPreTrip -= preTripToModel;
-				Handler.OnPreTrip -= received;
-			}
-		}
 
 		[Fact]
 		public void JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets()
@@ -402,45 +284,6 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.SendLegCompleted(deliveryLeg);
 			_unit.WaitFor("DELIVERY DONE dispatch 501 leg 1 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
 				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 1x1 no answers signature 0 bytes");
-		}
-
-		[Fact]
-		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()
-		{
-			DriverMessageEvent message = delegate(int id, string text, bool reply, string name, string address, string phone, double latitude, double longitude, DateTime expiry)
-			{
-				Event("{0}|{1}|{2}|{3}|{4}|{5}|{6:0.####}|{7:0.####}", id, text, reply, name, address, phone, latitude, longitude);
-			};
-			MccPredefinedFunctionDelegate function = delegate(PredefinedFunction id, bool immediate, byte[] parameters)
-			{
-				Event("{0}|{1}|{2}", id, immediate, BitConverter.ToString(parameters));
-			};
-			Handler.OnDriverMessage += message;
-			Handler.OnPredefinedFunction += function;
-			try
-			{
-				_unit.Command("message Please call the depot");
-				WaitForEvent("71|Please call the depot|True|Dispatch|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149");
-				_unit.WaitFor("MESSAGE RECEIVED 71");
-				Handler.MessageRead(71);
-				Handler.ReplyToMessage(71, "On my way");
-				Handler.SendPreDefined(204, 2, 3);
-				Handler.SendMessage("Running 10 minutes late");
-				_unit.WaitFor("MESSAGE READ 71");
-				_unit.WaitFor("MESSAGE REPLY 71 \"On my way\"");
-				_unit.WaitFor("MESSAGE PREDEFINED list 204v2 id 3");
-				_unit.WaitFor("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
-
-				_unit.Command("predef sendlog 100");
-				WaitForEvent("SendLogFile|True|00-00-00-64");
-				Handler.SendPredefinedFunctionResult(PredefinedFunction.SendLogFile, true, new byte[] { 9 });
-				_unit.WaitFor("PREDEF RESULT SendLogFile complete True 1 bytes value 9");
-			}
-			finally
-			{
-				Handler.OnDriverMessage -= message;
-				Handler.OnPredefinedFunction -= function;
-			}
 		}
 
 		#region Frame rules

@@ -14,9 +14,10 @@ using Xunit;
 namespace MelbeMex.Transport.CE.Tests
 {
 	/// <summary>
-	/// Starts the MCC stand-in, then the program once, as Program.Main does, on a window thread of
-	/// its own, with the shipped TransportShell.config changed in two places: the initial screen
-	/// asks for no login, and the command menu item touches a marker file.
+	/// Starts the MCC stand-in (on the Mcc service's port, with --protocol2 for that data handler),
+	/// then the program once, as Program.Main does, on a window thread of its own, with the
+	/// TransportShell.config beside it changed in two places: the initial screen asks for no login,
+	/// and the command menu item touches a marker file.
 	/// </summary>
 	public class ShellFixture : IDisposable
 	{
@@ -45,7 +46,9 @@ namespace MelbeMex.Transport.CE.Tests
 			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='FileName']").Attributes["Value"].Value = "/bin/touch";
 			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='Arguments']").Attributes["Value"].Value = CommandMarker;
 			config.Save(configFile);
-			StartServer();
+			// The stand-in on the Mcc service's port, speaking the protocol of its data handler.
+			string port = config.SelectSingleNode("//Section[@Name='Mcc']/Item[@Key='Port']").Attributes["Value"].Value;
+			StartServer(config.SelectSingleNode("//Section[@Name='LogisticsDataHandlerProtocol2']") == null ? port : port + " --protocol2");
 
 			Thread window = new Thread(delegate() { MelbeMex.Transport.CE.Shell.Program.Main(); });
 			window.SetApartmentState(ApartmentState.STA);
@@ -63,10 +66,10 @@ namespace MelbeMex.Transport.CE.Tests
 		/// </summary>
 		public readonly string StartLog;
 
-		private void StartServer()
+		private void StartServer(string arguments)
 		{
 			string server = Path.GetFullPath(Path.Combine(BaseDirectory, "../../../../stubs/MccServer/bin/Debug/net48/MelbeMex.Stubs.MccServer.exe"));
-			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + server + "\" 5100");
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + server + "\" " + arguments);
 			start.WorkingDirectory = Path.GetDirectoryName(server);
 			start.UseShellExecute = false;
 			start.RedirectStandardInput = true;
@@ -80,7 +83,7 @@ namespace MelbeMex.Transport.CE.Tests
 				}
 			};
 			Server.BeginOutputReadLine();
-			Wait(delegate { return ServerOutput.Contains("Commands:"); }, 20000);
+			Wait(delegate { return ServerOutput.Contains("Commands"); }, 20000);
 		}
 
 		/// <summary>

@@ -1,0 +1,309 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+
+using MelbeMex.Sys.Services;
+using MelbeMex.Transport.CE.API;
+using MelbeMex.Transport.CE.Core.Security;
+using MelbeMex.Transport.CE.Gui;
+using MelbeMex.Transport.CE.Gui.Security;
+using MelbeMex.Transport.GenericProtocol.Logistics;
+using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
+using Xunit;
+
+namespace MelbeMex.Transport.CE.Tests
+{
+	/// <summary>
+	/// The program started once more with protocol 2, as README says to select it: over a copy of
+	/// the test output whose TransportShell.config has the commented LogisticsDataHandlerProtocol2
+	/// section in place of LogisticsDataHandler and ports of its own, in an application domain of its
+	/// own (the services and the window are one per domain). Its ShellFixture starts the MCC stand-in
+	/// with --protocol2.
+	/// </summary>
+	public class Protocol2ShellFixture : IDisposable
+	{
+		private readonly AppDomain _domain;
+		public readonly Protocol2Shell Shell;
+
+		public Protocol2ShellFixture()
+		{
+			string directory = ShellFixture.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + "-protocol2";
+			foreach (string file in Directory.GetFiles(ShellFixture.BaseDirectory, "*", SearchOption.AllDirectories))
+			{
+				string copy = directory + file.Substring(ShellFixture.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar).Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy, true);
+			}
+
+			string configFile = Path.Combine(directory, "TransportShell.config");
+			XmlDocument config = new XmlDocument();
+			config.Load(configFile);
+			XmlNode mcc = config.SelectSingleNode("//Section[@Name='Mcc']");
+			XmlNode comment = mcc.SelectSingleNode("comment()");
+			XmlDocumentFragment protocol2 = config.CreateDocumentFragment();
+			protocol2.InnerXml = comment.Value.Substring(comment.Value.IndexOf("<Section"));
+			mcc.ReplaceChild(protocol2, comment);
+			mcc.RemoveChild(mcc.SelectSingleNode("Section[@Name='LogisticsDataHandler']"));
+			foreach (XmlAttribute port in config.SelectNodes("//Item[@Key='Port']/@Value"))
+			{
+				port.Value = (int.Parse(port.Value) + 10).ToString();
+			}
+			config.SelectSingleNode("//Item[@Key='MdtServerAddress']/@Value").Value = "127.0.0.1:5110";
+			config.Save(configFile);
+
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = directory;
+			_domain = AppDomain.CreateDomain("Protocol2", null, setup);
+			Shell = (Protocol2Shell)_domain.CreateInstanceAndUnwrap(typeof(Protocol2Shell).Assembly.FullName, typeof(Protocol2Shell).FullName);
+		}
+
+		public void Dispose()
+		{
+			Shell.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// The jobs of protocol 2 (issue 10) in the program started with it; each test's body runs in
+	/// its domain (Protocol2Shell).
+	/// </summary>
+	public class Protocol2ShellTests : IClassFixture<Protocol2ShellFixture>
+	{
+		private readonly Protocol2Shell _shell;
+
+		public Protocol2ShellTests(Protocol2ShellFixture fixture)
+		{
+			_shell = fixture.Shell;
+		}
+
+		private void InTheProgram(string test)
+		{
+			string failure = _shell.Run(test);
+			Assert.True(failure == null, failure);
+		}
+
+		[Fact]
+		public void DriverLogsInAndOutOnTheKeypadWithTheFailuresOfProtocol1AndIsForcedOut()
+		{
+			InTheProgram(nameof(Protocol2Shell.DriverLogsInAndOutOnTheKeypadWithTheFailuresOfProtocol1AndIsForcedOut));
+		}
+
+		[Fact]
+		public void ListsAndQuestionsReachTheListModelAndTheHandlersEvents()
+		{
+			InTheProgram(nameof(Protocol2Shell.ListsAndQuestionsReachTheListModelAndTheHandlersEvents));
+		}
+
+		[Fact]
+		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()
+		{
+			InTheProgram(nameof(Protocol2Shell.DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult));
+		}
+	}
+
+	/// <summary>
+	/// The program with protocol 2 in its own domain, and the tests' bodies that run there.
+	/// </summary>
+	public class Protocol2Shell : MarshalByRefObject, IDisposable
+	{
+		private readonly ShellFixture _shell = new ShellFixture();
+		private readonly LoginTests _login;
+		private readonly List<string> _events = new List<string>();
+
+		public Protocol2Shell()
+		{
+			_login = new LoginTests(_shell);
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Runs the test of that name; its failure as text (an assertion's exception does not cross domains).
+		/// </summary>
+		public string Run(string test)
+		{
+			try
+			{
+				GetType().GetMethod(test).Invoke(this, null);
+				return null;
+			}
+			catch (TargetInvocationException e)
+			{
+				return e.InnerException.ToString();
+			}
+		}
+
+		private static LogisticsDataHandlerProtocol2 Handler
+		{
+			get { return (LogisticsDataHandlerProtocol2)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler; }
+		}
+
+		private static ListModel Lists
+		{
+			get { return (ListModel)((ModelList)ServicesList.Instance["Models"]).GetModel("Lists"); }
+		}
+
+		private void WaitForServer(string text)
+		{
+			ShellFixture.Wait(delegate { return _shell.ServerOutput.Contains(text); }, 15000);
+		}
+
+		private void Event(string format, params object[] values)
+		{
+			lock (_events)
+			{
+				_events.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, format, values));
+			}
+		}
+
+		private void WaitForEvent(string text)
+		{
+			ShellFixture.Wait(delegate { lock (_events) { return _events.Contains(text); } }, 10000);
+		}
+
+		private void FailedLogin(string driver, string pin, string message)
+		{
+			_login.TypeOnKeypad(driver);
+			_login.TypeOnKeypad(pin);
+			ShellFixture.Wait(delegate { return ("Login Failed: " + message).Equals(_login.MessageText()); }, 10000);
+			_shell.Press("Ok");
+		}
+
+		public void DriverLogsInAndOutOnTheKeypadWithTheFailuresOfProtocol1AndIsForcedOut()
+		{
+			_shell.Invoke(delegate { LoginTests.Logins.Login("MccLoginProvider", null, null); return null; });
+			_shell.Press("I agree");
+			FailedLogin("123456", "9999", "Invalid Pin");
+			WaitForServer("LOGIN driver 123456 pin 9999 unit 100200 build");
+			FailedLogin("999999", "1234", "Invalid Driver Id");
+
+			_login.TypeOnKeypad("123456");
+			_login.TypeOnKeypad("1234");
+			ShellFixture.Wait(delegate { return LoginTests.LoggedIn() == "123456"; }, 10000);
+			WaitForServer("-> LOGIN RESPONSE LoggedIn driver 123456 Jane Citizen");
+			Assert.Contains("odometer 120345 fuel 5400", _shell.ServerOutput);
+			Assert.Equal("Jane", Handler.LoginData.DriverName);
+			Assert.True(Handler.AllowFreeDial);
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+
+			_login.LogOut();
+			WaitForServer("LOGOUT odometer 120345 fuel 5400");
+			Assert.Null(Handler.LoginData);
+
+			_login.LogIn("222222", "2222");
+			int mark = _shell.ServerOutput.Length;
+			_shell.ServerCommand("forcelogout");
+			ShellFixture.Wait(delegate { return "You have been logged out of this unit as you have logged into another one.".Equals(_login.MessageText()); }, 10000);
+			Assert.Null(LoginTests.LoggedIn());
+			Assert.False(Handler.AllowFreeDial);
+			ShellFixture.Wait(delegate { return _shell.ServerOutput.Substring(mark).Contains("LOGOUT odometer 120345"); }, 10000);
+			_shell.Press("Ok");
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+		}
+
+		public void ListsAndQuestionsReachTheListModelAndTheHandlersEvents()
+		{
+			ListReceivedEvent received = delegate(object data) { Event("{0}", ((IList)data).Id); };
+			Handler.OnDivisionList += received;
+			Handler.OnDelayReasonList += received;
+			Handler.OnTrailerList += received;
+			Handler.OnPredefinedMessagesList += received;
+			Handler.OnPickupQuestions += received;
+			Handler.OnFuelStations += received;
+			Handler.OnPreTrip += received;
+			// The MCC pushes to the unit of the driver logged in.
+			_login.LogIn("123456", "1234");
+			try
+			{
+				_shell.ServerCommand("list divisions 201 1");
+				_shell.ServerCommand("list delays 202 3");
+				_shell.ServerCommand("list trailers 203 1");
+				_shell.ServerCommand("list messages 204 2");
+				_shell.ServerCommand("questions pretrip 205 1");
+				_shell.ServerCommand("questions pickup 206 1");
+				_shell.ServerCommand("questions fuel 207 1");
+				WaitForEvent("201v1");
+				WaitForEvent("202v3");
+				WaitForEvent("203v1");
+				WaitForEvent("204v2");
+				WaitForEvent("205v1");
+				WaitForEvent("206v1");
+				WaitForEvent("207v1");
+			}
+			finally
+			{
+				Handler.OnDivisionList -= received;
+				Handler.OnDelayReasonList -= received;
+				Handler.OnTrailerList -= received;
+				Handler.OnPredefinedMessagesList -= received;
+				Handler.OnPickupQuestions -= received;
+				Handler.OnFuelStations -= received;
+				Handler.OnPreTrip -= received;
+				_login.LogOut();
+			}
+
+			ShellFixture.Wait(delegate { return Lists.GetListNoDownload(new ListId(207, 1)) != null; }, 5000);
+			IList divisions = Lists.GetListNoDownload(new ListId(201, 1));
+			Assert.Equal("1 North|2 South", string.Join("|", divisions.ListItems.ConvertAll(delegate(IListItem i) { return i.ItemId + " " + i.Name; }).ToArray()));
+			Assert.Equal(2, Lists.GetListNoDownload(new ListId(202, 3)).ListItems.Count);
+			TrailerItem trailer = (TrailerItem)Lists.GetListNoDownload(new ListId(203, 1)).ListItems[0];
+			Assert.Equal("Flat top 12m 0A-1B-2C-3D-4E-50", trailer.Name + " " + BitConverter.ToString(trailer.TrailerEsn));
+			Assert.Equal("Call me", Lists.GetListNoDownload(new ListId(204, 2)).ListItems[2].Name);
+
+			QuestionList preTrip = (QuestionList)Lists.GetListNoDownload(new ListId(205, 1));
+			Assert.True(preTrip.RequireSignature);
+			QuestionItem tyres = (QuestionItem)preTrip.ListItems[0];
+			Assert.Equal("1 Tyres checked? YesNo Y True Check the tyres before you go",
+				string.Join(" ", new object[] { tyres.ItemId, tyres.Name, tyres.QuestionType, tyres.CorrectAnswer, tyres.IsAnswerChecked, tyres.IncorrectAnswerMessage }));
+			QuestionList pickup = (QuestionList)Lists.GetListNoDownload(new ListId(206, 1));
+			Assert.Equal(QuestionTypes.FreeText, ((QuestionItem)pickup.ListItems[1]).QuestionType);
+			Assert.Equal(QuestionTypes.Display, ((QuestionItem)pickup.ListItems[2]).QuestionType);
+			FuelStationItem station = (FuelStationItem)Lists.GetListNoDownload(new ListId(207, 1)).ListItems[0];
+			Assert.Equal("Depot bowser -37.9874 145.2149 50", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1:0.####} {2:0.####} {3}",
+				station.Name, station.Latitude, station.Longitude, station.Radius));
+		}
+
+		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()
+		{
+			DriverMessageEvent message = delegate(int id, string text, bool reply, string name, string address, string phone, double latitude, double longitude, DateTime expiry)
+			{
+				Event("{0}|{1}|{2}|{3}|{4}|{5}|{6:0.####}|{7:0.####}", id, text, reply, name, address, phone, latitude, longitude);
+			};
+			Handler.OnDriverMessage += message;
+			_login.LogIn("123456", "1234");
+			try
+			{
+				_shell.ServerCommand("message Please call the depot");
+				WaitForEvent("71|Please call the depot|True|Dispatch|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149");
+				WaitForServer("MESSAGE RECEIVED 71");
+			}
+			finally
+			{
+				Handler.OnDriverMessage -= message;
+			}
+			Handler.MessageRead(71);
+			Handler.ReplyToMessage(71, "On my way");
+			Handler.SendPreDefined(204, 2, 3);
+			Handler.SendMessage("Running 10 minutes late");
+			WaitForServer("MESSAGE READ 71");
+			WaitForServer("MESSAGE REPLY 71 \"On my way\"");
+			WaitForServer("MESSAGE PREDEFINED list 204v2 id 3");
+			WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
+
+			// The program's predefined functions run it: the log file goes back zipped.
+			_shell.ServerCommand("predef sendlog 100");
+			WaitForServer("PREDEF RESULT SendLogFile complete True");
+			_login.LogOut();
+		}
+
+		public void Dispose()
+		{
+			_shell.Dispose();
+		}
+	}
+}
