@@ -661,6 +661,7 @@ namespace MelbeMex.Transport.CE.Gui
 
 			int minWidth = 0;
 			int minHeight = 0;
+			int spaceWidth = (int) Math.Ceiling(g.MeasureString(" ", this._font).Width);
 
 			// -1 means there are no more forced breaks. Break numbers are word indices in _words,
 			// ascending.
@@ -685,7 +686,7 @@ namespace MelbeMex.Transport.CE.Gui
 					// Positions are appended and not cleared here. They stay indexed by word
 					// number only while this list holds one entry per word.
 					_positions.Add(new Rectangle(newX, newY, measuredSize.Width, measuredSize.Height));
-					newX += measuredSize.Width;
+					newX += measuredSize.Width + spaceWidth;
 					if (currentRowHeight < measuredSize.Height)
 						currentRowHeight = measuredSize.Height;
 				}
@@ -696,7 +697,7 @@ namespace MelbeMex.Transport.CE.Gui
 					// A word wider than the whole layout still gets its own row at x = 0; it is
 					// never split.
 					_positions.Add(new Rectangle(0, newY, measuredSize.Width, measuredSize.Height));
-					newX = measuredSize.Width;
+					newX = measuredSize.Width + spaceWidth;
 					currentRowHeight = measuredSize.Height;
 					// The break pointer advances only when this row was forced. A wrap caused by
 					// width keeps waiting for the same break index.

@@ -313,6 +313,7 @@ namespace MelbeMex.Transport.CE.Gui
                 {
                     _log.DebugFormat("Poi List Received : {0}, {1}",list.Id.Id,list.Id.Version);
                     _poiLists.Add(list.Id);
+                    _poiLists.RemoveAll((ListId listId) => listId.Id == list.Id.Id && listId.Version < list.Id.Version);
                 }
 
                 if (list.ListType == ListTypes.PoiCategory && !_categoryLists.Contains(list.Id))
@@ -1051,9 +1052,9 @@ namespace MelbeMex.Transport.CE.Gui
         }
 
         /// <summary>
-        /// A category list refreshes only the POI lists that use it. A POI list is paired with all
-        /// known categories. Since RefreshPoiWayPoints removes all POI waypoints first, POI lists
-        /// left out here lose their waypoints until the next full refresh.
+        /// A category list refreshes only the POI lists that use it. A POI list refreshes every POI
+        /// list with all known categories. Since RefreshPoiWayPoints removes all POI waypoints first,
+        /// POI lists left out here lose their waypoints until the next full refresh.
         /// </summary>
         private void RefreshPoiWayPointsForList(List list)
         {
@@ -1082,7 +1083,7 @@ namespace MelbeMex.Transport.CE.Gui
                 else if (list.ListType == ListTypes.Poi)
                 {
                     categoryLists = GetPoiCategories();
-                    poiLists.Add(list);
+                    poiLists = GetPoiLists();
                 }
 
                 RefreshPoiWayPoints(poiLists, categoryLists);

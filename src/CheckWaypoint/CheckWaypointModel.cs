@@ -165,16 +165,6 @@ namespace MelbeMex.Transport.CE.Gui.CheckWaypoint
                 waypoint.Approach();
             }
 
-            foreach (ICheckWaypoint waypoint in _arrived)
-            {
-                // Arrivals are moved before departures are handled; the two lists never share a
-                // waypoint because each came from a different dictionary.
-                _outsideWaypoints.Remove(waypoint);
-                _insideWaypoints.Add(waypoint, waypoint);
-                _log.DebugFormat("arrived waypoint {0}", waypoint.WaypointName);
-                waypoint.Arrived();
-             }
-
             foreach (ICheckWaypoint waypoint in _departed)
             {
                 _insideWaypoints.Remove(waypoint);
@@ -182,6 +172,16 @@ namespace MelbeMex.Transport.CE.Gui.CheckWaypoint
                 _log.DebugFormat("departed waypoint {0}", waypoint.WaypointName);
                 waypoint.Departed();
             }
+
+            foreach (ICheckWaypoint waypoint in _arrived)
+            {
+                // Departures are handled before arrivals; the two lists never share a
+                // waypoint because each came from a different dictionary.
+                _outsideWaypoints.Remove(waypoint);
+                _insideWaypoints.Add(waypoint, waypoint);
+                _log.DebugFormat("arrived waypoint {0}", waypoint.WaypointName);
+                waypoint.Arrived();
+             }
 
             _log.Debug("CheckWayPoint End");
         }

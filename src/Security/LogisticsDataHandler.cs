@@ -266,9 +266,7 @@ namespace MelbeMex.Transport.CE.Gui.Security
 				}
 			}
 
-            // Login is not a keep-alive type, so it also reaches the retry branch. A login
-            // therefore always returns true, whichever branch above ran.
-            if (type == (int)Commands.LogisticsSegmentTypes.KeepAlive
+            else if (type == (int)Commands.LogisticsSegmentTypes.KeepAlive
                 || type == (int)Commands.LogisticsSegmentTypes.Asset5080)
 			{
 				_log.ErrorFormat("No Reply from MCC for message cmd {0}", type);

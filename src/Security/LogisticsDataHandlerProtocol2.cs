@@ -2029,10 +2029,8 @@ namespace MelbeMex.Transport.CE.Gui.Security
 					question.LegActionId = 1;
 					question.LegId = leg.LegId;
 					IJobsModel jobsModel = GetModel("Jobs") as IJobsModel;
-					question.QuestionListId = jobsModel.PickupQuestions.Id;
+					question.QuestionListId = jobsModel.DeliveryQuestions.Id;
 					leg.AddLegAction(question);
-
-					leg.PreviousCompletedLegs.Add(0);
 
 					List<ILeg> legs = new List<ILeg>();
 					legs.Add(leg);

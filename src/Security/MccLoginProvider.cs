@@ -368,9 +368,9 @@ namespace MelbeMex.Transport.CE.Gui.Security
 
                             if (_user != null)
                             {
-                                if (_dataHandler != null && _dataHandler.LoginData != null)
+                                if (_cachedLogins.ContainsKey(_user.UserName))
                                 {
-                                    _lastDriverName = _dataHandler.LoginData.DriverName;
+                                    _lastDriverName = _cachedLogins[_user.UserName].LoginResponseData.DriverName;
                                 }
                                 _lastDriverLoginID = _user.UserName;
                                 _lastLogoffTime = DateTime.UtcNow;

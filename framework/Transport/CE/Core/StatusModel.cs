@@ -129,7 +129,7 @@ namespace MelbeMex.Transport.CE.Core
 		private void GPS_GPRMCReceived(IGPSProcessed sender, GPRMCPosition position)
 		{
 			bool active = position.ModeIndicator != GPRMCPosition.ModeIndicatorTypes.DataNotValid;
-			_gpsTime = position.UTCDateTime;
+			_gpsTime = position.UTCDateTime.ToLocalTime();
 			if (position.ModeIndicator != _gpsModeIndicator)
 			{
 				_gpsModeIndicator = position.ModeIndicator;
