@@ -405,6 +405,13 @@ namespace MelbeMex.Transport.CE.Tests
 					Size size = cell.MeasureSize(g, bitmap.Size);
 					cell.Draw(g, new Rectangle(Point.Empty, size));
 				}
+				// The words stand on one row with a space between each two.
+				List<Rectangle> positions = (List<Rectangle>)typeof(HyperLinkTextCell).GetField("_positions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell);
+				int words = ((List<string>)typeof(HyperLinkTextCell).GetField("_words", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell)).Count;
+				for (int i = 1; i < words; i++)
+				{
+					Assert.True(positions[i].X > positions[i - 1].Right, "word " + i + " runs into the one before");
+				}
 				// Taps along the line, keeping each link once.
 				List<string> links = new List<string>();
 				for (int x = 0; x < 2000; x += 2)

@@ -31,6 +31,7 @@ namespace MelbeMex.Transport.CE.Tests
 		// Places in decimal degrees: the POIs of lists 100 and 102, and a place far from them all.
 		private const double FLINDERS_LAT = -37.8183, FLINDERS_LON = 144.9671;
 		private const double MARKET_LAT = -37.8076, MARKET_LON = 144.9568;
+		private const double SOUTHERN_CROSS_LAT = -37.8184, SOUTHERN_CROSS_LON = 144.9525;
 		private const double FAR_LAT = -37.7000, FAR_LON = 145.1000;
 
 		private readonly ShellFixture _shell;
@@ -104,22 +105,11 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		/// <summary>
-		/// A $GPRMC sentence for a valid fix at a place in decimal degrees, handed to the GPS
-		/// stand-in as its port would; returns once the window's thread has handled it.
+		/// A GPS fix at a place in decimal degrees, now.
 		/// </summary>
 		private void DriveTo(double latitude, double longitude)
 		{
-			GpsReceiver gps = (GpsReceiver)ServicesList.Instance["GPS"];
-			gps.LineReceived(string.Format(CultureInfo.InvariantCulture, "$GPRMC,{0:HHmmss},A,{1},{2},{3},{4},30.0,90.0,{0:ddMMyy},,*00",
-				DateTime.UtcNow, Nmea(latitude, 2), latitude < 0 ? "S" : "N", Nmea(longitude, 3), longitude < 0 ? "W" : "E"));
-			_shell.Invoke(delegate { return null; });
-		}
-
-		private static string Nmea(double degrees, int width)
-		{
-			double value = Math.Abs(degrees);
-			double whole = Math.Floor(value);
-			return ((int)whole).ToString(new string('0', width)) + ((value - whole) * 60).ToString("00.0000", CultureInfo.InvariantCulture);
+			_shell.GpsFix(DateTime.UtcNow, latitude, longitude);
 		}
 
 		/// <summary>
@@ -261,6 +251,16 @@ namespace MelbeMex.Transport.CE.Tests
 				DriveTo(FAR_LAT, FAR_LON);
 				ShellFixture.Wait(delegate { return PoiMessage() == null; }, 5000);
 
+				// From one POI straight into the next: the first one's message goes, the next one's stays.
+				DriveTo(FLINDERS_LAT, FLINDERS_LON);
+				ShellFixture.Wait(delegate { return PoiMessage() != null; }, 10000);
+				DriveTo(SOUTHERN_CROSS_LAT, SOUTHERN_CROSS_LON);
+				ShellFixture.Wait(delegate { return PoiMessage() != null && PoiMessage()[0] == "Southern Cross"; }, 10000);
+				Thread.Sleep(2000);
+				Assert.Equal("Southern Cross", PoiMessage()[0]);
+				_shell.Press("Ok");
+				DriveTo(FAR_LAT, FAR_LON);
+
 				// A POI whose category does not alert: arriving shows nothing.
 				_shell.ServerCommand("list 102 1");
 				ShellFixture.Wait(delegate { return Cached(102, 1) != null; }, 10000);
@@ -268,6 +268,11 @@ namespace MelbeMex.Transport.CE.Tests
 				ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Contains("Arrived: Queen Victoria Market"); }, 15000);
 				Thread.Sleep(3000);
 				Assert.Null(PoiMessage());
+
+				// The first list's POIs still alert after the second list arrived.
+				DriveTo(FLINDERS_LAT, FLINDERS_LON);
+				ShellFixture.Wait(delegate { return PoiMessage() != null; }, 15000);
+				_shell.Press("Ok");
 			}
 			finally
 			{
@@ -289,15 +294,20 @@ namespace MelbeMex.Transport.CE.Tests
 				Assert.Null(Cached(5, 1));
 				Assert.Equal("Traffic,Loading delay,Breakdown,Road closed", Names(Cached(5, -1)));
 
+				// A POI list pushed, then its newer version pushed, then the fleet's default set.
 				_shell.ServerCommand("list 104 1");
 				ShellFixture.Wait(delegate { return Cached(104, 1) != null; }, 10000);
-				_shell.ServerCommand("multilist 104 2");
-				ShellFixture.Wait(delegate { return Cached(104, 2) != null; }, 10000);
-				Assert.Contains("REQUEST LIST 104v2", _shell.ServerOutput);
-				Assert.Null(Cached(104, 1));
+				_shell.ServerCommand("list 104 2");
+				ShellFixture.Wait(delegate { return Cached(104, 2) != null && Cached(104, 1) == null; }, 10000);
 				List<IList> pois = (List<IList>)_shell.Invoke(delegate { return Lists.GetPoiLists(); });
-				Assert.Contains(pois, delegate(IList list) { return list.Id.Equals(new ListId(104, 2)); });
 				Assert.DoesNotContain(pois, delegate(IList list) { return list.Id.Id == 104 && list.Id.Version == 1; });
+				_shell.ServerCommand("multilist 104 3");
+				ShellFixture.Wait(delegate { return Cached(104, 3) != null; }, 10000);
+				Assert.Contains("REQUEST LIST 104v3", _shell.ServerOutput);
+				Assert.Null(Cached(104, 2));
+				pois = (List<IList>)_shell.Invoke(delegate { return Lists.GetPoiLists(); });
+				Assert.Contains(pois, delegate(IList list) { return list.Id.Equals(new ListId(104, 3)); });
+				Assert.DoesNotContain(pois, delegate(IList list) { return list.Id.Id == 104 && list.Id.Version == 2; });
 			}
 			finally
 			{

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 using MelbeMex.Stubs.Devices;
@@ -118,6 +119,14 @@ namespace MelbeMex.Transport.CE.Tests
 		/// </summary>
 		internal void LogIn(string driver, string pin)
 		{
+			LogIn(driver, pin, null);
+		}
+
+		/// <summary>
+		/// A driver tries to log in on the keypad: logged in, or refused with the message given.
+		/// </summary>
+		private void LogIn(string driver, string pin, string refusal)
+		{
 			_shell.Invoke(delegate { Logins.Login(PROVIDER, null, null); return null; });
 			if (_shell.CurrentScreen.Name == "Disclaimer")
 			{
@@ -125,7 +134,7 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 			TypeOnKeypad(driver);
 			TypeOnKeypad(pin);
-			ShellFixture.Wait(delegate { return driver == LoggedIn(); }, 10000);
+			ShellFixture.Wait(delegate { return refusal == null ? driver == LoggedIn() : refusal.Equals(MessageText()); }, 20000);
 		}
 
 		internal void LogOut()
@@ -272,7 +281,12 @@ namespace MelbeMex.Transport.CE.Tests
 			int mark = _shell.ServerOutput.Length;
 			try
 			{
-				LogIn("123456", "1234");
+				// A driver not in the cache is refused for want of the MCC, and that login is dropped.
+				LogIn("777777", "1234", "Login Failed: No connection to the MCC");
+				_shell.Press("Ok");
+				TypeOnKeypad("123456");
+				TypeOnKeypad("1234");
+				ShellFixture.Wait(delegate { return "123456" == LoggedIn(); }, 10000);
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 				Assert.True(Handler.IsLoginCacheBeingProcessed);
 				Assert.DoesNotContain("LOGIN driver", ServerSince(mark));
@@ -285,6 +299,7 @@ namespace MelbeMex.Transport.CE.Tests
 			// The login not acked is sent again (every AckTimeout) until the MCC answers it.
 			ShellFixture.Wait(delegate { return ServerSince(mark).Contains("-> LOGIN RESPONSE LoggedIn driver 123456"); }, 30000);
 			Assert.Contains("LOGIN driver 123456 pin 1234 terminal True", ServerSince(mark));
+			Assert.DoesNotContain("LOGIN driver 777777", ServerSince(mark));
 			ShellFixture.Wait(delegate { return !Handler.IsLoginCacheBeingProcessed; }, 5000);
 			Assert.Equal("123456", LoggedIn());
 			LogOut();
@@ -432,9 +447,38 @@ namespace MelbeMex.Transport.CE.Tests
 			m16.LineReceived("REMOVED 222222");
 			ShellFixture.Wait(delegate { return LoggedIn() == null; }, 10000);
 			Assert.Contains("LOGOUT odometer", ServerSince(mark));
+			// The last driver, as login.dat keeps it for the "Logged off at" status text.
+			ShellFixture.Wait(delegate { return Regex.IsMatch(ReadLoginDat(), @"^Sam Driver\|.+\|222222\r?$", RegexOptions.Multiline); }, 5000);
 			ShellFixture.Wait(delegate { return "You have been logged out as you have logged into another vehicle".Equals(MessageText()); }, 5000);
 			_shell.Press("Ok");
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+		}
+
+		[Fact]
+		public void LoginWaitsForAGpsTimeAfterMinValidDateTimeWhenTimeSyncIsEnforced()
+		{
+			WaitForShell();
+			// The shipped configuration has EnforceTimeSyncBeforeLogin false, read at Initialise
+			// only: this test sets the provider's field.
+			FieldInfo enforce = typeof(MccLoginProvider).GetField("_enforceTimeSyncBeforeLogin", PRIVATE);
+			enforce.SetValue(Provider, true);
+			try
+			{
+				// A receiver that lost its week count reports 1999, before MinValidDateTime.
+				_shell.GpsFix(new DateTime(1999, 8, 22, 10, 15, 0), -37.7, 145.1);
+				LogIn("123456", "1234", "Waiting for time synchronisation. Please try again once valid GPS time is acquired.");
+				_shell.Press("Ok");
+				_shell.GpsFix(DateTime.UtcNow, -37.7, 145.1);
+				TypeOnKeypad("123456");
+				TypeOnKeypad("1234");
+				ShellFixture.Wait(delegate { return "123456" == LoggedIn(); }, 10000);
+				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
+			}
+			finally
+			{
+				enforce.SetValue(Provider, false);
+			}
+			LogOut();
 		}
 
 		#region Rules
@@ -493,8 +537,9 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.False(handler.AcknowledgeReceived(new MccLayer(bytes, 1, 2)));
 			Assert.True(handler.AcknowledgeReceived(new MccLayer(bytes, 2, 2)));
 
-			// Not acked: a login and other traffic are sent again, keep-alives are not.
-			Assert.True(handler.PayloadRetryFail(Packet(new LoginSegment())));
+			// Not acked: a login (no cached one in progress) reports no connection and is not sent
+			// again; other traffic is, keep-alives are not.
+			Assert.False(handler.PayloadRetryFail(Packet(new LoginSegment())));
 			Assert.Equal(MccDataHandlerLoginStatus.NotInProgress, handler.AwaitingLoginResponse);
 			Assert.True(handler.PayloadRetryFail(Packet(new MessageSendSegment())));
 			Assert.False(handler.PayloadRetryFail(Packet(new KeepAliveSegment())));

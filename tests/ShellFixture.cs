@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -6,6 +7,8 @@ using System.Xml;
 
 using Screen = MelbeMex.Transport.CE.Gui.Screen;
 
+using MelbeMex.Stubs.Devices;
+using MelbeMex.Sys.Services;
 using MelbeMex.Transport.CE.Gui;
 using Xunit;
 
@@ -121,6 +124,25 @@ namespace MelbeMex.Transport.CE.Tests
 			{
 				return new StreamReader(stream).ReadToEnd();
 			}
+		}
+
+		/// <summary>
+		/// A $GPRMC sentence for a valid fix at a UTC time and a place in decimal degrees, handed to
+		/// the GPS stand-in as its port would; returns once the window's thread has handled it.
+		/// </summary>
+		public void GpsFix(DateTime utc, double latitude, double longitude)
+		{
+			GpsReceiver gps = (GpsReceiver)ServicesList.Instance["GPS"];
+			gps.LineReceived(string.Format(CultureInfo.InvariantCulture, "$GPRMC,{0:HHmmss},A,{1},{2},{3},{4},30.0,90.0,{0:ddMMyy},,*00",
+				utc, Nmea(latitude, 2), latitude < 0 ? "S" : "N", Nmea(longitude, 3), longitude < 0 ? "W" : "E"));
+			Invoke(delegate { return null; });
+		}
+
+		private static string Nmea(double degrees, int width)
+		{
+			double value = Math.Abs(degrees);
+			double whole = Math.Floor(value);
+			return ((int)whole).ToString(new string('0', width)) + ((value - whole) * 60).ToString("00.0000", CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 
 using MelbeMex.Transport.CE.Gui;
@@ -37,6 +38,24 @@ namespace MelbeMex.Transport.CE.Tests
 			// The asset report sent on connecting logs each assembly of the original product that
 			// is not here (one assembly here) as an error; nothing else may be.
 			Assert.DoesNotMatch(new Regex(" (ERROR|FATAL) (?!MelbeMex.Transport.CE.Gui.Security.LogisticsDataHandler - can't find assembly)"), log);
+		}
+
+		[Fact]
+		public void StatusBarClockShowsTheGpsTimeInLocalTime()
+		{
+			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
+			// 10:15 UTC in June is 20:15 in the program's zone (AUS Eastern, with no time zone file).
+			_shell.GpsFix(new System.DateTime(2026, 6, 13, 10, 15, 0), -37.7, 145.1);
+			try
+			{
+				TextCell time = (TextCell)typeof(MelbeMex.Transport.CE.Gui.StatusBar.StatusBar).GetField("_timeCell", BindingFlags.NonPublic | BindingFlags.Instance)
+					.GetValue(_shell.Invoke(delegate { return ShellFixture.Find<MelbeMex.Transport.CE.Gui.StatusBar.StatusBar>(_shell.Process, null); }));
+				ShellFixture.Wait(delegate { return "20:15:00 13/06/26".Equals(_shell.Invoke(delegate { return time.Text; })); }, 5000);
+			}
+			finally
+			{
+				_shell.GpsFix(System.DateTime.UtcNow, -37.7, 145.1);
+			}
 		}
 
 		[Fact]

@@ -204,12 +204,10 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			// Sent when the program connects to the MCC.
 			WaitForServer("ASSET VERSIONS");
-			System.Version gui = typeof(WinCEProcess).Assembly.GetName().Version;
-			System.Version shell = typeof(MelbeMex.Transport.CE.Shell.Program).Assembly.GetName().Version;
 			Assert.Contains("ASSET battery 126 queue 0 storage 0 MB free 0 MB customer \"\" map data \"\" 0.0 config \"TransportShell\" 1.0 windows \"Mono\" 6.0 os "
 				+ Environment.OSVersion.Version.Major + "." + Environment.OSVersion.Version.Minor, _shell.ServerOutput);
-			Assert.Contains("ASSET VERSIONS Api 0.0 Core 0.0 CoreUi 0.0 DownloadUpdates 0.0 Gui " + gui.Major + "." + gui.Minor + " Iap 0.0", _shell.ServerOutput);
-			Assert.Contains("Shell " + shell.Major + "." + shell.Minor + " Sys 0.0 WebService 0.0 WinCEShell 0.0", _shell.ServerOutput);
+			Assert.Contains("ASSET VERSIONS Api 0.0 Core 0.0 CoreUi 0.0 DownloadUpdates 0.0 Gui 1.0 Iap 0.0", _shell.ServerOutput);
+			Assert.Contains("Shell 1.0 Sys 0.0 WebService 0.0 WinCEShell 0.0", _shell.ServerOutput);
 		}
 
 		#region The terminal's other parts
