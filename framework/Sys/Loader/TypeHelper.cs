@@ -1,14 +1,11 @@
 using System;
-using System.IO;
-using System.Reflection;
 using MelbeMex.Sys.Config;
 
 namespace MelbeMex.Sys.Loader
 {
 	/// <summary>
-	/// Creates objects whose type a configuration item names, either assembly-qualified
-	/// ("Namespace.Type, Assembly") or as a bare full name searched in the loaded assemblies. An
-	/// assembly that is not loaded yet is loaded from the program folder.
+	/// Creates objects whose type a configuration item names, assembly-qualified
+	/// ("Namespace.Type, Assembly").
 	/// </summary>
 	public class TypeHelper
 	{
@@ -24,61 +21,12 @@ namespace MelbeMex.Sys.Loader
 				return null;
 			}
 
-			Type type = FindType(typeName.Trim());
+			Type type = Type.GetType(typeName.Trim(), false);
 			if (type == null)
 			{
 				throw new TypeLoadException(string.Format("Type '{0}' ({1} of section {2}) not found", typeName, classNameKey, configSection.Key));
 			}
 			return Activator.CreateInstance(type);
-		}
-
-		private static Type FindType(string typeName)
-		{
-			Type type = Type.GetType(typeName, false);
-			if (type != null)
-			{
-				return type;
-			}
-
-			string fullName = typeName;
-			string assemblyName = null;
-			int comma = typeName.IndexOf(',');
-			if (comma >= 0)
-			{
-				fullName = typeName.Substring(0, comma).Trim();
-				assemblyName = typeName.Substring(comma + 1).Trim();
-				comma = assemblyName.IndexOf(',');
-				if (comma >= 0)
-				{
-					// Version, Culture, ... are not compared.
-					assemblyName = assemblyName.Substring(0, comma).Trim();
-				}
-			}
-
-			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				if (assemblyName == null || string.Equals(assembly.GetName().Name, assemblyName, StringComparison.OrdinalIgnoreCase))
-				{
-					type = assembly.GetType(fullName, false);
-					if (type != null)
-					{
-						return type;
-					}
-				}
-			}
-
-			if (assemblyName != null)
-			{
-				foreach (string extension in new string[] { ".dll", ".exe" })
-				{
-					string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName + extension);
-					if (File.Exists(path))
-					{
-						return Assembly.LoadFrom(path).GetType(fullName, false);
-					}
-				}
-			}
-			return null;
 		}
 	}
 }
