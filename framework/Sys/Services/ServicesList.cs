@@ -71,10 +71,6 @@ namespace MelbeMex.Sys.Services
 
 			lock (_services)
 			{
-				if (_servicesByName.ContainsKey(serviceSection.Key))
-				{
-					_log.WarnFormat("Service '{0}' configured twice, the later one is used", serviceSection.Key);
-				}
 				_services.Add(service);
 				_servicesByName[serviceSection.Key] = service;
 			}
@@ -153,20 +149,13 @@ namespace MelbeMex.Sys.Services
 			foreach (IService service in services)
 			{
 				List<IRunnable> providers = new List<IRunnable>();
-				try
+				foreach (object provider in service)
 				{
-					foreach (object provider in service)
+					IRunnable runnable = provider as IRunnable;
+					if (runnable != null)
 					{
-						IRunnable runnable = provider as IRunnable;
-						if (runnable != null)
-						{
-							providers.Add(runnable);
-						}
+						providers.Add(runnable);
 					}
-				}
-				catch (Exception ex)
-				{
-					_log.Error(string.Format("Providers of service '{0}' could not be listed", service.Name), ex);
 				}
 
 				foreach (IRunnable runnable in providers)

@@ -98,16 +98,9 @@ namespace MelbeMex.Transport.CE.Core
 				{
 					return;
 				}
-				try
-				{
-					_hardwareType = (HardwareTypes)Enum.Parse(typeof(HardwareTypes), section["HardwareType", HardwareTypes.Unknown.ToString()], true);
-					_winCeImageVersion = double.Parse(section["WinCeImageVersion", "6.0"], CultureInfo.InvariantCulture);
-					_winCeImageProduct = section["WinCeImageProduct", _winCeImageProduct];
-				}
-				catch (Exception ex)
-				{
-					_log.ErrorFormat("Bad device settings in Consts: {0}", ex.Message);
-				}
+				_hardwareType = (HardwareTypes)Enum.Parse(typeof(HardwareTypes), section["HardwareType", HardwareTypes.Unknown.ToString()], true);
+				_winCeImageVersion = double.Parse(section["WinCeImageVersion", "6.0"], CultureInfo.InvariantCulture);
+				_winCeImageProduct = section["WinCeImageProduct", _winCeImageProduct];
 				_log.InfoFormat("Hardware {0}, image {1} {2}", _hardwareType, _winCeImageProduct, _winCeImageVersion);
 			}
 		}

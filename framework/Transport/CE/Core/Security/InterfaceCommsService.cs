@@ -274,10 +274,6 @@ namespace MelbeMex.Transport.CE.Core.Security
 					return;
 				}
 				int length = (header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3];
-				if (length < 3)
-				{
-					throw new InvalidDataException(string.Format("Frame length {0} too short", length));
-				}
 				byte[] body = ReadExactly(stream, length);
 				if (body == null)
 				{
