@@ -71,8 +71,7 @@ namespace MelbeMex.Sys.Config
 
 				if (childElement.Name == ItemElement)
 				{
-					string value = childElement.HasAttribute(ValueAttribute) ? childElement.GetAttribute(ValueAttribute) : childElement.InnerText;
-					_items[childElement.GetAttribute(KeyAttribute)] = value;
+					_items[childElement.GetAttribute(KeyAttribute)] = childElement.GetAttribute(ValueAttribute);
 				}
 				else if (childElement.Name == SectionElement)
 				{

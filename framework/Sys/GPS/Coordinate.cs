@@ -14,11 +14,6 @@ namespace MelbeMex.Sys.GPS
 			_decimalDegrees = decimalDegrees;
 		}
 
-		public double DecimalDegrees
-		{
-			get { return _decimalDegrees; }
-		}
-
 		/// <summary>
 		/// The value in the NMEA form ddmm.mmmm (degrees * 100 + minutes), sign kept:
 		/// -37.5 gives -3730.0.

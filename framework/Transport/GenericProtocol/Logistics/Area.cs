@@ -10,25 +10,15 @@ namespace MelbeMex.Transport.GenericProtocol.Logistics
 	public class Area
 	{
 		private Location _location;
-		private ICheckWaypoint _owner;
 
 		public Area(Location location, ICheckWaypoint owner)
 		{
 			_location = location;
-			_owner = owner;
 		}
 
 		public Location Location
 		{
 			get { return _location; }
-		}
-
-		/// <summary>
-		/// The waypoint this area belongs to.
-		/// </summary>
-		public ICheckWaypoint Owner
-		{
-			get { return _owner; }
 		}
 
 		public bool InArea(double latitude, double longitude)
