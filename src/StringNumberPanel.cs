@@ -246,23 +246,7 @@ namespace MelbeMex.Transport.CE.Gui
 				_maskedInput.PressKey((char)VirtualKeys.Back);
 				return;
 			}
-			TextBox box = _inputControl as TextBox;
-			if (box == null || !box.Enabled)
-			{
-				return;
-			}
-			string text = box.Text;
-			int pos = box.SelectionStart;
-			if (box.SelectionLength > 0)
-			{
-				box.Text = text.Substring(0, pos) + text.Substring(pos + box.SelectionLength);
-				box.SelectionStart = pos;
-			}
-			else if (pos > 0)
-			{
-				box.Text = text.Substring(0, pos - 1) + text.Substring(pos);
-				box.SelectionStart = pos - 1;
-			}
+			StringTextPanel.Delete(_inputControl);
 		}
 
 		private void TypeKey(char key)
@@ -272,29 +256,11 @@ namespace MelbeMex.Transport.CE.Gui
 				_maskedInput.PressKey(key);
 				return;
 			}
-			TextBox box = _inputControl as TextBox;
-			if (box == null || !box.Enabled)
-			{
-				return;
-			}
-			string text = box.Text;
-			int pos = box.SelectionStart;
-			text = text.Substring(0, pos) + key + text.Substring(pos + box.SelectionLength);
-			if (!WithinLimits(text, box.MaxLength))
-			{
-				return;
-			}
-			box.Text = text;
-			box.SelectionStart = pos + 1;
-			box.ScrollToCaret();
+			StringTextPanel.TypeChar(_inputControl, key, WithinLimits);
 		}
 
-		private bool WithinLimits(string text, int maxLength)
+		private bool WithinLimits(string text)
 		{
-			if (text.Length > maxLength)
-			{
-				return false;
-			}
 			string[] parts = text.Split('.');
 			if (parts.Length > 2)
 			{

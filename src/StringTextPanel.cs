@@ -105,10 +105,10 @@ namespace MelbeMex.Transport.CE.Gui
 					_shifted = !_shifted;
 					break;
 				case SPACE_TEXT:
-					TypeChar(' ');
+					TypeChar(_inputControl, ' ', null);
 					break;
 				case DELETE_TEXT:
-					Delete();
+					Delete(_inputControl);
 					break;
 				default:
 					char c = key[0];
@@ -117,14 +117,18 @@ namespace MelbeMex.Transport.CE.Gui
 						c = char.ToLower(c);
 					}
 					_shifted = false;
-					TypeChar(c);
+					TypeChar(_inputControl, c, null);
 					break;
 			}
 		}
 
-		private void TypeChar(char c)
+		/// <summary>
+		/// Types c into a TextBox at its caret, over its selection, when the text that gives is within
+		/// the box's MaxLength and the withinLimits check, if any (StringNumberPanel's).
+		/// </summary>
+		internal static void TypeChar(Control inputControl, char c, Predicate<string> withinLimits)
 		{
-			TextBox box = _inputControl as TextBox;
+			TextBox box = inputControl as TextBox;
 			if (box == null || !box.Enabled)
 			{
 				return;
@@ -132,7 +136,7 @@ namespace MelbeMex.Transport.CE.Gui
 			string text = box.Text;
 			int pos = box.SelectionStart;
 			text = text.Substring(0, pos) + c + text.Substring(pos + box.SelectionLength);
-			if (text.Length > box.MaxLength)
+			if (text.Length > box.MaxLength || (withinLimits != null && !withinLimits(text)))
 			{
 				return;
 			}
@@ -141,9 +145,12 @@ namespace MelbeMex.Transport.CE.Gui
 			box.ScrollToCaret();
 		}
 
-		private void Delete()
+		/// <summary>
+		/// Deletes a TextBox's selection, or the character before its caret.
+		/// </summary>
+		internal static void Delete(Control inputControl)
 		{
-			TextBox box = _inputControl as TextBox;
+			TextBox box = inputControl as TextBox;
 			if (box == null || !box.Enabled)
 			{
 				return;
