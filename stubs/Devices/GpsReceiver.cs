@@ -1,7 +1,6 @@
 // Stand-in for the GPS receiver (service "GPS"): takes NMEA $GPRMC sentences from a tester over a
 // loopback port instead of the receiver's serial line.
 using System;
-using System.Collections;
 using System.Globalization;
 
 using log4net;
@@ -18,13 +17,12 @@ namespace MelbeMex.Stubs.Devices
 	/// into a GPRMCPosition, keeps it as Position and raises GPRMCReceived on the window's thread.
 	/// A sentence with status V is kept as DataNotValid. Other sentences are ignored.
 	/// </summary>
-	public class GpsReceiver : IGPSService, IGPSProcessed, IRunnable
+	public class GpsReceiver : DeviceStandIn, IGPSService, IGPSProcessed, IRunnable
 	{
 		private static readonly ILog _log = LogManager.GetLogger(typeof(GpsReceiver));
 
 		private string _name;
 		private int _port;
-		private LineListener _listener;
 		private GPRMCPosition _position;
 
 		public event GPSValueChanged GPRMCReceived;
@@ -103,40 +101,6 @@ namespace MelbeMex.Stubs.Devices
 		private static double ParseNumber(string value)
 		{
 			return value.Length == 0 ? 0 : double.Parse(value, CultureInfo.InvariantCulture);
-		}
-
-		#region IVersion Members
-
-		public string VersionNumber
-		{
-			get { return string.Format("{0}.{1}", MajorNumber, MinorNumber); }
-		}
-
-		public int MajorNumber
-		{
-			get { return GetType().Assembly.GetName().Version.Major; }
-		}
-
-		public int MinorNumber
-		{
-			get { return GetType().Assembly.GetName().Version.Minor; }
-		}
-
-		public DateTime Date
-		{
-			get { return new System.IO.FileInfo(GetType().Assembly.Location).LastWriteTime; }
-		}
-
-		#endregion
-
-		public IEnumerator GetEnumerator()
-		{
-			return new object[0].GetEnumerator();
-		}
-
-		public void Dispose()
-		{
-			_listener.Dispose();
 		}
 	}
 }

@@ -1,7 +1,6 @@
 // Stand-in for the M16 modem (service "M16"): answers the terminal's polls from its settings and
 // takes driver reports from a tester over a loopback port.
 using System;
-using System.Collections;
 using System.Net;
 using System.Threading;
 
@@ -21,14 +20,13 @@ namespace MelbeMex.Stubs.Devices
 	/// Tester lines: "LOGIN driverId pin" reports a driver logged in on the modem, "REMOVED driverId"
 	/// one removed from it. Every request and login report the terminal sends is written to the log.
 	/// </summary>
-	public class M16Modem : IM16Service, IRunnable
+	public class M16Modem : DeviceStandIn, IM16Service, IRunnable
 	{
 		private static readonly ILog _log = LogManager.GetLogger(typeof(M16Modem));
 
 		private string _name;
 		private int _port;
 		private IConfigSection _config;
-		private LineListener _listener;
 		private int _fleetId;
 		private int _unitId;
 
@@ -174,40 +172,6 @@ namespace MelbeMex.Stubs.Devices
 					handler(driverId, pin, loginType);
 				}
 			});
-		}
-
-		#region IVersion Members
-
-		public string VersionNumber
-		{
-			get { return string.Format("{0}.{1}", MajorNumber, MinorNumber); }
-		}
-
-		public int MajorNumber
-		{
-			get { return GetType().Assembly.GetName().Version.Major; }
-		}
-
-		public int MinorNumber
-		{
-			get { return GetType().Assembly.GetName().Version.Minor; }
-		}
-
-		public DateTime Date
-		{
-			get { return new System.IO.FileInfo(GetType().Assembly.Location).LastWriteTime; }
-		}
-
-		#endregion
-
-		public IEnumerator GetEnumerator()
-		{
-			return new object[0].GetEnumerator();
-		}
-
-		public void Dispose()
-		{
-			_listener.Dispose();
 		}
 	}
 }

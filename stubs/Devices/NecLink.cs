@@ -1,7 +1,6 @@
 // Stand-in for the NEC co-processor link (service "NEC"): a tester drives it over a loopback port
 // instead of the serial line to the co-processor.
 using System;
-using System.Collections;
 
 using log4net;
 
@@ -18,13 +17,12 @@ namespace MelbeMex.Stubs.Devices
 	/// as a command record whose payload is 1 or 0. Every packet the terminal sends is written to
 	/// the log and acknowledged.
 	/// </summary>
-	public class NecLink : INECComs, IRunnable
+	public class NecLink : DeviceStandIn, INECComs, IRunnable
 	{
 		private static readonly ILog _log = LogManager.GetLogger(typeof(NecLink));
 
 		private string _name;
 		private int _port;
-		private LineListener _listener;
 
 		public event PacketHandler PacketReceived;
 		public event PacketHandler AckPacketReceived;
@@ -89,40 +87,6 @@ namespace MelbeMex.Stubs.Devices
 			{
 				received(packet, ref handled);
 			}
-		}
-
-		#region IVersion Members
-
-		public string VersionNumber
-		{
-			get { return string.Format("{0}.{1}", MajorNumber, MinorNumber); }
-		}
-
-		public int MajorNumber
-		{
-			get { return GetType().Assembly.GetName().Version.Major; }
-		}
-
-		public int MinorNumber
-		{
-			get { return GetType().Assembly.GetName().Version.Minor; }
-		}
-
-		public DateTime Date
-		{
-			get { return new System.IO.FileInfo(GetType().Assembly.Location).LastWriteTime; }
-		}
-
-		#endregion
-
-		public IEnumerator GetEnumerator()
-		{
-			return new object[0].GetEnumerator();
-		}
-
-		public void Dispose()
-		{
-			_listener.Dispose();
 		}
 	}
 }
