@@ -34,6 +34,18 @@ namespace MelbeMex.Transport.CE.Shell
 			form.KeyPress += delegate(object sender, KeyPressEventArgs e) { e.Handled = process.Translate(e.KeyChar); };
 			process.Start();
 
+			// Dims the screen once no control has been used for the configured time (0: never);
+			// each use counts again. A touch on the dimmed screen wakes it.
+			int dimSeconds = settings.GetConfigSection("Consts")["DimScreenAfterSeconds", 0];
+			if (dimSeconds > 0)
+			{
+				Timer idle = new Timer();
+				idle.Interval = dimSeconds * 1000;
+				idle.Tick += delegate { idle.Stop(); process.DimScreen(); };
+				BaseControl.UserInterfaceActive += delegate { idle.Stop(); idle.Start(); };
+				idle.Start();
+			}
+
 			Application.Run(form);
 		}
 	}

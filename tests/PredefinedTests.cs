@@ -374,17 +374,38 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		[Fact]
-		public void DimCoversTheWindowAndATapWakesIt()
+		public void ScreenDimsWhenNoControlIsUsedForTheSetTimeAndATapWakesIt()
 		{
-			DimScreenControl dim = DimControl();
-			_shell.Invoke(delegate { _shell.Process.DimScreen(); return null; });
+			IConfigSection section = ConfigurationSettings.Singleton.GetConfigSection("ScreenController");
+			Assert.Equal("127.0.0.1", section["TD42DisplayAddress", ""]);
+			using (UdpClient display = new UdpClient(new IPEndPoint(IPAddress.Loopback, section["TD42DisplayPort", 0])))
+			{
+				display.Client.ReceiveTimeout = 5000;
+				IPEndPoint from = null;
+				DimScreenControl dim = DimControl();
+				_shell.Invoke(delegate { _shell.Process.HideDimScreen(); return null; });
+				try
+				{
+					SetHardware(Utility.HardwareTypes.TD42);
+					// A control used: the fixture's DimScreenAfterSeconds (10) counts from here.
+					_shell.Press("About");
+					System.Threading.Thread.Sleep(8000);
+					Assert.False((bool)_shell.Invoke(delegate { return dim.Visible; }));
+					ShellFixture.Wait(delegate { return (bool)_shell.Invoke(delegate { return dim.Visible; }); }, 10000);
+					Assert.Equal(new byte[] { 2 }, display.Receive(ref from));
+					Assert.Equal(new System.Drawing.Rectangle(0, 0, 800, 480), (System.Drawing.Rectangle)_shell.Invoke(delegate { return dim.Bounds; }));
+					Assert.Equal(0, (int)_shell.Invoke(delegate { return _shell.Process.Controls.GetChildIndex(dim); }));
 
-			Assert.True((bool)_shell.Invoke(delegate { return dim.Visible; }));
-			Assert.Equal(new System.Drawing.Rectangle(0, 0, 800, 480), (System.Drawing.Rectangle)_shell.Invoke(delegate { return dim.Bounds; }));
-			Assert.Equal(0, (int)_shell.Invoke(delegate { return _shell.Process.Controls.GetChildIndex(dim); }));
-
-			Tap(dim);
-			Assert.False((bool)_shell.Invoke(delegate { return dim.Visible; }));
+					Tap(dim);
+					Assert.False((bool)_shell.Invoke(delegate { return dim.Visible; }));
+					Assert.Equal(new byte[] { 3 }, display.Receive(ref from));
+				}
+				finally
+				{
+					SetHardware(Utility.HardwareTypes.NEC);
+					_shell.Invoke(delegate { _shell.Process.HideDimScreen(); return null; });
+				}
+			}
 		}
 
 		[Fact]
@@ -411,32 +432,6 @@ namespace MelbeMex.Transport.CE.Tests
 			finally
 			{
 				_shell.Invoke(delegate { alert.FinishAlert(); return null; });
-			}
-		}
-
-		[Fact]
-		public void Td42DisplayGetsTwoOnDimAndThreeOnWake()
-		{
-			IConfigSection section = ConfigurationSettings.Singleton.GetConfigSection("ScreenController");
-			Assert.Equal("127.0.0.1", section["TD42DisplayAddress", ""]);
-			using (UdpClient display = new UdpClient(new IPEndPoint(IPAddress.Loopback, section["TD42DisplayPort", 0])))
-			{
-				display.Client.ReceiveTimeout = 5000;
-				IPEndPoint from = null;
-				DimScreenControl dim = DimControl();
-				try
-				{
-					SetHardware(Utility.HardwareTypes.TD42);
-					_shell.Invoke(delegate { _shell.Process.DimScreen(); return null; });
-					Assert.Equal(new byte[] { 2 }, display.Receive(ref from));
-					Tap(dim);
-					Assert.Equal(new byte[] { 3 }, display.Receive(ref from));
-				}
-				finally
-				{
-					SetHardware(Utility.HardwareTypes.NEC);
-					_shell.Invoke(delegate { _shell.Process.HideDimScreen(); return null; });
-				}
 			}
 		}
 

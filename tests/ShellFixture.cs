@@ -19,8 +19,8 @@ namespace MelbeMex.Transport.CE.Tests
 	/// <summary>
 	/// Starts the MCC stand-in (on the Mcc service's port, with --protocol2 for that data handler),
 	/// then the program once, as Program.Main does, on a window thread of its own, with the
-	/// TransportShell.config beside it changed in two places: the initial screen asks for no login,
-	/// and the command menu item touches a marker file.
+	/// TransportShell.config beside it changed in three places: the initial screen asks for no login,
+	/// the command menu item touches a marker file, and the screen dims after 10 s untouched.
 	/// </summary>
 	public class ShellFixture : IDisposable
 	{
@@ -48,6 +48,7 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='FileName']").Attributes["Value"].Value = "/bin/touch";
 			config.SelectSingleNode("//Section[@Name='Terminal']/Item[@Key='Arguments']").Attributes["Value"].Value = CommandMarker;
+			config.SelectSingleNode("//Section[@Name='Consts']/Item[@Key='DimScreenAfterSeconds']").Attributes["Value"].Value = "10";
 			config.Save(configFile);
 			// The stand-in on the Mcc service's port, speaking the protocol of its data handler.
 			string port = config.SelectSingleNode("//Section[@Name='Mcc']/Item[@Key='Port']").Attributes["Value"].Value;
