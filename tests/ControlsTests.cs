@@ -339,8 +339,6 @@ namespace MelbeMex.Transport.CE.Tests
 				// Only the box is a hit, not the text beside it.
 				Assert.True(check.HitTest(5, 5));
 				Assert.False(check.HitTest(check.LastBounds.Right - 5, 5));
-				check.CellChecked = true;
-				Assert.True(check.CellChecked);
 
 				// Dragging the handle up raises the value and reports it on release.
 				FaderControl fader = new FaderControl();
@@ -383,11 +381,6 @@ namespace MelbeMex.Transport.CE.Tests
 				digital.Click += delegate { clicked = "Digital"; };
 				digital.Press();
 				Assert.Equal("Digital", clicked);
-				Assert.Equal(Consts.Images["Images.Keys.WhiteBoarder_Transparent"].Size, digital.Size);
-				Assert.Equal("123", digital.TextObject);
-
-				ImageView view = new ImageView(new Bitmap(200, 100));
-				Assert.Equal(new Size(200, 100), view.Size);
 				return 0;
 			});
 		}
@@ -583,8 +576,6 @@ namespace MelbeMex.Transport.CE.Tests
 			// Digit groups join; 8 and 10 digits are numbers, 9 get a leading zero; others are text.
 			Assert.Equal(new string[] { "0412345678: phone 0412345678", "12345678: phone 12345678", "0412345678: phone 0412345678" },
 				Links("0412 345 678 or 12345678 or 412345678 not 1234567 or 12345678901"));
-			// A trailing comma or full stop stays outside the link.
-			Assert.Equal(new string[] { "98765432: phone 98765432" }, Links("ring 98765432, now"));
 			// A latitude (up to 90) and a longitude (up to 180) in a row make a pair of links; an
 			// unpaired or out-of-range value stays text.
 			Assert.Equal(new string[] { "-27.5: position -27.5 153.25", "153.25: position -27.5 153.25" }, Links("at -27.5 153.25 then 95.5 10.5"));

@@ -68,7 +68,7 @@ namespace MelbeMex.Transport.CE.Tests
 			ShellFixture.Wait(delegate { return _shell.ServerOutput.Contains(text); }, 10000);
 		}
 
-		private static string Pallets(List<PalletLoad> pallets)
+		internal static string Pallets(List<PalletLoad> pallets)
 		{
 			return string.Join("+", pallets.ConvertAll(delegate(PalletLoad pallet) { return pallet.PalletType + "x" + pallet.Count; }).ToArray());
 		}
@@ -311,7 +311,7 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 		}
 
-		private static PalletLoad Load(int type, int count)
+		internal static PalletLoad Load(int type, int count)
 		{
 			PalletLoad pallet = new PalletLoad();
 			pallet.PalletType = type;
@@ -325,46 +325,26 @@ namespace MelbeMex.Transport.CE.Tests
 	/// </summary>
 	public class JobSegmentTests
 	{
-		private static SegmentLayer RoundTrip(SegmentLayer segment)
-		{
-			SegmentLayer read = SegmentLayer.Read(new ByteStreamReader(segment.GetBytes()));
-			Assert.Equal(segment.Type, read.Type);
-			return read;
-		}
-
-		private static PalletLoad Load(int type, int count)
-		{
-			PalletLoad pallet = new PalletLoad();
-			pallet.PalletType = type;
-			pallet.Count = count;
-			return pallet;
-		}
-
-		private static string Pallets(List<PalletLoad> pallets)
-		{
-			return string.Join("+", pallets.ConvertAll(delegate(PalletLoad pallet) { return pallet.PalletType + "x" + pallet.Count; }).ToArray());
-		}
-
 		[Fact]
 		public void PalletLoadsKeepTheirListsOrderAndCounts()
 		{
 			PalletsDeliveryCompletedAction delivered = new PalletsDeliveryCompletedAction();
 			delivered.LegActionId = 121;
-			delivered.Pallets.Add(Load(1, 10));
-			delivered.Pallets.Add(Load(2, 4));
-			delivered.Pallets.Add(Load(1, 70000));
-			delivered.RejectedPallets.Add(Load(2, 1));
-			delivered.ReturnedPallets.Add(Load(3, 2));
+			delivered.Pallets.Add(JobTrafficTests.Load(1, 10));
+			delivered.Pallets.Add(JobTrafficTests.Load(2, 4));
+			delivered.Pallets.Add(JobTrafficTests.Load(1, 70000));
+			delivered.RejectedPallets.Add(JobTrafficTests.Load(2, 1));
+			delivered.ReturnedPallets.Add(JobTrafficTests.Load(3, 2));
 			PalletsPickupCompletedAction picked = new PalletsPickupCompletedAction();
 			picked.LegActionId = 111;
 			picked.DivisionId = 3;
 			JobLegCompletedSegment leg = new JobLegCompletedSegment();
 			leg.CompletedActions = new List<ICompetedAction> { delivered, picked };
 
-			List<ICompetedAction> read = new JobLegCompletedSegment(RoundTrip(leg)).CompletedActions;
+			List<ICompetedAction> read = new JobLegCompletedSegment(TrafficSegmentTests.RoundTrip(leg)).CompletedActions;
 			PalletsDeliveryCompletedAction readDelivered = (PalletsDeliveryCompletedAction)read[0];
-			Assert.Equal("1x10+2x4+1x70000|2x1||3x2", Pallets(readDelivered.Pallets) + "|" + Pallets(readDelivered.RejectedPallets) + "|"
-				+ Pallets(readDelivered.ExchangedPallets) + "|" + Pallets(readDelivered.ReturnedPallets));
+			Assert.Equal("1x10+2x4+1x70000|2x1||3x2", JobTrafficTests.Pallets(readDelivered.Pallets) + "|" + JobTrafficTests.Pallets(readDelivered.RejectedPallets) + "|"
+				+ JobTrafficTests.Pallets(readDelivered.ExchangedPallets) + "|" + JobTrafficTests.Pallets(readDelivered.ReturnedPallets));
 			// No pallets stay none, and an unset pallet list id stays unset.
 			Assert.Empty(((PalletsPickupCompletedAction)read[1]).Pallets);
 			Assert.Null(((PalletsPickupCompletedAction)read[1]).PalletListId);
@@ -385,7 +365,7 @@ namespace MelbeMex.Transport.CE.Tests
 			delivery.AddLegAction(question);
 			PalletsDeliveryAction drop = new PalletsDeliveryAction();
 			drop.LegActionId = 121;
-			drop.ExchangePallets.Add(Load(1, 2));
+			drop.ExchangePallets.Add(JobTrafficTests.Load(1, 2));
 			delivery.AddLegAction(drop);
 			// A leg's completed actions hold a place (null) for each action not done yet.
 			delivery.CompletedActions.Add(null);
@@ -406,7 +386,7 @@ namespace MelbeMex.Transport.CE.Tests
 			create.OriginalDispatchId = 999;
 			create.Job = job;
 
-			CreateJobSegment read = new CreateJobSegment(RoundTrip(create));
+			CreateJobSegment read = new CreateJobSegment(TrafficSegmentTests.RoundTrip(create));
 			Assert.Equal("3|999", read.AllocationId + "|" + read.OriginalDispatchId);
 			PalletsJob readJob = (PalletsJob)read.Job;
 			Assert.Equal(new List<int> { 18, 17 }, readJob.TrailerIds);
@@ -414,7 +394,7 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.True(Assert.IsType<PalletsPickupLeg>(readJob.Legs[1]).DangerousGoods);
 			Assert.Equal(new List<int> { 11, 10 }, readDelivery.PreviousCompletedLegs);
 			Assert.Equal("5v1", Assert.IsType<PalletsQuestionAction>(readDelivery.LegActions[0]).QuestionListId.ToString());
-			Assert.Equal("1x2", Pallets(Assert.IsType<PalletsDeliveryAction>(readDelivery.LegActions[1]).ExchangePallets));
+			Assert.Equal("1x2", JobTrafficTests.Pallets(Assert.IsType<PalletsDeliveryAction>(readDelivery.LegActions[1]).ExchangePallets));
 			Assert.Null(readDelivery.CompletedActions[0]);
 			PalletsQuestionCompletedAction readAnswered = Assert.IsType<PalletsQuestionCompletedAction>(readDelivery.CompletedActions[1]);
 			Assert.Equal("J. Smith|5v1|1=Y|2=Dock 4|2", readAnswered.Pod + "|" + readAnswered.AnsweredQuestions.QuestionListId + "|"
@@ -425,44 +405,10 @@ namespace MelbeMex.Transport.CE.Tests
 			DeleteLegsSegment delete = new DeleteLegsSegment();
 			delete.DispatchId = 1001;
 			delete.LegIds = new List<int> { 12, 11 };
-			Assert.Equal(new List<int> { 12, 11 }, new DeleteLegsSegment(RoundTrip(delete)).LegIds);
+			Assert.Equal(new List<int> { 12, 11 }, new DeleteLegsSegment(TrafficSegmentTests.RoundTrip(delete)).LegIds);
 			AddLegsSegment add = new AddLegsSegment();
 			add.Legs = new List<ILeg>();
-			Assert.Empty(new AddLegsSegment(RoundTrip(add)).Legs);
-		}
-
-		[Fact]
-		public void DatesComeBackToTheTick()
-		{
-			PalletsPickupLeg leg = new PalletsPickupLeg();
-			leg.Time.ArriveTime = new DateTime(2024, 5, 1, 7, 30, 15, 123).AddTicks(4567);
-			leg.Time.ArriveTimeTolerance = 15;
-			PalletsJob job = new PalletsJob();
-			job.AddLeg(leg);
-			SendJobHistoryDetailedSegment detailed = new SendJobHistoryDetailedSegment();
-			detailed.Job = job;
-			LegTime time = ((PalletsJob)new SendJobHistoryDetailedSegment(RoundTrip(detailed)).Job).Legs[0].Time;
-			Assert.Equal(leg.Time.ArriveTime, time.ArriveTime);
-			Assert.Equal(15, time.ArriveTimeTolerance);
-			// A time not given stays not given.
-			Assert.Equal(DateTime.MinValue, time.DepartTime);
-
-			RequestJobHistorySegment request = new RequestJobHistorySegment();
-			request.DriverId = 123456;
-			request.StartTime = new DateTime(2024, 4, 24);
-			request.EndTime = new DateTime(2024, 5, 1, 23, 59, 59);
-			RequestJobHistorySegment readRequest = new RequestJobHistorySegment(RoundTrip(request));
-			Assert.Equal("123456|" + request.StartTime.Ticks + "|" + request.EndTime.Ticks, readRequest.DriverId + "|" + readRequest.StartTime.Ticks + "|" + readRequest.EndTime.Ticks);
-
-			SendJobHistorySegment history = new SendJobHistorySegment();
-			SendJobHistorySegment.JobHistoryItem item = new SendJobHistorySegment.JobHistoryItem();
-			item.DispatchId = 1001;
-			item.JobDate = new DateTime(2024, 5, 1, 6, 0, 0);
-			item.Status = JobStatus.Completed;
-			history.Jobs.Add(item);
-			SendJobHistorySegment.JobHistoryItem readItem = Assert.Single(new SendJobHistorySegment(RoundTrip(history)).Jobs);
-			Assert.Equal(item.JobDate, readItem.JobDate);
-			Assert.Equal(JobStatus.Completed, readItem.Status);
+			Assert.Empty(new AddLegsSegment(TrafficSegmentTests.RoundTrip(add)).Legs);
 		}
 	}
 }

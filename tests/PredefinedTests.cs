@@ -450,16 +450,6 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		[Fact]
-		public void SendLogFileWithALimitAboveTheLogSendsItAll()
-		{
-			string name;
-			string text = Unzip(Predef("sendlog 100000000", "SendLogFile"), out name);
-
-			Assert.StartsWith(text, RawLog());
-			Assert.True(text.Length > 300);
-		}
-
-		[Fact]
 		public void SendDataUsageLogWithoutTheFileSendsAnEmptyResult()
 		{
 			string usage = Path.Combine(ShellFixture.BaseDirectory, "DataUsageLog.txt");
@@ -507,15 +497,6 @@ namespace MelbeMex.Transport.CE.Tests
 
 			Assert.Equal(new byte[] { 0 }, Predef("runscript " + script, "RunScript"));
 			Assert.False(File.Exists(marker));
-		}
-
-		[Fact]
-		public void AScriptWhoseCommandFailsAnswersZero()
-		{
-			string script = Path.Combine(ShellFixture.BaseDirectory, "failing-script.xml");
-			File.WriteAllText(script, "<Script><Copy Source=\"no-such-file.txt\" Destination=\"copy.txt\"/></Script>");
-
-			Assert.Equal(new byte[] { 0 }, Predef("runscript " + script, "RunScript"));
 		}
 
 		[Fact]

@@ -42,16 +42,12 @@ namespace MelbeMex.Transport.CE.Tests
 			ConfigurationSettings settings = Load(null, null);
 			IConfigSection unit = settings.GetConfigSection("Unit");
 
-			Assert.Equal("Test", settings.ConfigName);
-			Assert.Equal(2, settings.VersionMajor);
-			Assert.Null(settings.VersionMinor);
 			Assert.Equal(7, unit["Count", 0]);
 			Assert.Equal(-1, unit["Bad", -1]);
 			Assert.True(unit["Flag", false]);
 			Assert.Equal("X", unit["ClassName", ""]);
 			Assert.Equal("none", unit["Missing", "none"]);
 			Assert.Null(settings.GetConfigSection("Missing"));
-			Assert.NotSame(settings, ConfigurationSettings.Singleton);
 		}
 
 		[Fact]

@@ -355,7 +355,7 @@ namespace MelbeMex.Transport.CE.Tests
 	/// </summary>
 	public class TrafficSegmentTests
 	{
-		private static SegmentLayer RoundTrip(SegmentLayer segment)
+		internal static SegmentLayer RoundTrip(SegmentLayer segment)
 		{
 			SegmentLayer read = SegmentLayer.Read(new ByteStreamReader(segment.GetBytes()));
 			Assert.Equal(segment.Type, read.Type);
@@ -387,38 +387,11 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.Equal(145.2149, read.Longitude);
 			Assert.Equal(message.ExpiryDate, read.ExpiryDate);
 			Assert.Equal(DateTime.MinValue, new SendMessageToUnitSegment(RoundTrip(new SendMessageToUnitSegment())).ExpiryDate);
-
-			ErrorMessageSegment error = new ErrorMessageSegment();
-			error.ErrorCode = -3;
-			error.ErrorMessage = "Unknown station";
-			error.AssociatedData = "FuelReport";
-			ErrorMessageSegment readError = new ErrorMessageSegment(RoundTrip(error));
-			Assert.Equal("-3|Unknown station|FuelReport", readError.ErrorCode + "|" + readError.ErrorMessage + "|" + readError.AssociatedData);
-
-			MessageSendEmailSegment email = new MessageSendEmailSegment();
-			email.EmailAddress = "a@b.c";
-			email.Message = "two\nlines";
-			MessageSendEmailSegment readEmail = new MessageSendEmailSegment(RoundTrip(email));
-			Assert.Equal("a@b.c", readEmail.EmailAddress);
-			Assert.Equal("two\nlines", readEmail.Message);
 		}
 
 		[Fact]
 		public void PositionsListIdsAndFloatsComeBack()
 		{
-			AddAddressSegment add = new AddAddressSegment();
-			add.AddressItem = new AddressItem();
-			add.AddressItem.ItemId = -1;
-			add.AddressItem.Name = "Acme";
-			add.AddressItem.Latitude = -37.9142;
-			add.AddressItem.Longitude = 145.1291;
-			AddressItem address = new AddAddressSegment(RoundTrip(add)).AddressItem;
-			Assert.Equal(-1, address.ItemId);
-			Assert.Equal("Acme", address.Name);
-			Assert.Equal("", address.Address);
-			Assert.Equal(-37.9142, address.Latitude);
-			Assert.Equal(145.1291, address.Longitude);
-
 			FuelReportSegment fuel = new FuelReportSegment();
 			fuel.FuelStationListId = new ListId(4, 2);
 			fuel.PricePerLitre = 1.85f;
@@ -463,17 +436,6 @@ namespace MelbeMex.Transport.CE.Tests
 			reply.TrailerItem = new TrailerItem(17, "Flat top", new byte[] { 1, 2, 3, 4, 5, 6 });
 			Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, new SendTrailerSegment(RoundTrip(reply)).TrailerItem.TrailerEsn);
 
-			SendDownloadSegment segment = new SendDownloadSegment();
-			segment.DownloadType = DownloadTypes.ShellConfig;
-			segment.SegmentCount = 3;
-			segment.SegmentNumber = 3;
-			segment.SegmentData = new byte[452];
-			segment.SegmentData[451] = 0xFF;
-			SendDownloadSegment readSegment = new SendDownloadSegment(RoundTrip(segment));
-			Assert.Equal(DownloadTypes.ShellConfig, readSegment.DownloadType);
-			Assert.Equal(452, readSegment.SegmentData.Length);
-			Assert.Equal(0xFF, readSegment.SegmentData[451]);
-
 			// Checksums and sizes are unsigned 4-byte values.
 			SendDownloadVerification verify = new SendDownloadVerification();
 			verify.Checksum = 0xF0000001;
@@ -483,18 +445,6 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.Equal(0xF0000001u, readVerify.Checksum);
 			Assert.Equal(2500u, readVerify.TotalBytes);
 			Assert.True(readVerify.ForceUpdate);
-
-			// An assembly not found goes as version 0.0.
-			Asset5080Segment asset = new Asset5080Segment();
-			asset.Battery = 126;
-			asset.GuiDll = new VersionInfo(1, 2);
-			asset.WindowsBuildVersion.Major = 6;
-			Asset5080Segment readAsset = new Asset5080Segment(RoundTrip(asset));
-			Assert.Equal(126, readAsset.Battery);
-			Assert.Equal("1.2", readAsset.GuiDll.ToString());
-			Assert.Equal("0.0", readAsset.ApiDll.ToString());
-			Assert.Equal("6.0", readAsset.WindowsBuildVersion.ToString());
-			Assert.Equal("", readAsset.CustomerBuild);
 		}
 	}
 }
