@@ -220,20 +220,21 @@ namespace MelbeMex.Transport.CE.Tests
 			_login.LogIn("123456", "1234");
 			try
 			{
-				_shell.ServerCommand("list divisions 201 1");
-				_shell.ServerCommand("list delays 202 3");
-				_shell.ServerCommand("list trailers 203 1");
-				_shell.ServerCommand("list messages 204 2");
-				_shell.ServerCommand("questions pretrip 205 1");
-				_shell.ServerCommand("questions pickup 206 1");
-				_shell.ServerCommand("questions fuel 207 1");
-				WaitForEvent("201v1");
-				WaitForEvent("202v3");
-				WaitForEvent("203v1");
-				WaitForEvent("204v2");
-				WaitForEvent("205v1");
-				WaitForEvent("206v1");
-				WaitForEvent("207v1");
+				// From the stand-in's list files.
+				_shell.ServerCommand("list divisions 6 1");
+				_shell.ServerCommand("list delays 5 2");
+				_shell.ServerCommand("list trailers 12 1");
+				_shell.ServerCommand("list messages 3 1");
+				_shell.ServerCommand("questions pretrip 10 1");
+				_shell.ServerCommand("questions pickup 11 1");
+				_shell.ServerCommand("questions fuel 4 2");
+				WaitForEvent("6v1");
+				WaitForEvent("5v2");
+				WaitForEvent("12v1");
+				WaitForEvent("3v1");
+				WaitForEvent("10v1");
+				WaitForEvent("11v1");
+				WaitForEvent("4v2");
 			}
 			finally
 			{
@@ -247,25 +248,25 @@ namespace MelbeMex.Transport.CE.Tests
 				_login.LogOut();
 			}
 
-			ShellFixture.Wait(delegate { return Lists.GetListNoDownload(new ListId(207, 1)) != null; }, 5000);
-			IList divisions = Lists.GetListNoDownload(new ListId(201, 1));
+			ShellFixture.Wait(delegate { return Lists.GetListNoDownload(new ListId(4, 2)) != null; }, 5000);
+			IList divisions = Lists.GetListNoDownload(new ListId(6, 1));
 			Assert.Equal("1 North|2 South", string.Join("|", divisions.ListItems.ConvertAll(delegate(IListItem i) { return i.ItemId + " " + i.Name; }).ToArray()));
-			Assert.Equal(2, Lists.GetListNoDownload(new ListId(202, 3)).ListItems.Count);
-			TrailerItem trailer = (TrailerItem)Lists.GetListNoDownload(new ListId(203, 1)).ListItems[0];
-			Assert.Equal("Flat top 12m 0A-1B-2C-3D-4E-50", trailer.Name + " " + BitConverter.ToString(trailer.TrailerEsn));
-			Assert.Equal("Call me", Lists.GetListNoDownload(new ListId(204, 2)).ListItems[2].Name);
+			Assert.Equal("Road closed", Lists.GetListNoDownload(new ListId(5, 2)).ListItems[3].Name);
+			TrailerItem trailer = (TrailerItem)Lists.GetListNoDownload(new ListId(12, 1)).ListItems[0];
+			Assert.Equal("17 Flat top 12m 0A-1B-2C-3D-4E-5F", trailer.ItemId + " " + trailer.Name + " " + BitConverter.ToString(trailer.TrailerEsn));
+			Assert.Equal("Call me", Lists.GetListNoDownload(new ListId(3, 1)).ListItems[2].Name);
 
-			QuestionList preTrip = (QuestionList)Lists.GetListNoDownload(new ListId(205, 1));
+			QuestionList preTrip = (QuestionList)Lists.GetListNoDownload(new ListId(10, 1));
 			Assert.True(preTrip.RequireSignature);
 			QuestionItem tyres = (QuestionItem)preTrip.ListItems[0];
 			Assert.Equal("1 Tyres checked? YesNo Y True Check the tyres before you go",
 				string.Join(" ", new object[] { tyres.ItemId, tyres.Name, tyres.QuestionType, tyres.CorrectAnswer, tyres.IsAnswerChecked, tyres.IncorrectAnswerMessage }));
-			QuestionList pickup = (QuestionList)Lists.GetListNoDownload(new ListId(206, 1));
+			QuestionList pickup = (QuestionList)Lists.GetListNoDownload(new ListId(11, 1));
 			Assert.Equal(QuestionTypes.FreeText, ((QuestionItem)pickup.ListItems[1]).QuestionType);
 			Assert.Equal(QuestionTypes.Display, ((QuestionItem)pickup.ListItems[2]).QuestionType);
-			FuelStationItem station = (FuelStationItem)Lists.GetListNoDownload(new ListId(207, 1)).ListItems[0];
-			Assert.Equal("Depot bowser -37.9874 145.2149 50", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1:0.####} {2:0.####} {3}",
-				station.Name, station.Latitude, station.Longitude, station.Radius));
+			FuelStationItem station = (FuelStationItem)Lists.GetListNoDownload(new ListId(4, 2)).ListItems[0];
+			Assert.Equal("7 Depot bowser -37.9874 145.2149 50", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2:0.####} {3:0.####} {4}",
+				station.ItemId, station.Name, station.Latitude, station.Longitude, station.Radius));
 		}
 
 		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()

@@ -218,13 +218,13 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			IJob job = null;
 			ILeg delivery = null;
-			JobEvent jobReceived = delegate(IJob j, int original) { if (j.DispatchId == 501) { job = j; } };
-			LegsEvent legsReceived = delegate(List<ILeg> legs) { if (legs[0].DispatchId == 501) { delivery = legs[0]; } };
+			JobEvent jobReceived = delegate(IJob j, int original) { if (j.DispatchId == 1001) { job = j; } };
+			LegsEvent legsReceived = delegate(List<ILeg> legs) { if (legs[0].DispatchId == 1001) { delivery = legs[0]; } };
 			Handler.OnJob += jobReceived;
 			Handler.OnLegs += legsReceived;
 			try
 			{
-				_unit.Command("job 501");
+				_unit.Command("job jobs/sample.txt");
 				ShellFixture.Wait(delegate { return job != null && delivery != null; }, 10000);
 			}
 			finally
@@ -234,24 +234,25 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 			_unit.WaitFor("JOB RECEIVED allocation");
 
+			// The stand-in's jobs/sample.txt.
 			PalletsJob pallets = (PalletsJob)job;
-			Assert.Equal("Ref 7001 (42)|Pickup at Acme|General|17", pallets.JobReference + "|" + pallets.Title + "|" + pallets.LoadType + "|" + pallets.TrailerIds[0]);
+			Assert.Equal("Ref 4711 (0)|Pick up at the depot|General|17,18", pallets.JobReference + "|" + pallets.Title + "|" + pallets.LoadType + "|"
+				+ string.Join(",", pallets.TrailerIds.ConvertAll(delegate(int id) { return id.ToString(); }).ToArray()));
 			PalletsPickupLeg pickupLeg = (PalletsPickupLeg)pallets.Legs[0];
-			Assert.Equal("Acme Warehouse|22 Example Street, Clayton|0395551234|-37.9142|145.1291|150", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}|{1}|{2}|{3:0.####}|{4:0.####}|{5}",
+			Assert.Equal("Depot|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149|200", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}|{1}|{2}|{3:0.####}|{4:0.####}|{5}",
 				pickupLeg.Location.Name, pickupLeg.Location.Address, pickupLeg.Location.PhoneNumber, pickupLeg.Location.Latitude, pickupLeg.Location.Longitude, pickupLeg.Location.Radius));
-			Assert.Equal(DateTime.UtcNow.Date.AddDays(1).AddHours(8), pickupLeg.Time.ArriveTime);
-			Assert.Equal(30, pickupLeg.Time.ArriveTimeTolerance);
-			Assert.True(pickupLeg.DangerousGoods);
-			Assert.Equal("Use dock 4", pickupLeg.Notes);
+			Assert.Equal(new DateTime(2024, 5, 1, 7, 30, 0), pickupLeg.Time.ArriveTime);
+			Assert.Equal(15, pickupLeg.Time.ArriveTimeTolerance);
+			Assert.False(pickupLeg.DangerousGoods);
+			Assert.Equal("Gate 2, ask for Sam", pickupLeg.Notes);
 			PalletsPickupAction pickupAction = (PalletsPickupAction)pickupLeg.LegActions[0];
-			Assert.Equal("2|1x10 2x4", pickupAction.DivisionId + "|" + Pallets(pickupAction.Pallets));
+			Assert.Equal("3|1x10 2x4", pickupAction.DivisionId + "|" + Pallets(pickupAction.Pallets));
 
 			PalletsDeliveryLeg deliveryLeg = (PalletsDeliveryLeg)delivery;
-			Assert.Equal("1|Deliver to Bolt Retail|Bolt Retail|Ring the bell|EX-99", deliveryLeg.LegNumber + "|" + deliveryLeg.Title + "|" + deliveryLeg.Location.Name + "|" + deliveryLeg.Notes + "|" + deliveryLeg.ExchangePalletOrderNo);
-			Assert.Equal(DateTime.MinValue, deliveryLeg.Time.DepartTime);
+			Assert.Equal("2|Deliver to Acme|Acme Warehouse|Dock 4 at the rear|EX-77", deliveryLeg.LegNumber + "|" + deliveryLeg.Title + "|" + deliveryLeg.Location.Name + "|" + deliveryLeg.Notes + "|" + deliveryLeg.ExchangePalletOrderNo);
+			Assert.Equal(new DateTime(2024, 5, 1, 10, 45, 0), deliveryLeg.Time.DepartTime);
 			PalletsDeliveryAction deliveryAction = (PalletsDeliveryAction)deliveryLeg.LegActions[0];
-			Assert.Equal("1x10 2x4|1x3", Pallets(deliveryAction.Pallets) + "|" + Pallets(deliveryAction.ExchangePallets));
-			Assert.True(((PalletsQuestionAction)deliveryLeg.LegActions[1]).PodRequired);
+			Assert.Equal("1x10 2x4|1x2", Pallets(deliveryAction.Pallets) + "|" + Pallets(deliveryAction.ExchangePallets));
 
 			// As the jobs part completes them: the pallets picked up and delivered go back.
 			List<Answer> answers = new List<Answer>();
@@ -266,7 +267,7 @@ namespace MelbeMex.Transport.CE.Tests
 			pickupLeg.CompletedActions.Add(pickedUp);
 			pickupLeg.CompletedActions.Add(pickupAnswers);
 			Handler.SendLegCompleted(pickupLeg);
-			_unit.WaitFor("PICKUP DONE dispatch 501 no delay odometer 120345 fuel 5400 documents True pallet list 208v1 pallets 1x10 2x3 list 206v1 answers 1=\"Y\" signature 2 bytes");
+			_unit.WaitFor("PICKUP DONE dispatch 1001 no delay odometer 120345 fuel 5400 documents True pallet list 208v1 pallets 1x10 2x3 list 206v1 answers 1=\"Y\" signature 2 bytes");
 
 			PalletsDeliveryCompletedAction delivered = new PalletsDeliveryCompletedAction();
 			delivered.PalletListId = new ListId(208, 1);
@@ -282,7 +283,7 @@ namespace MelbeMex.Transport.CE.Tests
 			deliveryLeg.CompletedActions.Add(delivered);
 			deliveryLeg.CompletedActions.Add(deliveryAnswers);
 			Handler.SendLegCompleted(deliveryLeg);
-			_unit.WaitFor("DELIVERY DONE dispatch 501 leg 1 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
+			_unit.WaitFor("DELIVERY DONE dispatch 1001 leg 2 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
 				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 1x1 no answers signature 0 bytes");
 		}
 
@@ -293,13 +294,13 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			// From the stand-in: a job in three frames arrives whole.
 			IJob job = null;
-			JobEvent received = delegate(IJob j, int original) { if (j.DispatchId == 502) { job = j; } };
+			JobEvent received = delegate(IJob j, int original) { if (j.DispatchId == 1001) { job = j; } };
 			Handler.OnJob += received;
 			try
 			{
-				_unit.Command("job 502 3");
+				_unit.Command("job jobs/sample.txt 3");
 				ShellFixture.Wait(delegate { return job != null; }, 10000);
-				Assert.Equal("Use dock 4", ((PalletsJob)job).Legs[0].Notes);
+				Assert.Equal("Gate 2, ask for Sam", ((PalletsJob)job).Legs[0].Notes);
 				Assert.Equal("General", ((PalletsJob)job).LoadType);
 			}
 			finally

@@ -221,7 +221,7 @@ namespace MelbeMex.Stubs.MccServer
 		/// <summary>
 		/// Reads a job description file (a path as given, else beside the program).
 		/// </summary>
-		private static PalletsJob ReadJob(string path, out int originalDispatchId)
+		internal static PalletsJob ReadJob(string path, out int originalDispatchId)
 		{
 			if (!File.Exists(path))
 			{

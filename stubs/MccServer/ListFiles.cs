@@ -15,7 +15,13 @@
 //     PoiCategory: itemId|uniqueKey|name|categoryType|alert|alertAutoDismiss|alertDuration|
 //                  alertTextToSpeech|massDeclaration|phoneCall|fuelStation
 //                  (categoryType a CategoryTypes name; flags true/false; duration in seconds)
-//     other types: itemId|name (plain list items; question lists are not served)
+//     Trailers:    itemId|name|esn (the trailer's 6-byte ESN as 12 hex digits)
+//     FuelStations: itemId|name|latitude|longitude|radius
+//     QuestionList (first line "QuestionList|signature" when the answers need a signature):
+//                  itemId|question|type|correctAnswer|checked|incorrectMessage
+//                  (type a QuestionTypes name: YesNo, FreeText, Display; correctAnswer Y or N;
+//                  checked true/false; the last three tell of trip checks)
+//     other types: itemId|name (plain list items)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -106,7 +112,11 @@ namespace MelbeMex.Stubs.MccServer
 			ListTypes listType = (ListTypes)Enum.Parse(typeof(ListTypes), header[0].Trim(), true);
 
 			List list;
-			if (listType == ListTypes.Poi)
+			if (listType == ListTypes.QuestionList)
+			{
+				list = new QuestionList(header.Length > 1 && header[1].Trim() == "signature");
+			}
+			else if (listType == ListTypes.Poi)
 			{
 				PoiList poiList = new PoiList();
 				poiList.CategoryListId = new ListId(ToInt(header[1]), ToInt(header[2]));
@@ -154,6 +164,27 @@ namespace MelbeMex.Stubs.MccServer
 					category.PhoneCall = ToBool(fields[9]);
 					category.FuelStation = ToBool(fields[10]);
 					return category;
+
+				case ListTypes.Trailers:
+					byte[] esn = new byte[fields[2].Trim().Length / 2];
+					for (int i = 0; i < esn.Length; i++)
+					{
+						esn[i] = Convert.ToByte(fields[2].Trim().Substring(i * 2, 2), 16);
+					}
+					return new TrailerItem(ToInt(fields[0]), fields[1].Trim(), esn);
+
+				case ListTypes.FuelStations:
+					return new FuelStationItem(ToInt(fields[0]), fields[1].Trim(), ToDouble(fields[2]), ToDouble(fields[3]), ToInt(fields[4]));
+
+				case ListTypes.QuestionList:
+					QuestionItem question = new QuestionItem();
+					question.ItemId = ToInt(fields[0]);
+					question.Name = fields[1].Trim();
+					question.QuestionType = (QuestionTypes)Enum.Parse(typeof(QuestionTypes), fields[2].Trim(), true);
+					question.CorrectAnswer = fields[3].Trim();
+					question.IsAnswerChecked = ToBool(fields[4]);
+					question.IncorrectAnswerMessage = fields[5].Trim();
+					return question;
 
 				default:
 					return new ListItem(ToInt(fields[0]), fields[1].Trim());

@@ -54,7 +54,7 @@ namespace MelbeMex.Stubs.MccServer
 			MccLink link = new MccLink(port);
 			if (protocol2)
 			{
-				return Protocol2Main(link, new Protocol2(link, new DriversFile(driversPath)), driversPath);
+				return Protocol2Main(link, new Protocol2(link, new DriversFile(driversPath), new ListFiles(Path.Combine(folder, "lists"))), driversPath);
 			}
 			LogisticsProtocol protocol = new LogisticsProtocol(link, new DriversFile(driversPath), new ListFiles(Path.Combine(folder, "lists")));
 			link.MessageReceived += protocol.MessageReceived;

@@ -23,14 +23,16 @@ namespace MelbeMex.Stubs.MccServer
 
 		private readonly MccLink _link;
 		private readonly DriversFile _drivers;
+		private readonly ListFiles _lists;
 		private byte _version = 3;
 		private int _mobileId;
 		private int _allocation;
 
-		public Protocol2(MccLink link, DriversFile drivers)
+		public Protocol2(MccLink link, DriversFile drivers, ListFiles lists)
 		{
 			_link = link;
 			_drivers = drivers;
+			_lists = lists;
 		}
 
 		#region Received

@@ -1,14 +1,18 @@
 // Stand-in for the MCC back-office server: what the tester's commands push in protocol 2.
 using System;
+using System.Collections.Generic;
 
 using MelbeMex.Sys.IO;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs.Pallets;
+using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 using MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction;
 
 namespace MelbeMex.Stubs.MccServer
 {
 	/// <summary>
-	/// The tester's commands when the server runs with --protocol2; lists, questions and the job
-	/// carry fixed sample values.
+	/// The tester's commands when the server runs with --protocol2; lists and questions come from
+	/// the list files (ListFiles.cs), jobs from the job files (Jobs.cs), in protocol 2's layout.
 	/// </summary>
 	public partial class Protocol2
 	{
@@ -41,7 +45,7 @@ namespace MelbeMex.Stubs.MccServer
 					SendQuestions(words[1], Int32.Parse(words[2]), Int32.Parse(words[3]));
 					return true;
 				case "job":
-					SendJob(Int32.Parse(words[1]), words.Length > 2 ? Int32.Parse(words[2]) : 1);
+					SendJob(words[1], words.Length > 2 ? Int32.Parse(words[2]) : 1);
 					return true;
 				case "message":
 					SendMessage(string.Join(" ", words, 1, words.Length - 1));
@@ -68,23 +72,29 @@ namespace MelbeMex.Stubs.MccServer
 			Send(writer);
 		}
 
+		/// <summary>
+		/// A list from its file, lists/&lt;id&gt;v&lt;version&gt;.txt, in the layout of its kind.
+		/// </summary>
 		private void SendList(string kind, int id, int version)
 		{
-			string[] names;
+			IList list = ReadList(id, version);
+			if (list == null)
+			{
+				return;
+			}
 			ByteStreamWriter writer;
 			if (kind == "messages")
 			{
-				names = new string[] { "Running late", "Arrived on site", "Call me" };
 				writer = Start('B');
 				writer.Write4ByteInteger(id);
 				writer.Write4ByteInteger(version);
-				writer.WriteByte((byte)names.Length);
-				for (int i = 0; i < names.Length; i++)
+				writer.WriteByte((byte)list.ListItems.Count);
+				foreach (IListItem item in list.ListItems)
 				{
-					writer.WriteByte((byte)(i + 1));
-					WriteString(writer, names[i]);
+					writer.WriteByte((byte)item.ItemId);
+					WriteString(writer, item.Name);
 				}
-				Console.WriteLine("-> LIST {0} {1}v{2} with {3} item(s)", kind, id, version, names.Length);
+				Console.WriteLine("-> LIST {0} {1}v{2} with {3} item(s)", kind, id, version, list.ListItems.Count);
 				Send(writer);
 				return;
 			}
@@ -92,12 +102,12 @@ namespace MelbeMex.Stubs.MccServer
 			char sub;
 			switch (kind)
 			{
-				case "divisions": sub = 'D'; names = new string[] { "North", "South" }; break;
-				case "delays": sub = 'E'; names = new string[] { "Traffic", "Dock busy" }; break;
-				case "rejects": sub = 'R'; names = new string[] { "Damaged", "Wrong item" }; break;
-				case "pallets": sub = 'P'; names = new string[] { "Chep", "Loscam" }; break;
-				case "trailers": sub = 'T'; names = new string[] { "Flat top 12m", "Curtain sider" }; break;
-				case "usages": sub = 'V'; names = new string[] { "Private", "Business" }; break;
+				case "divisions": sub = 'D'; break;
+				case "delays": sub = 'E'; break;
+				case "rejects": sub = 'R'; break;
+				case "pallets": sub = 'P'; break;
+				case "trailers": sub = 'T'; break;
+				case "usages": sub = 'V'; break;
 				default: Console.WriteLine("Unknown list kind {0}; type help", kind); return;
 			}
 			writer = Start('C');
@@ -108,22 +118,25 @@ namespace MelbeMex.Stubs.MccServer
 				writer.Write4ByteInteger(id);
 			}
 			writer.Write4ByteInteger(version);
-			writer.Write2ByteInteger(names.Length);
-			for (int i = 0; i < names.Length; i++)
+			writer.Write2ByteInteger(list.ListItems.Count);
+			foreach (IListItem item in list.ListItems)
 			{
 				writer.WriteByte(0x0a);
 				writer.WriteByte(0x00);
-				writer.Write4ByteInteger(i + 1);
-				WriteString(writer, names[i]);
+				writer.Write4ByteInteger(item.ItemId);
+				WriteString(writer, item.Name);
 				if (sub == 'T')
 				{
-					writer.WriteByteArray(new byte[] { 0x0A, 0x1B, 0x2C, 0x3D, 0x4E, (byte)(0x50 + i) });
+					writer.WriteByteArray(((TrailerItem)item).TrailerEsn);
 				}
 			}
-			Console.WriteLine("-> LIST {0} {1}v{2} with {3} item(s)", kind, _version == 3 || sub == 'D' ? id : 0, version, names.Length);
+			Console.WriteLine("-> LIST {0} {1}v{2} with {3} item(s)", kind, _version == 3 || sub == 'D' ? id : 0, version, list.ListItems.Count);
 			Send(writer);
 		}
 
+		/// <summary>
+		/// Questions (a QuestionList file) or fuel stations (a FuelStations file) from lists/.
+		/// </summary>
 		private void SendQuestions(string kind, int id, int version)
 		{
 			char sub;
@@ -136,123 +149,166 @@ namespace MelbeMex.Stubs.MccServer
 				case "fuel": sub = 'F'; break;
 				default: Console.WriteLine("Unknown questions kind {0}; type help", kind); return;
 			}
+			IList list = ReadList(id, version);
+			if (list == null)
+			{
+				return;
+			}
 			ByteStreamWriter writer = Start('P');
 			writer.WriteChar(sub);
 			writer.Write4ByteInteger(id);
 			writer.Write4ByteInteger(version);
 			if (sub == 'F')
 			{
-				writer.WriteByte(2);
-				WriteStation(writer, 1, "Depot bowser", -37.9874, 145.2149, 50);
-				WriteStation(writer, 2, "Highway roadhouse", -37.5, 144.8, 200);
-				Console.WriteLine("-> QUESTIONS fuel {0}v{1} with 2 station(s)", id, version);
+				writer.WriteByte((byte)list.ListItems.Count);
+				foreach (FuelStationItem station in list.ListItems)
+				{
+					WriteStation(writer, station);
+				}
+				Console.WriteLine("-> QUESTIONS fuel {0}v{1} with {2} station(s)", id, version, list.ListItems.Count);
 				Send(writer);
 				return;
 			}
-			writer.WriteByte(0x01); // signature required
-			writer.WriteByte(3);
-			WriteQuestion(writer, sub, "Tyres checked?", 'Y', "Check the tyres before you go");
-			WriteQuestion(writer, sub, "Odometer reading", 'F', "");
-			WriteQuestion(writer, sub, "Drive safely", 'T', "");
-			Console.WriteLine("-> QUESTIONS {0} {1}v{2} with 3 question(s)", kind, id, version);
+			writer.WriteByte((byte)(((QuestionList)list).RequireSignature ? 0x01 : 0x00));
+			writer.WriteByte((byte)list.ListItems.Count);
+			foreach (QuestionItem question in list.ListItems)
+			{
+				WriteQuestion(writer, sub, question);
+			}
+			Console.WriteLine("-> QUESTIONS {0} {1}v{2} with {3} question(s)", kind, id, version, list.ListItems.Count);
 			Send(writer);
 		}
 
-		private static void WriteStation(ByteStreamWriter writer, int id, string name, double latitude, double longitude, int radius)
+		/// <summary>
+		/// The list of a list file (version -1: the highest); null, printed, when there is none.
+		/// </summary>
+		private IList ReadList(int id, int version)
+		{
+			string path = _lists.FindFile(id, version);
+			if (path == null)
+			{
+				Console.WriteLine("No list file for list {0} version {1} in {2}", id, version, _lists.Folder);
+				return null;
+			}
+			bool isDefault;
+			return ListFiles.Read(path, new ListId(id, ListFiles.VersionOf(path)), out isDefault);
+		}
+
+		private static void WriteStation(ByteStreamWriter writer, FuelStationItem station)
 		{
 			writer.WriteByte(0x0a);
-			writer.Write4ByteInteger(id);
-			WriteString(writer, name);
-			writer.Write4ByteUnsignedInteger(LatLon(latitude));
-			writer.Write4ByteUnsignedInteger(LatLon(longitude));
-			writer.Write2ByteInteger(radius);
+			writer.Write4ByteInteger(station.ItemId);
+			WriteString(writer, station.Name);
+			writer.Write4ByteUnsignedInteger(LatLon(station.Latitude));
+			writer.Write4ByteUnsignedInteger(LatLon(station.Longitude));
+			writer.Write2ByteInteger(station.Radius);
 		}
 
 		/// <summary>
-		/// A question: text, type ('Y'/'N' yes-no answered so, 'T' display, else free text), and for
+		/// A question: text, type ('Y'/'N' yes-no answered so, 'T' display, 'F' free text), and for
 		/// the trip checks whether the answer is checked and the message for a wrong one.
 		/// </summary>
-		private static void WriteQuestion(ByteStreamWriter writer, char sub, string text, char type, string incorrectMessage)
+		private static void WriteQuestion(ByteStreamWriter writer, char sub, QuestionItem question)
 		{
 			writer.WriteByte(0x0a);
-			WriteString(writer, text);
-			writer.WriteChar(type);
+			WriteString(writer, question.Name);
+			writer.WriteChar(question.QuestionType == QuestionTypes.YesNo ? question.CorrectAnswer[0] : question.QuestionType == QuestionTypes.Display ? 'T' : 'F');
 			if (sub == 'A' || sub == 'B')
 			{
-				writer.WriteByte((byte)(type == 'Y' ? 0x01 : 0x00));
-				WriteString(writer, incorrectMessage);
+				writer.WriteByte((byte)(question.IsAnswerChecked ? 0x01 : 0x00));
+				WriteString(writer, question.IncorrectAnswerMessage);
 			}
 		}
 
 		/// <summary>
-		/// A new job ('E' 'N': its pickup leg, in parts frames), then its delivery leg 1 ('F' 'N').
+		/// The job of a job file (Jobs.cs): a new job ('E' 'N') of its first leg, the pickup, in
+		/// parts frames, then each of its delivery legs ('F' 'N', or 'R' returning rejected items).
 		/// </summary>
-		private void SendJob(int dispatchId, int parts)
+		private void SendJob(string file, int parts)
 		{
-			DateTime arrive = DateTime.UtcNow.Date.AddDays(1).AddHours(8);
-			ByteStreamWriter job = Start('E');
-			job.WriteChar('N');
-			job.Write4ByteInteger(++_allocation);
-			job.Write4ByteInteger(dispatchId);
-			job.Write4ByteInteger(7001); // job reference
-			job.Write4ByteInteger(42); // customer's reference
-			job.WriteByte(0x00); // auto complete
-			job.WriteByte(0x00);
-			WriteString(job, "Pickup at Acme");
-			WriteLocation(job, "Acme Warehouse", "22 Example Street, Clayton", "0395551234", -37.9142, 145.1291, 150);
-			WriteTimes(job, arrive, 30, arrive.AddHours(1), 15);
-			job.Write4ByteInteger(2); // division
-			job.Write2ByteInteger(0); // task type
-			job.WriteByte(0x01); // dangerous goods
-			WriteString(job, "Use dock 4");
-			job.WriteByte(0x02); // e-mail when arrived
-			job.Write2ByteInteger(500);
-			WritePallets(job, 0x0a, 0x0b, 1, 10, 2, 4);
-			job.WriteByte(0x0c);
-			job.Write4ByteInteger(17); // trailer
-			job.WriteByte(0x0d);
-			WriteString(job, "General");
-			Console.WriteLine("-> JOB {0} allocation {1} in {2} frame(s)", dispatchId, _allocation, parts);
-			Send(job.ToByteArray(), parts);
+			int originalDispatchId;
+			PalletsJob job = Jobs.ReadJob(file, out originalDispatchId);
+			PalletsPickupLeg pickup = (PalletsPickupLeg)job.Legs[0];
+			PalletsPickupAction pickupAction = (PalletsPickupAction)pickup.LegActions.Find(delegate(ILegAction action) { return action is PalletsPickupAction; });
+			ByteStreamWriter writer = Start('E');
+			writer.WriteChar('N');
+			writer.Write4ByteInteger(++_allocation);
+			writer.Write4ByteInteger(job.DispatchId);
+			writer.Write4ByteInteger(job.JobReferenceInt);
+			writer.Write4ByteInteger(0); // customer's reference: none in a job file
+			writer.WriteByte((byte)(pickup.AutoComplete ? 0x01 : 0x00));
+			writer.WriteByte(0x00);
+			WriteString(writer, pickup.Title);
+			WriteLocation(writer, pickup.Location);
+			WriteTimes(writer, pickup.Time);
+			writer.Write4ByteInteger(pickupAction.DivisionId);
+			writer.Write2ByteInteger(0); // task type: none in a job file
+			writer.WriteByte((byte)(pickup.DangerousGoods ? 0x01 : 0x00));
+			WriteString(writer, pickup.Notes);
+			writer.WriteByte(pickup.Location.EmailFlags);
+			writer.Write2ByteInteger(pickup.Location.EmailAtDistance);
+			WritePallets(writer, 0x0a, 0x0b, pickupAction.Pallets);
+			foreach (int trailer in job.TrailerIds)
+			{
+				writer.WriteByte(0x0c);
+				writer.Write4ByteInteger(trailer);
+			}
+			writer.WriteByte(0x0d);
+			WriteString(writer, job.LoadType);
+			Console.WriteLine("-> JOB {0} allocation {1} in {2} frame(s)", job.DispatchId, _allocation, parts);
+			Send(writer.ToByteArray(), parts);
 
-			ByteStreamWriter leg = Start('F');
-			leg.WriteChar('N');
-			leg.Write4ByteInteger(++_allocation);
-			leg.Write4ByteInteger(dispatchId);
-			leg.Write4ByteInteger(0);
-			leg.WriteByte(1); // leg number
-			leg.WriteByte(0x00); // auto complete
-			WriteString(leg, "Deliver to Bolt Retail");
-			WriteLocation(leg, "Bolt Retail", "5 Sample Road, Dandenong", "0397001234", -37.9874, 145.2149, 100);
-			WriteTimes(leg, arrive.AddHours(3), 60, DateTime.MinValue, 0);
-			WriteString(leg, "Ring the bell");
-			leg.WriteByte(0x01); // POD required
-			leg.WriteByte(0x00);
-			leg.Write2ByteInteger(0);
-			WritePallets(leg, 0x0a, 0x0b, 1, 10, 2, 4);
-			WriteString(leg, "EX-99");
-			WritePallets(leg, 0x0c, 0x0d, 1, 3);
-			Console.WriteLine("-> LEG {0} of job {1} allocation {2}", 1, dispatchId, _allocation);
-			Send(leg);
+			for (int i = 1; i < job.Legs.Count; i++)
+			{
+				SendDeliveryLeg((PalletsDeliveryLeg)job.Legs[i]);
+			}
 		}
 
-		private static void WriteLocation(ByteStreamWriter writer, string name, string address, string phone, double latitude, double longitude, int radius)
+		/// <summary>
+		/// A delivery leg, numbered by its leg number; POD is required when its question action says so.
+		/// </summary>
+		private void SendDeliveryLeg(PalletsDeliveryLeg leg)
 		{
-			WriteString(writer, name);
-			WriteString(writer, address);
-			WriteString(writer, phone);
-			writer.Write4ByteUnsignedInteger(LatLon(latitude));
-			writer.Write4ByteUnsignedInteger(LatLon(longitude));
-			writer.Write2ByteInteger(radius);
+			PalletsDeliveryAction delivery = (PalletsDeliveryAction)leg.LegActions.Find(delegate(ILegAction action) { return action is PalletsDeliveryAction; });
+			PalletsQuestionAction question = (PalletsQuestionAction)leg.LegActions.Find(delegate(ILegAction action) { return action is PalletsQuestionAction; });
+			ByteStreamWriter writer = Start('F');
+			writer.WriteChar(leg.IsReturnRejectedItemsLeg ? 'R' : 'N');
+			writer.Write4ByteInteger(++_allocation);
+			writer.Write4ByteInteger(leg.DispatchId);
+			writer.Write4ByteInteger(0);
+			writer.WriteByte((byte)leg.LegNumber);
+			writer.WriteByte((byte)(leg.AutoComplete ? 0x01 : 0x00));
+			WriteString(writer, leg.Title);
+			WriteLocation(writer, leg.Location);
+			WriteTimes(writer, leg.Time);
+			WriteString(writer, leg.Notes);
+			writer.WriteByte((byte)(question != null && question.PodRequired ? 0x01 : 0x00));
+			writer.WriteByte(leg.Location.EmailFlags);
+			writer.Write2ByteInteger(leg.Location.EmailAtDistance);
+			WritePallets(writer, 0x0a, 0x0b, delivery.Pallets);
+			WriteString(writer, leg.ExchangePalletOrderNo);
+			WritePallets(writer, 0x0c, 0x0d, delivery.ExchangePallets);
+			Console.WriteLine("-> LEG {0} of job {1} allocation {2}", leg.LegNumber, leg.DispatchId, _allocation);
+			Send(writer);
+		}
+
+		private static void WriteLocation(ByteStreamWriter writer, LegLocation location)
+		{
+			WriteString(writer, location.Name);
+			WriteString(writer, location.Address);
+			WriteString(writer, location.PhoneNumber);
+			writer.Write4ByteUnsignedInteger(LatLon(location.Latitude));
+			writer.Write4ByteUnsignedInteger(LatLon(location.Longitude));
+			writer.Write2ByteInteger(location.Radius);
 		}
 
 		/// <summary>
 		/// Arrive and depart times (UTC, d m y h m s; all 0 for none) with their tolerances.
 		/// </summary>
-		private static void WriteTimes(ByteStreamWriter writer, DateTime arrive, int arriveTolerance, DateTime depart, int departTolerance)
+		private static void WriteTimes(ByteStreamWriter writer, LegTime legTime)
 		{
-			DateTime[] times = new DateTime[] { arrive, depart };
-			int[] tolerances = new int[] { arriveTolerance, departTolerance };
+			DateTime[] times = new DateTime[] { legTime.ArriveTime, legTime.DepartTime };
+			int[] tolerances = new int[] { legTime.ArriveTimeTolerance, legTime.DepartTimeTolerance };
 			for (int i = 0; i < 2; i++)
 			{
 				DateTime time = times[i];
@@ -270,13 +326,13 @@ namespace MelbeMex.Stubs.MccServer
 		/// <summary>
 		/// Pallets as type, count pairs, each after the marker, then the end marker.
 		/// </summary>
-		private static void WritePallets(ByteStreamWriter writer, byte marker, byte end, params int[] typesAndCounts)
+		private static void WritePallets(ByteStreamWriter writer, byte marker, byte end, List<PalletLoad> pallets)
 		{
-			for (int i = 0; i + 1 < typesAndCounts.Length; i += 2)
+			foreach (PalletLoad pallet in pallets)
 			{
 				writer.WriteByte(marker);
-				writer.Write4ByteInteger(typesAndCounts[i]);
-				writer.WriteByte((byte)typesAndCounts[i + 1]);
+				writer.Write4ByteInteger(pallet.PalletType);
+				writer.WriteByte((byte)pallet.Count);
 			}
 			writer.WriteByte(end);
 		}
