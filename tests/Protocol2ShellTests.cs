@@ -279,20 +279,21 @@ namespace MelbeMex.Transport.CE.Tests
 			_login.LogIn("123456", "1234");
 			try
 			{
-				_shell.ServerCommand("message Please call the depot");
-				WaitForEvent("71|Please call the depot|True|Dispatch|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149");
-				WaitForServer("MESSAGE RECEIVED 71");
+				// Numbered from 1 as in protocol 1; the sender from the command.
+				_shell.ServerCommand("message Please call the depot|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
+				WaitForEvent("1|Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
+				WaitForServer("MESSAGE RECEIVED 1");
 			}
 			finally
 			{
 				Handler.OnDriverMessage -= message;
 			}
-			Handler.MessageRead(71);
-			Handler.ReplyToMessage(71, "On my way");
+			Handler.MessageRead(1);
+			Handler.ReplyToMessage(1, "On my way");
 			Handler.SendPreDefined(204, 2, 3);
 			Handler.SendMessage("Running 10 minutes late");
-			WaitForServer("MESSAGE READ 71");
-			WaitForServer("MESSAGE REPLY 71 \"On my way\"");
+			WaitForServer("MESSAGE READ 1");
+			WaitForServer("MESSAGE REPLY 1 \"On my way\"");
 			WaitForServer("MESSAGE PREDEFINED list 204v2 id 3");
 			WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
 

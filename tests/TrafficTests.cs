@@ -69,8 +69,8 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.OnDriverMessage += received;
 			try
 			{
-				_shell.ServerCommand("message Please call the depot");
-				WaitForEvent("Please call the depot|True|Dispatch|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149|"
+				_shell.ServerCommand("message Please call the depot|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
+				WaitForEvent("Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291|"
 					+ DateTime.UtcNow.Date.AddDays(1).ToString("yyyy-MM-dd"));
 				WaitForServer("MESSAGE RECEIVED ");
 			}

@@ -6,6 +6,7 @@ using MelbeMex.Sys.IO;
 using MelbeMex.Transport.GenericProtocol.Logistics.Jobs;
 using MelbeMex.Transport.GenericProtocol.Logistics.Jobs.Pallets;
 using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
+using MelbeMex.Transport.GenericProtocol.Logistics.Message;
 using MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction;
 
 namespace MelbeMex.Stubs.MccServer
@@ -48,7 +49,7 @@ namespace MelbeMex.Stubs.MccServer
 					SendJob(words[1], words.Length > 2 ? Int32.Parse(words[2]) : 1);
 					return true;
 				case "message":
-					SendMessage(string.Join(" ", words, 1, words.Length - 1));
+					SendMessage(words);
 					return true;
 				case "predef":
 					new PredefinedFunctions(this).Command(words);
@@ -337,19 +338,24 @@ namespace MelbeMex.Stubs.MccServer
 			writer.WriteByte(end);
 		}
 
-		private void SendMessage(string text)
+		/// <summary>
+		/// A driver message (Traffic.Message: its words and number as in protocol 1).
+		/// </summary>
+		private void SendMessage(string[] words)
 		{
+			SendMessageToUnitSegment message = Traffic.Message(words);
 			ByteStreamWriter writer = Start('M');
-			writer.Write4ByteInteger(71);
-			WriteString(writer, text);
-			writer.WriteByte(0x01); // the driver may reply
+			writer.Write4ByteInteger(message.MessageId);
+			WriteString(writer, message.Message);
+			writer.WriteByte((byte)(message.ReplyRequired ? 0x01 : 0x00));
 			writer.WriteByte(0x01); // sender follows
-			WriteString(writer, "Dispatch");
-			WriteString(writer, "1 Depot Road, Dandenong");
-			WriteString(writer, "0397001234");
-			writer.Write4ByteUnsignedInteger(LatLon(-37.9874));
-			writer.Write4ByteUnsignedInteger(LatLon(145.2149));
-			Console.WriteLine("-> MESSAGE 71 \"{0}\"", text);
+			WriteString(writer, message.Name);
+			WriteString(writer, message.Address);
+			WriteString(writer, message.PhoneNumber);
+			writer.Write4ByteUnsignedInteger(LatLon(message.Latitude));
+			writer.Write4ByteUnsignedInteger(LatLon(message.Longitude));
+			Console.WriteLine("-> MESSAGE {0} \"{1}\" reply {2} from {3}, {4}, {5} at {6} {7}", message.MessageId, message.Message, message.ReplyRequired,
+				message.Name, message.Address, message.PhoneNumber, Text(message.Latitude), Text(message.Longitude));
 			Send(writer);
 		}
 	}

@@ -25,7 +25,7 @@ namespace MelbeMex.Stubs.MccServer
 	public static class Traffic
 	{
 		public const string HELP =
-			"  message <text>                         send a driver message (reply wanted, sender, position, expiry)\n" +
+			"  message <text>[|<sender>|<address>|<phone>|<latitude>|<longitude>]   send a driver message (reply wanted, expiring tomorrow)\n" +
 			"  trailerreply <id> <name>               answer a trailer query\n" +
 			"  versions <wince> <nec> <config>        send the versions the unit should run, each major.minor\n" +
 			"  error <code> <text>                    send an error message (about the last segment received)\n" +
@@ -51,16 +51,7 @@ namespace MelbeMex.Stubs.MccServer
 			switch (words[0])
 			{
 				case "message":
-					SendMessageToUnitSegment message = new SendMessageToUnitSegment();
-					message.MessageId = ++_messageId;
-					message.Message = Rest(words, 1);
-					message.ReplyRequired = true;
-					message.Name = "Dispatch";
-					message.Address = "1 Depot Road, Dandenong";
-					message.PhoneNumber = "0397001234";
-					message.Latitude = -37.9874;
-					message.Longitude = 145.2149;
-					message.ExpiryDate = DateTime.UtcNow.Date.AddDays(1);
+					SendMessageToUnitSegment message = Message(words);
 					Print("-> MESSAGE {0} \"{1}\" reply {2} from {3}, {4}, {5} at {6} {7} expires {8:yyyy-MM-dd HH:mm:ss}", message.MessageId, message.Message,
 						message.ReplyRequired, message.Name, message.Address, message.PhoneNumber, message.Latitude, message.Longitude, message.ExpiryDate);
 					protocol.Send(message);
@@ -104,6 +95,26 @@ namespace MelbeMex.Stubs.MccServer
 					SendDownload(protocol);
 					break;
 			}
+		}
+
+		/// <summary>
+		/// The driver message of "message &lt;text&gt;[|&lt;sender&gt;|&lt;address&gt;|&lt;phone&gt;|&lt;latitude&gt;|&lt;longitude&gt;]"
+		/// (without a sender: none, at 0 0), numbered from 1 in either protocol, a reply wanted, expiring tomorrow.
+		/// </summary>
+		public static SendMessageToUnitSegment Message(string[] words)
+		{
+			string[] parts = Rest(words, 1).Split('|');
+			SendMessageToUnitSegment message = new SendMessageToUnitSegment();
+			message.MessageId = ++_messageId;
+			message.Message = parts[0].Trim();
+			message.ReplyRequired = true;
+			message.Name = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+			message.Address = parts.Length > 1 ? parts[2].Trim() : string.Empty;
+			message.PhoneNumber = parts.Length > 1 ? parts[3].Trim() : string.Empty;
+			message.Latitude = parts.Length > 1 ? Double.Parse(parts[4], CultureInfo.InvariantCulture) : 0;
+			message.Longitude = parts.Length > 1 ? Double.Parse(parts[5], CultureInfo.InvariantCulture) : 0;
+			message.ExpiryDate = DateTime.UtcNow.Date.AddDays(1);
+			return message;
 		}
 
 		private static string Rest(string[] words, int first)
