@@ -107,11 +107,18 @@ namespace MelbeMex.Stubs.MccServer
 		public static void ResultReceived(SegmentLayer segment)
 		{
 			PreDefinedFunctionResultSegment result = new PreDefinedFunctionResultSegment(segment);
-			byte[] bytes = result.Result ?? new byte[0];
-			string path = Path.GetFullPath(string.Format("predef-{0}-{1}.bin", ++_results, result.Function));
+			ResultReceived(result.Function, result.Complete, result.Result ?? new byte[0]);
+		}
+
+		/// <summary>
+		/// Prints a result of either protocol and saves its bytes.
+		/// </summary>
+		public static void ResultReceived(PredefinedFunction function, bool complete, byte[] bytes)
+		{
+			string path = Path.GetFullPath(string.Format("predef-{0}-{1}.bin", ++_results, function));
 			File.WriteAllBytes(path, bytes);
 			string value = bytes.Length == 1 ? " value " + bytes[0] : "";
-			Console.WriteLine("PREDEF RESULT {0} complete {1} {2} bytes{3} {4}", result.Function, result.Complete, bytes.Length, value, path);
+			Console.WriteLine("PREDEF RESULT {0} complete {1} {2} bytes{3} {4}", function, complete, bytes.Length, value, path);
 		}
 	}
 }

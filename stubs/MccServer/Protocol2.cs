@@ -254,9 +254,7 @@ namespace MelbeMex.Stubs.MccServer
 		{
 			int function = reader.ReadByte();
 			bool complete = reader.ReadByte() == 0x01;
-			byte[] bytes = reader.ReadBytes(reader.Read2ByteInteger());
-			string value = bytes.Length == 1 ? " value " + bytes[0] : "";
-			Console.WriteLine("PREDEF RESULT {0} complete {1} {2} bytes{3}", (MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction.PredefinedFunction)function, complete, bytes.Length, value);
+			PredefinedFunctions.ResultReceived((MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction.PredefinedFunction)function, complete, reader.ReadBytes(reader.Read2ByteInteger()));
 		}
 
 		private void DownloadRequest(char target, ByteStreamReader reader)
