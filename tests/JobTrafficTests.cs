@@ -116,9 +116,12 @@ namespace MelbeMex.Transport.CE.Tests
 				_shell.ServerCommand("canceljob 1001 Customer closed");
 				Assert.Equal(new object[] { 1001, "Customer closed" }, NextEvent<object[]>());
 
+				// The leg after the job's highest, which the job keeps: the next one follows it.
 				_shell.ServerCommand("addlegs 1001");
 				PalletsDeliveryLeg added = (PalletsDeliveryLeg)Assert.Single(NextEvent<List<ILeg>>());
-				Assert.Equal("1001|100|Extra drop|1x3", added.DispatchId + "|" + added.LegId + "|" + added.Title + "|" + Pallets(((PalletsDeliveryAction)added.LegActions[0]).Pallets));
+				Assert.Equal("1001|13|Extra drop|1x3", added.DispatchId + "|" + added.LegId + "|" + added.Title + "|" + Pallets(((PalletsDeliveryAction)added.LegActions[0]).Pallets));
+				_shell.ServerCommand("addlegs 1001");
+				Assert.Equal(14, Assert.Single(NextEvent<List<ILeg>>()).LegId);
 
 				_shell.ServerCommand("deletelegs 1001 11 12");
 				object[] deleted = NextEvent<object[]>();
@@ -126,8 +129,8 @@ namespace MelbeMex.Transport.CE.Tests
 				Assert.Equal(new List<int> { 11, 12 }, (List<int>)deleted[1]);
 				Assert.Null(deleted[2]);
 
-				// Each of the five is acknowledged.
-				ShellFixture.Wait(delegate { return ServerCount("JOB ITEM RECEIVED") == acknowledged + 5; }, 10000);
+				// Each of the six is acknowledged.
+				ShellFixture.Wait(delegate { return ServerCount("JOB ITEM RECEIVED") == acknowledged + 6; }, 10000);
 			}
 			finally
 			{

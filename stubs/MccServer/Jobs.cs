@@ -182,14 +182,15 @@ namespace MelbeMex.Stubs.MccServer
 		}
 
 		/// <summary>
-		/// A delivery leg with the next free leg id of the job (100 for a job not sent).
+		/// A delivery leg with the leg id after the job's highest (1 for a job not sent); the job
+		/// sent keeps it.
 		/// </summary>
 		private static PalletsDeliveryLeg ExtraLeg(int dispatchId)
 		{
-			int legId = 100;
+			int legId = 1;
+			PalletsJob job;
 			lock (_jobs)
 			{
-				PalletsJob job;
 				if (_jobs.TryGetValue(dispatchId, out job))
 				{
 					foreach (ILeg jobLeg in job.Legs)
@@ -211,6 +212,13 @@ namespace MelbeMex.Stubs.MccServer
 			action.LegId = legId;
 			action.Pallets.Add(Pallet(1, 3));
 			leg.AddLegAction(action);
+			if (job != null)
+			{
+				lock (_jobs)
+				{
+					job.AddLeg(leg);
+				}
+			}
 			return leg;
 		}
 
