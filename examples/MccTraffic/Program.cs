@@ -26,7 +26,8 @@ namespace MelbeMex.Examples.MccTraffic
 	/// </summary>
 	public static class Program
 	{
-		private static readonly ManualResetEvent _loggedIn = new ManualResetEvent(false);
+		private static readonly ManualResetEvent _loginAnswered = new ManualResetEvent(false);
+		private static string _loginStatus = "no answer";
 
 		public static int Main(string[] args)
 		{
@@ -54,9 +55,9 @@ namespace MelbeMex.Examples.MccTraffic
 
 			Console.WriteLine("logging in driver {0}", values["driver"]);
 			handler.Login(values["driver"], values["pin"], 0, false);
-			if (!_loggedIn.WaitOne(30000))
+			if (!_loginAnswered.WaitOne(30000) || handler.Status != LoginStatus.LoggedIn)
 			{
-				Console.WriteLine("no login; is the MCC stand-in running on port 5100?");
+				Console.WriteLine("no login: {0}", _loginStatus);
 				ServicesList.Instance.Dispose();
 				return 1;
 			}
@@ -174,9 +175,10 @@ namespace MelbeMex.Examples.MccTraffic
 			handler.OnMccLoginStatus += delegate(bool success, string message)
 			{
 				Console.WriteLine("login status: {0} {1}", success, message);
-				if (success && handler.Status == LoginStatus.LoggedIn)
+				if (!success || handler.Status == LoginStatus.LoggedIn)
 				{
-					_loggedIn.Set();
+					_loginStatus = message;
+					_loginAnswered.Set();
 				}
 			};
 			handler.OnDriverMessage += delegate(int messageId, string message, bool replyRequired, string name, string address, string phoneNumber, double latitude, double longitude, DateTime expiryDate)
