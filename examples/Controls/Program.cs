@@ -243,15 +243,17 @@ namespace MelbeMex.Examples.Controls
 		/// The list search screen builds its Back/Select/Clear menu through a ScreenController,
 		/// which only its Initialise (a whole shell with services) fills with a Menu. The example
 		/// gives a bare controller a Menu through reflection instead, the smallest setup the code
-		/// allows; Back reveals an empty screen, which ends the example.
+		/// allows. As in the shell the menu stands at the top of its side, beside the screens (a
+		/// sub-menu takes the menu's bounds inside it). Back reveals an empty screen, which ends
+		/// the example.
 		/// </summary>
 		private static void ShowListSearch()
 		{
 			ScreenController controller = new ScreenController();
 			Menu menu = new Menu(controller);
 			typeof(ScreenController).GetField("_menuControl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, menu);
-			_form.ClientSize = new Size(720, 440);
-			menu.Bounds = new Rectangle(0, 360, 720, 80);
+			_form.ClientSize = new Size(840, 480);
+			menu.Bounds = new Rectangle(720, 0, 120, 480);
 			_form.Controls.Add(menu);
 
 			Screen.OnRevealed += delegate(Screen revealed) { revealed.Visible = true; };
@@ -275,7 +277,7 @@ namespace MelbeMex.Examples.Controls
 		{
 			screen.Configure(controller, new ConfigurationSection(name));
 			controller.AddScreen(name, screen, true);
-			screen.Bounds = new Rectangle(0, 0, 720, 360);
+			screen.Bounds = new Rectangle(0, 0, 720, 480);
 			screen.Visible = false;
 			_form.Controls.Add(screen);
 			return screen;
