@@ -408,41 +408,5 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		#endregion
-
-		/// <summary>
-		/// The jobs model as far as protocol 2 reads it: every list with an id (0v0 but the vehicle usages).
-		/// </summary>
-		private class JobsModel : BaseModel, IJobsModel
-		{
-			private readonly List _usages = new List(ListTypes.VehicleUsages);
-			private readonly List _lists = new List();
-
-			public JobsModel()
-			{
-				// As TrafficTests' jobs model, which the shell may hold instead.
-				_usages.Id = new ListId(8, 3);
-				_lists.Id = new ListId(0, 0);
-			}
-
-			public event IJobsModelEvent OnDriverMessageReadChanged { add { } remove { } }
-			public event IJobsModelEvent OnJobReadChanged { add { } remove { } }
-			public ListId GetDriversEmailAddressListId(int driverId) { return null; }
-			public IList VehicleUsages { get { return _usages; } }
-			public IList DelayReasons { get { return _lists; } }
-			public IList DeliveryQuestions { get { return _lists; } }
-			public IList Divisions { get { return _lists; } }
-			public IList DriverEmailAddressList { get { return _lists; } }
-			public IList FleetEmailAddressList { get { return _lists; } }
-			public IList FuelStations { get { return _lists; } }
-			public IList JobTemplates { get { return _lists; } }
-			public IList PalletTypes { get { return _lists; } }
-			public IList PickupQuestions { get { return _lists; } }
-			public IList PredefinedMessages { get { return _lists; } }
-			public IList RejectReasons { get { return _lists; } }
-			public IList Trailers { get { return _lists; } }
-			public bool UnreadJobs { get { return false; } }
-			public bool UnreadMessages { get { return false; } }
-			public string JobsScreenName { get { return null; } }
-		}
 	}
 }

@@ -6,7 +6,9 @@ using System.Xml;
 
 using Screen = MelbeMex.Transport.CE.Gui.Screen;
 
+using MelbeMex.Transport.CE.API;
 using MelbeMex.Transport.CE.Gui;
+using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -172,5 +174,46 @@ namespace MelbeMex.Transport.CE.Tests
 	[CollectionDefinition("Shell")]
 	public class ShellCollection : ICollectionFixture<ShellFixture>
 	{
+	}
+
+	/// <summary>
+	/// The jobs model, a part of the terminal the shell has not, as far as the Mcc data handlers
+	/// read it: the vehicle usages list, the pickup and delivery questions lists (ids that tell
+	/// them apart), every other list with the id 0v0.
+	/// </summary>
+	public class JobsModel : BaseModel, IJobsModel
+	{
+		private readonly List _usages = new List(ListTypes.VehicleUsages);
+		private readonly List _pickupQuestions = new List(ListTypes.QuestionList);
+		private readonly List _deliveryQuestions = new List(ListTypes.QuestionList);
+		private readonly List _lists = new List();
+
+		public JobsModel()
+		{
+			_usages.Id = new ListId(8, 3);
+			_pickupQuestions.Id = new ListId(11, 1);
+			_deliveryQuestions.Id = new ListId(13, 1);
+			_lists.Id = new ListId(0, 0);
+		}
+
+		public event IJobsModelEvent OnDriverMessageReadChanged { add { } remove { } }
+		public event IJobsModelEvent OnJobReadChanged { add { } remove { } }
+		public ListId GetDriversEmailAddressListId(int driverId) { return null; }
+		public IList VehicleUsages { get { return _usages; } }
+		public IList DelayReasons { get { return _lists; } }
+		public IList DeliveryQuestions { get { return _deliveryQuestions; } }
+		public IList Divisions { get { return _lists; } }
+		public IList DriverEmailAddressList { get { return _lists; } }
+		public IList FleetEmailAddressList { get { return _lists; } }
+		public IList FuelStations { get { return _lists; } }
+		public IList JobTemplates { get { return _lists; } }
+		public IList PalletTypes { get { return _lists; } }
+		public IList PickupQuestions { get { return _pickupQuestions; } }
+		public IList PredefinedMessages { get { return _lists; } }
+		public IList RejectReasons { get { return _lists; } }
+		public IList Trailers { get { return _lists; } }
+		public bool UnreadJobs { get { return false; } }
+		public bool UnreadMessages { get { return false; } }
+		public string JobsScreenName { get { return null; } }
 	}
 }

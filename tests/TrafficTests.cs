@@ -215,41 +215,6 @@ namespace MelbeMex.Transport.CE.Tests
 		#region The terminal's other parts
 
 		/// <summary>
-		/// The jobs model as far as the vehicle usage report reads it.
-		/// </summary>
-		private class JobsModel : BaseModel, IJobsModel
-		{
-			private List _usages = new List(ListTypes.VehicleUsages);
-			private List _none = new List();
-
-			public JobsModel()
-			{
-				_usages.Id = new ListId(8, 3);
-				_none.Id = new ListId(0, 0);
-			}
-
-			public event IJobsModelEvent OnDriverMessageReadChanged { add { } remove { } }
-			public event IJobsModelEvent OnJobReadChanged { add { } remove { } }
-			public ListId GetDriversEmailAddressListId(int driverId) { return null; }
-			public IList VehicleUsages { get { return _usages; } }
-			public IList DelayReasons { get { return _none; } }
-			public IList DeliveryQuestions { get { return _none; } }
-			public IList Divisions { get { return _none; } }
-			public IList DriverEmailAddressList { get { return _none; } }
-			public IList FleetEmailAddressList { get { return _none; } }
-			public IList FuelStations { get { return _none; } }
-			public IList JobTemplates { get { return _none; } }
-			public IList PalletTypes { get { return _none; } }
-			public IList PickupQuestions { get { return _none; } }
-			public IList PredefinedMessages { get { return _none; } }
-			public IList RejectReasons { get { return _none; } }
-			public IList Trailers { get { return _none; } }
-			public bool UnreadJobs { get { return false; } }
-			public bool UnreadMessages { get { return false; } }
-			public string JobsScreenName { get { return null; } }
-		}
-
-		/// <summary>
 		/// A download service whose providers (one per name asked for) write down what they are handed.
 		/// </summary>
 		public class Downloads : IDownloadUpdateService
