@@ -10,6 +10,8 @@ using MelbeMex.Transport.CE.Core.Security;
 using MelbeMex.Transport.CE.Gui;
 using MelbeMex.Transport.CE.Gui.Security;
 using MelbeMex.Transport.GenericProtocol.Logistics;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs.Pallets;
 using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 using Xunit;
 
@@ -100,6 +102,12 @@ namespace MelbeMex.Transport.CE.Tests
 		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()
 		{
 			InTheProgram(nameof(Protocol2Shell.DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult));
+		}
+
+		[Fact]
+		public void JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets()
+		{
+			InTheProgram(nameof(Protocol2Shell.JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets));
 		}
 	}
 
@@ -301,6 +309,109 @@ namespace MelbeMex.Transport.CE.Tests
 			_shell.ServerCommand("predef sendlog 100");
 			WaitForServer("PREDEF RESULT SendLogFile complete True");
 			_login.LogOut();
+		}
+
+		/// <summary>
+		/// A job with a jobs model as the jobs part would hold it: the stand-in's jobs/sample.txt, the
+		/// job in three frames; then its legs completed with their pallets, and the reports that read
+		/// the jobs model in version 3's layout.
+		/// </summary>
+		public void JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets()
+		{
+			Protocol2Tests.EnsureJobsModel();
+			IJobsModel jobs = (IJobsModel)((ModelList)ServicesList.Instance["Models"]).GetModel("Jobs");
+			IJob job = null;
+			ILeg delivery = null;
+			JobEvent jobReceived = delegate(IJob j, int original) { if (j.DispatchId == 1001) { job = j; } };
+			LegsEvent legsReceived = delegate(List<ILeg> legs) { if (legs[0].DispatchId == 1001) { delivery = legs[0]; } };
+			Handler.OnJob += jobReceived;
+			Handler.OnLegs += legsReceived;
+			_login.LogIn("123456", "1234");
+			try
+			{
+				_shell.ServerCommand("job jobs/sample.txt 3");
+				ShellFixture.Wait(delegate { return job != null && delivery != null; }, 10000);
+			}
+			finally
+			{
+				Handler.OnJob -= jobReceived;
+				Handler.OnLegs -= legsReceived;
+			}
+			WaitForServer("JOB RECEIVED allocation");
+
+			PalletsJob pallets = (PalletsJob)job;
+			Assert.Equal("Ref 4711 (0)|Pick up at the depot|General|17,18", pallets.JobReference + "|" + pallets.Title + "|" + pallets.LoadType + "|"
+				+ string.Join(",", pallets.TrailerIds.ConvertAll(delegate(int id) { return id.ToString(); }).ToArray()));
+			PalletsPickupLeg pickupLeg = (PalletsPickupLeg)pallets.Legs[0];
+			Assert.Equal("Depot|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149|200", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}|{1}|{2}|{3:0.####}|{4:0.####}|{5}",
+				pickupLeg.Location.Name, pickupLeg.Location.Address, pickupLeg.Location.PhoneNumber, pickupLeg.Location.Latitude, pickupLeg.Location.Longitude, pickupLeg.Location.Radius));
+			Assert.Equal(new DateTime(2024, 5, 1, 7, 30, 0), pickupLeg.Time.ArriveTime);
+			Assert.Equal(15, pickupLeg.Time.ArriveTimeTolerance);
+			Assert.False(pickupLeg.DangerousGoods);
+			Assert.Equal("Gate 2, ask for Sam", pickupLeg.Notes);
+			PalletsPickupAction pickupAction = (PalletsPickupAction)pickupLeg.LegActions[0];
+			Assert.Equal("3|1x10 2x4", pickupAction.DivisionId + "|" + Pallets(pickupAction.Pallets));
+
+			PalletsDeliveryLeg deliveryLeg = (PalletsDeliveryLeg)delivery;
+			Assert.Equal("2|Deliver to Acme|Acme Warehouse|Dock 4 at the rear|EX-77", deliveryLeg.LegNumber + "|" + deliveryLeg.Title + "|" + deliveryLeg.Location.Name + "|" + deliveryLeg.Notes + "|" + deliveryLeg.ExchangePalletOrderNo);
+			Assert.Equal(new DateTime(2024, 5, 1, 10, 45, 0), deliveryLeg.Time.DepartTime);
+			PalletsDeliveryAction deliveryAction = (PalletsDeliveryAction)deliveryLeg.LegActions[0];
+			Assert.Equal("1x10 2x4|1x2", Pallets(deliveryAction.Pallets) + "|" + Pallets(deliveryAction.ExchangePallets));
+			// The delivery leg asks the delivery questions and follows the pickup leg (leg 0) once.
+			Assert.Equal(jobs.DeliveryQuestions.Id, ((PalletsQuestionAction)deliveryLeg.LegActions[1]).QuestionListId);
+			Assert.Equal(new List<int> { 0 }, deliveryLeg.PreviousCompletedLegs);
+
+			// As the jobs part completes them: the pallets picked up and delivered go back.
+			List<Answer> answers = new List<Answer>();
+			answers.Add(new Answer(1, "Y"));
+			PalletsPickupCompletedAction pickedUp = new PalletsPickupCompletedAction();
+			pickedUp.PalletListId = new ListId(208, 1);
+			pickedUp.Pallets.Add(Pallet(1, 10));
+			pickedUp.Pallets.Add(Pallet(2, 3));
+			PalletsQuestionCompletedAction pickupAnswers = new PalletsQuestionCompletedAction();
+			pickupAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(206, 1), answers, new byte[] { 1, 2 });
+			pickupAnswers.HasDocumentation = true;
+			pickupLeg.CompletedActions.Add(pickedUp);
+			pickupLeg.CompletedActions.Add(pickupAnswers);
+			Handler.SendLegCompleted(pickupLeg);
+			WaitForServer("PICKUP DONE dispatch 1001 no delay odometer 120345 fuel 5400 documents True pallet list 208v1 pallets 1x10 2x3 list 206v1 answers 1=\"Y\" signature 2 bytes");
+
+			PalletsDeliveryCompletedAction delivered = new PalletsDeliveryCompletedAction();
+			delivered.PalletListId = new ListId(208, 1);
+			delivered.Pallets.Add(Pallet(1, 9));
+			delivered.RejectedPallets.Add(Pallet(1, 1));
+			delivered.RejectReasonId = 2;
+			delivered.RejectListId = new ListId(209, 1);
+			delivered.ExchangedPalletsOrderNumber = "EX-99";
+			delivered.ExchangedPallets.Add(Pallet(1, 3));
+			PalletsQuestionCompletedAction deliveryAnswers = new PalletsQuestionCompletedAction();
+			deliveryAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(0, 0), new List<Answer>(), null);
+			deliveryAnswers.Pod = "J Smith";
+			deliveryLeg.CompletedActions.Add(delivered);
+			deliveryLeg.CompletedActions.Add(deliveryAnswers);
+			Handler.SendLegCompleted(deliveryLeg);
+			WaitForServer("DELIVERY DONE dispatch 1001 leg 2 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
+				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 1x1 no answers signature 0 bytes");
+
+			// Version 3's fuel price in thousandths; the vehicle usage list with its id.
+			Handler.SendFuelReport(4, 2, 7, 1.855f, 120.5f, 222.93f, 0);
+			WaitForServer("FUEL list 4v2 station 7 price 1.855 litres");
+			Handler.SendVehicleUsageReport(true, 3, 2);
+			WaitForServer("VEHICLE USAGE list " + jobs.VehicleUsages.Id.Id + "v3 id 2 start True");
+			_login.LogOut();
+		}
+
+		private static string Pallets(List<PalletLoad> pallets)
+		{
+			return string.Join(" ", pallets.ConvertAll(delegate(PalletLoad p) { return p.PalletType + "x" + p.Count; }).ToArray());
+		}
+
+		private static PalletLoad Pallet(int type, int count)
+		{
+			PalletLoad pallet = new PalletLoad();
+			pallet.PalletType = type;
+			pallet.Count = count;
+			return pallet;
 		}
 
 		public void Dispose()
