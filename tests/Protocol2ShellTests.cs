@@ -10,6 +10,8 @@ using MelbeMex.Transport.CE.Core.Security;
 using MelbeMex.Transport.CE.Gui;
 using MelbeMex.Transport.CE.Gui.Security;
 using MelbeMex.Transport.GenericProtocol.Logistics;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs;
+using MelbeMex.Transport.GenericProtocol.Logistics.Jobs.Pallets;
 using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 using Xunit;
 
@@ -100,6 +102,12 @@ namespace MelbeMex.Transport.CE.Tests
 		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()
 		{
 			InTheProgram(nameof(Protocol2Shell.DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult));
+		}
+
+		[Fact]
+		public void JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets()
+		{
+			InTheProgram(nameof(Protocol2Shell.JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets));
 		}
 	}
 
@@ -220,20 +228,21 @@ namespace MelbeMex.Transport.CE.Tests
 			_login.LogIn("123456", "1234");
 			try
 			{
-				_shell.ServerCommand("list divisions 201 1");
-				_shell.ServerCommand("list delays 202 3");
-				_shell.ServerCommand("list trailers 203 1");
-				_shell.ServerCommand("list messages 204 2");
-				_shell.ServerCommand("questions pretrip 205 1");
-				_shell.ServerCommand("questions pickup 206 1");
-				_shell.ServerCommand("questions fuel 207 1");
-				WaitForEvent("201v1");
-				WaitForEvent("202v3");
-				WaitForEvent("203v1");
-				WaitForEvent("204v2");
-				WaitForEvent("205v1");
-				WaitForEvent("206v1");
-				WaitForEvent("207v1");
+				// From the stand-in's list files.
+				_shell.ServerCommand("list divisions 6 1");
+				_shell.ServerCommand("list delays 5 2");
+				_shell.ServerCommand("list trailers 12 1");
+				_shell.ServerCommand("list messages 3 1");
+				_shell.ServerCommand("questions pretrip 10 1");
+				_shell.ServerCommand("questions pickup 11 1");
+				_shell.ServerCommand("questions fuel 4 2");
+				WaitForEvent("6v1");
+				WaitForEvent("5v2");
+				WaitForEvent("12v1");
+				WaitForEvent("3v1");
+				WaitForEvent("10v1");
+				WaitForEvent("11v1");
+				WaitForEvent("4v2");
 			}
 			finally
 			{
@@ -247,25 +256,25 @@ namespace MelbeMex.Transport.CE.Tests
 				_login.LogOut();
 			}
 
-			ShellFixture.Wait(delegate { return Lists.GetListNoDownload(new ListId(207, 1)) != null; }, 5000);
-			IList divisions = Lists.GetListNoDownload(new ListId(201, 1));
+			ShellFixture.Wait(delegate { return Lists.GetListNoDownload(new ListId(4, 2)) != null; }, 5000);
+			IList divisions = Lists.GetListNoDownload(new ListId(6, 1));
 			Assert.Equal("1 North|2 South", string.Join("|", divisions.ListItems.ConvertAll(delegate(IListItem i) { return i.ItemId + " " + i.Name; }).ToArray()));
-			Assert.Equal(2, Lists.GetListNoDownload(new ListId(202, 3)).ListItems.Count);
-			TrailerItem trailer = (TrailerItem)Lists.GetListNoDownload(new ListId(203, 1)).ListItems[0];
-			Assert.Equal("Flat top 12m 0A-1B-2C-3D-4E-50", trailer.Name + " " + BitConverter.ToString(trailer.TrailerEsn));
-			Assert.Equal("Call me", Lists.GetListNoDownload(new ListId(204, 2)).ListItems[2].Name);
+			Assert.Equal("Road closed", Lists.GetListNoDownload(new ListId(5, 2)).ListItems[3].Name);
+			TrailerItem trailer = (TrailerItem)Lists.GetListNoDownload(new ListId(12, 1)).ListItems[0];
+			Assert.Equal("17 Flat top 12m 0A-1B-2C-3D-4E-5F", trailer.ItemId + " " + trailer.Name + " " + BitConverter.ToString(trailer.TrailerEsn));
+			Assert.Equal("Call me", Lists.GetListNoDownload(new ListId(3, 1)).ListItems[2].Name);
 
-			QuestionList preTrip = (QuestionList)Lists.GetListNoDownload(new ListId(205, 1));
+			QuestionList preTrip = (QuestionList)Lists.GetListNoDownload(new ListId(10, 1));
 			Assert.True(preTrip.RequireSignature);
 			QuestionItem tyres = (QuestionItem)preTrip.ListItems[0];
 			Assert.Equal("1 Tyres checked? YesNo Y True Check the tyres before you go",
 				string.Join(" ", new object[] { tyres.ItemId, tyres.Name, tyres.QuestionType, tyres.CorrectAnswer, tyres.IsAnswerChecked, tyres.IncorrectAnswerMessage }));
-			QuestionList pickup = (QuestionList)Lists.GetListNoDownload(new ListId(206, 1));
+			QuestionList pickup = (QuestionList)Lists.GetListNoDownload(new ListId(11, 1));
 			Assert.Equal(QuestionTypes.FreeText, ((QuestionItem)pickup.ListItems[1]).QuestionType);
 			Assert.Equal(QuestionTypes.Display, ((QuestionItem)pickup.ListItems[2]).QuestionType);
-			FuelStationItem station = (FuelStationItem)Lists.GetListNoDownload(new ListId(207, 1)).ListItems[0];
-			Assert.Equal("Depot bowser -37.9874 145.2149 50", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1:0.####} {2:0.####} {3}",
-				station.Name, station.Latitude, station.Longitude, station.Radius));
+			FuelStationItem station = (FuelStationItem)Lists.GetListNoDownload(new ListId(4, 2)).ListItems[0];
+			Assert.Equal("7 Depot bowser -37.9874 145.2149 50", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2:0.####} {3:0.####} {4}",
+				station.ItemId, station.Name, station.Latitude, station.Longitude, station.Radius));
 		}
 
 		public void DriverMessagesGoBothWaysAndAPredefinedFunctionReturnsItsResult()
@@ -278,20 +287,21 @@ namespace MelbeMex.Transport.CE.Tests
 			_login.LogIn("123456", "1234");
 			try
 			{
-				_shell.ServerCommand("message Please call the depot");
-				WaitForEvent("71|Please call the depot|True|Dispatch|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149");
-				WaitForServer("MESSAGE RECEIVED 71");
+				// Numbered from 1 as in protocol 1; the sender from the command.
+				_shell.ServerCommand("message Please call the depot|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
+				WaitForEvent("1|Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
+				WaitForServer("MESSAGE RECEIVED 1");
 			}
 			finally
 			{
 				Handler.OnDriverMessage -= message;
 			}
-			Handler.MessageRead(71);
-			Handler.ReplyToMessage(71, "On my way");
+			Handler.MessageRead(1);
+			Handler.ReplyToMessage(1, "On my way");
 			Handler.SendPreDefined(204, 2, 3);
 			Handler.SendMessage("Running 10 minutes late");
-			WaitForServer("MESSAGE READ 71");
-			WaitForServer("MESSAGE REPLY 71 \"On my way\"");
+			WaitForServer("MESSAGE READ 1");
+			WaitForServer("MESSAGE REPLY 1 \"On my way\"");
 			WaitForServer("MESSAGE PREDEFINED list 204v2 id 3");
 			WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
 
@@ -299,6 +309,109 @@ namespace MelbeMex.Transport.CE.Tests
 			_shell.ServerCommand("predef sendlog 100");
 			WaitForServer("PREDEF RESULT SendLogFile complete True");
 			_login.LogOut();
+		}
+
+		/// <summary>
+		/// A job with a jobs model as the jobs part would hold it: the stand-in's jobs/sample.txt, the
+		/// job in three frames; then its legs completed with their pallets, and the reports that read
+		/// the jobs model in version 3's layout.
+		/// </summary>
+		public void JobWithPickupAndDeliveryLegsArrivesAndCompletedLegsGoBackWithTheirPallets()
+		{
+			Protocol2Tests.EnsureJobsModel();
+			IJobsModel jobs = (IJobsModel)((ModelList)ServicesList.Instance["Models"]).GetModel("Jobs");
+			IJob job = null;
+			ILeg delivery = null;
+			JobEvent jobReceived = delegate(IJob j, int original) { if (j.DispatchId == 1001) { job = j; } };
+			LegsEvent legsReceived = delegate(List<ILeg> legs) { if (legs[0].DispatchId == 1001) { delivery = legs[0]; } };
+			Handler.OnJob += jobReceived;
+			Handler.OnLegs += legsReceived;
+			_login.LogIn("123456", "1234");
+			try
+			{
+				_shell.ServerCommand("job jobs/sample.txt 3");
+				ShellFixture.Wait(delegate { return job != null && delivery != null; }, 10000);
+			}
+			finally
+			{
+				Handler.OnJob -= jobReceived;
+				Handler.OnLegs -= legsReceived;
+			}
+			WaitForServer("JOB RECEIVED allocation");
+
+			PalletsJob pallets = (PalletsJob)job;
+			Assert.Equal("Ref 4711 (0)|Pick up at the depot|General|17,18", pallets.JobReference + "|" + pallets.Title + "|" + pallets.LoadType + "|"
+				+ string.Join(",", pallets.TrailerIds.ConvertAll(delegate(int id) { return id.ToString(); }).ToArray()));
+			PalletsPickupLeg pickupLeg = (PalletsPickupLeg)pallets.Legs[0];
+			Assert.Equal("Depot|1 Depot Road, Dandenong|0397001234|-37.9874|145.2149|200", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}|{1}|{2}|{3:0.####}|{4:0.####}|{5}",
+				pickupLeg.Location.Name, pickupLeg.Location.Address, pickupLeg.Location.PhoneNumber, pickupLeg.Location.Latitude, pickupLeg.Location.Longitude, pickupLeg.Location.Radius));
+			Assert.Equal(new DateTime(2024, 5, 1, 7, 30, 0), pickupLeg.Time.ArriveTime);
+			Assert.Equal(15, pickupLeg.Time.ArriveTimeTolerance);
+			Assert.False(pickupLeg.DangerousGoods);
+			Assert.Equal("Gate 2, ask for Sam", pickupLeg.Notes);
+			PalletsPickupAction pickupAction = (PalletsPickupAction)pickupLeg.LegActions[0];
+			Assert.Equal("3|1x10 2x4", pickupAction.DivisionId + "|" + Pallets(pickupAction.Pallets));
+
+			PalletsDeliveryLeg deliveryLeg = (PalletsDeliveryLeg)delivery;
+			Assert.Equal("2|Deliver to Acme|Acme Warehouse|Dock 4 at the rear|EX-77", deliveryLeg.LegNumber + "|" + deliveryLeg.Title + "|" + deliveryLeg.Location.Name + "|" + deliveryLeg.Notes + "|" + deliveryLeg.ExchangePalletOrderNo);
+			Assert.Equal(new DateTime(2024, 5, 1, 10, 45, 0), deliveryLeg.Time.DepartTime);
+			PalletsDeliveryAction deliveryAction = (PalletsDeliveryAction)deliveryLeg.LegActions[0];
+			Assert.Equal("1x10 2x4|1x2", Pallets(deliveryAction.Pallets) + "|" + Pallets(deliveryAction.ExchangePallets));
+			// The delivery leg asks the delivery questions and follows the pickup leg (leg 0) once.
+			Assert.Equal(jobs.DeliveryQuestions.Id, ((PalletsQuestionAction)deliveryLeg.LegActions[1]).QuestionListId);
+			Assert.Equal(new List<int> { 0 }, deliveryLeg.PreviousCompletedLegs);
+
+			// As the jobs part completes them: the pallets picked up and delivered go back.
+			List<Answer> answers = new List<Answer>();
+			answers.Add(new Answer(1, "Y"));
+			PalletsPickupCompletedAction pickedUp = new PalletsPickupCompletedAction();
+			pickedUp.PalletListId = new ListId(208, 1);
+			pickedUp.Pallets.Add(Pallet(1, 10));
+			pickedUp.Pallets.Add(Pallet(2, 3));
+			PalletsQuestionCompletedAction pickupAnswers = new PalletsQuestionCompletedAction();
+			pickupAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(206, 1), answers, new byte[] { 1, 2 });
+			pickupAnswers.HasDocumentation = true;
+			pickupLeg.CompletedActions.Add(pickedUp);
+			pickupLeg.CompletedActions.Add(pickupAnswers);
+			Handler.SendLegCompleted(pickupLeg);
+			WaitForServer("PICKUP DONE dispatch 1001 no delay odometer 120345 fuel 5400 documents True pallet list 208v1 pallets 1x10 2x3 list 206v1 answers 1=\"Y\" signature 2 bytes");
+
+			PalletsDeliveryCompletedAction delivered = new PalletsDeliveryCompletedAction();
+			delivered.PalletListId = new ListId(208, 1);
+			delivered.Pallets.Add(Pallet(1, 9));
+			delivered.RejectedPallets.Add(Pallet(1, 1));
+			delivered.RejectReasonId = 2;
+			delivered.RejectListId = new ListId(209, 1);
+			delivered.ExchangedPalletsOrderNumber = "EX-99";
+			delivered.ExchangedPallets.Add(Pallet(1, 3));
+			PalletsQuestionCompletedAction deliveryAnswers = new PalletsQuestionCompletedAction();
+			deliveryAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(0, 0), new List<Answer>(), null);
+			deliveryAnswers.Pod = "J Smith";
+			deliveryLeg.CompletedActions.Add(delivered);
+			deliveryLeg.CompletedActions.Add(deliveryAnswers);
+			Handler.SendLegCompleted(deliveryLeg);
+			WaitForServer("DELIVERY DONE dispatch 1001 leg 2 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
+				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 1x1 no answers signature 0 bytes");
+
+			// Version 3's fuel price in thousandths; the vehicle usage list with its id.
+			Handler.SendFuelReport(4, 2, 7, 1.855f, 120.5f, 222.93f, 0);
+			WaitForServer("FUEL list 4v2 station 7 price 1.855 litres");
+			Handler.SendVehicleUsageReport(true, 3, 2);
+			WaitForServer("VEHICLE USAGE list " + jobs.VehicleUsages.Id.Id + "v3 id 2 start True");
+			_login.LogOut();
+		}
+
+		private static string Pallets(List<PalletLoad> pallets)
+		{
+			return string.Join(" ", pallets.ConvertAll(delegate(PalletLoad p) { return p.PalletType + "x" + p.Count; }).ToArray());
+		}
+
+		private static PalletLoad Pallet(int type, int count)
+		{
+			PalletLoad pallet = new PalletLoad();
+			pallet.PalletType = type;
+			pallet.Count = count;
+			return pallet;
 		}
 
 		public void Dispose()
