@@ -23,7 +23,7 @@ namespace MelbeMex.Transport.CE.Tests
 	public class JobTrafficTests
 	{
 		private readonly ShellFixture _shell;
-		private readonly List<object> _events = new List<object>();
+		private readonly Events _events = new Events();
 
 		public JobTrafficTests(ShellFixture shell)
 		{
@@ -36,36 +36,9 @@ namespace MelbeMex.Transport.CE.Tests
 			get { return (BaseMccDataHandler)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler; }
 		}
 
-		private void Event(params object[] values)
-		{
-			lock (_events)
-			{
-				_events.Add(values.Length == 1 ? values[0] : values);
-			}
-		}
-
-		/// <summary>
-		/// Waits for the next event and takes it.
-		/// </summary>
-		private T NextEvent<T>()
-		{
-			ShellFixture.Wait(delegate { lock (_events) { return _events.Count > 0; } }, 10000);
-			lock (_events)
-			{
-				object next = _events[0];
-				_events.RemoveAt(0);
-				return (T)next;
-			}
-		}
-
 		private int ServerCount(string text)
 		{
 			return Regex.Matches(_shell.ServerOutput, Regex.Escape(text)).Count;
-		}
-
-		private void WaitForServer(string text)
-		{
-			ShellFixture.Wait(delegate { return _shell.ServerOutput.Contains(text); }, 10000);
 		}
 
 		internal static string Pallets(List<PalletLoad> pallets)
@@ -76,10 +49,10 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void JobsFromTheBackOfficeAreAcknowledgedAndRaised()
 		{
-			JobEvent job = delegate(IJob received, int original) { Event(received, original); };
-			DeleteJobEvent cancel = delegate(int dispatchId, string message) { Event(dispatchId, message); };
-			LegsEvent legs = delegate(List<ILeg> received) { Event(received); };
-			DeleteLegEvent deleteLegs = delegate(int dispatchId, List<int> legIds, string message) { Event(dispatchId, legIds, message); };
+			JobEvent job = delegate(IJob received, int original) { _events.Raised(received, original); };
+			DeleteJobEvent cancel = delegate(int dispatchId, string message) { _events.Raised(dispatchId, message); };
+			LegsEvent legs = delegate(List<ILeg> received) { _events.Raised(received); };
+			DeleteLegEvent deleteLegs = delegate(int dispatchId, List<int> legIds, string message) { _events.Raised(dispatchId, legIds, message); };
 			Handler.OnJob += job;
 			Handler.OnDeleteJob += cancel;
 			Handler.OnLegs += legs;
@@ -88,7 +61,7 @@ namespace MelbeMex.Transport.CE.Tests
 			try
 			{
 				_shell.ServerCommand("job jobs/sample.txt");
-				object[] created = NextEvent<object[]>();
+				object[] created = _events.Next<object[]>();
 				PalletsJob sent = (PalletsJob)created[0];
 				Assert.Equal(0, created[1]);
 				Assert.Equal("1001|4711|JOB-4711|Pallets Dandenong to Clayton|D-554|General|Normal|True|17,18",
@@ -112,19 +85,19 @@ namespace MelbeMex.Transport.CE.Tests
 
 				// A cancel without a message is raised with none.
 				_shell.ServerCommand("canceljob 1001");
-				Assert.Equal(new object[] { 1001, null }, NextEvent<object[]>());
+				Assert.Equal(new object[] { 1001, null }, _events.Next<object[]>());
 				_shell.ServerCommand("canceljob 1001 Customer closed");
-				Assert.Equal(new object[] { 1001, "Customer closed" }, NextEvent<object[]>());
+				Assert.Equal(new object[] { 1001, "Customer closed" }, _events.Next<object[]>());
 
 				// The leg after the job's highest, which the job keeps: the next one follows it.
 				_shell.ServerCommand("addlegs 1001");
-				PalletsDeliveryLeg added = (PalletsDeliveryLeg)Assert.Single(NextEvent<List<ILeg>>());
+				PalletsDeliveryLeg added = (PalletsDeliveryLeg)Assert.Single(_events.Next<List<ILeg>>());
 				Assert.Equal("1001|13|Extra drop|1x3", added.DispatchId + "|" + added.LegId + "|" + added.Title + "|" + Pallets(((PalletsDeliveryAction)added.LegActions[0]).Pallets));
 				_shell.ServerCommand("addlegs 1001");
-				Assert.Equal(14, Assert.Single(NextEvent<List<ILeg>>()).LegId);
+				Assert.Equal(14, Assert.Single(_events.Next<List<ILeg>>()).LegId);
 
 				_shell.ServerCommand("deletelegs 1001 11 12");
-				object[] deleted = NextEvent<object[]>();
+				object[] deleted = _events.Next<object[]>();
 				Assert.Equal(1001, deleted[0]);
 				Assert.Equal(new List<int> { 11, 12 }, (List<int>)deleted[1]);
 				Assert.Null(deleted[2]);
@@ -189,28 +162,28 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.SendStopJobTransaction(1001);
 
 			string delivered = "Delivery done 121 return rejected False list 9v1 reject list 10v2 reason 4 order \"EX-77\" pallets 1x9 rejected 1x1 exchanged 1x2 returned none";
-			WaitForServer("JOB READ 1001");
-			WaitForServer("JOB TRANSACTION START 1001");
-			WaitForServer("ARRIVE SITE Arrived job 1001 leg 12 Delivery odometer 120345 fuel 5400");
-			WaitForServer("JOB ALERT Approaching job 1001 leg 12 Delivery");
-			WaitForServer("LEG ACTION STATUS job 1001 leg 12 action 121 Delivery Completed");
-			WaitForServer("LEG ACTION COMPLETED job 1001 leg 12 odometer 120345 fuel 5400 [" + delivered + "]");
-			WaitForServer("UPDATE LEG ACTION job 1001 [Delivery action 121 leg 12 Completed division 0 pallets none exchange none] done [" + delivered + "]");
-			WaitForServer("UPDATE LEG INFO job 1001 leg 12 \"Deliver to Acme\" \"22 Example Street, Clayton\"");
-			WaitForServer("LEG STATUS job 1001 leg 12 Completed");
-			WaitForServer("LEG COMPLETED job 1001 leg 12 Delivery odometer 120345 fuel 5400 [" + delivered + "] [not done]");
-			WaitForServer("JOB ACTION STATUS job 1001 action 7 type 2 Started");
-			WaitForServer("JOB ACTION COMPLETED job 1001 action 7 odometer 120345 fuel 5400");
-			WaitForServer("JOB STATUS job 1001 Completed");
-			WaitForServer("JOB TRANSACTION END 1001");
+			_shell.WaitForServer("JOB READ 1001");
+			_shell.WaitForServer("JOB TRANSACTION START 1001");
+			_shell.WaitForServer("ARRIVE SITE Arrived job 1001 leg 12 Delivery odometer 120345 fuel 5400");
+			_shell.WaitForServer("JOB ALERT Approaching job 1001 leg 12 Delivery");
+			_shell.WaitForServer("LEG ACTION STATUS job 1001 leg 12 action 121 Delivery Completed");
+			_shell.WaitForServer("LEG ACTION COMPLETED job 1001 leg 12 odometer 120345 fuel 5400 [" + delivered + "]");
+			_shell.WaitForServer("UPDATE LEG ACTION job 1001 [Delivery action 121 leg 12 Completed division 0 pallets none exchange none] done [" + delivered + "]");
+			_shell.WaitForServer("UPDATE LEG INFO job 1001 leg 12 \"Deliver to Acme\" \"22 Example Street, Clayton\"");
+			_shell.WaitForServer("LEG STATUS job 1001 leg 12 Completed");
+			_shell.WaitForServer("LEG COMPLETED job 1001 leg 12 Delivery odometer 120345 fuel 5400 [" + delivered + "] [not done]");
+			_shell.WaitForServer("JOB ACTION STATUS job 1001 action 7 type 2 Started");
+			_shell.WaitForServer("JOB ACTION COMPLETED job 1001 action 7 odometer 120345 fuel 5400");
+			_shell.WaitForServer("JOB STATUS job 1001 Completed");
+			_shell.WaitForServer("JOB TRANSACTION END 1001");
 		}
 
 		[Fact]
 		public void JobsCreatedOnTheTerminalGetTheBackOfficesIds()
 		{
-			NewLegIdsEvent legIds = delegate(SendCreatedLegIdSegment reply) { Event(reply); };
-			NewJobActionIdsEvent jobActionIds = delegate(SendCreatedJobActionIdSegment reply) { Event(reply); };
-			NewLegActionIdsEvent legActionIds = delegate(SendCreatedLegActionIdSegment reply) { Event(reply); };
+			NewLegIdsEvent legIds = delegate(SendCreatedLegIdSegment reply) { _events.Raised(reply); };
+			NewJobActionIdsEvent jobActionIds = delegate(SendCreatedJobActionIdSegment reply) { _events.Raised(reply); };
+			NewLegActionIdsEvent legActionIds = delegate(SendCreatedLegActionIdSegment reply) { _events.Raised(reply); };
 			Handler.OnNewLegIds += legIds;
 			Handler.OnNewJobActionIds += jobActionIds;
 			Handler.OnNewLegActionIds += legActionIds;
@@ -224,7 +197,7 @@ namespace MelbeMex.Transport.CE.Tests
 				legInfo.Add(new UnitCreateJobSegment.NewLegInfo(-2, LegTypes.Pickup, 42, new ListId(7, 2)));
 				legInfo.Add(new UnitCreateJobSegment.NewLegInfo(-3, LegTypes.Delivery, 43, null));
 				Handler.SendCreateNewJob(3, new ListId(6, 1), job, legInfo, 42, new ListId(7, 2));
-				WaitForServer("UNIT CREATE JOB -1 reference \"U-1\" 0 template 3 list 6v1 \"Extra run\" docket \"\" customer 42 list 7v2 odometer 120345 fuel 5400"
+				_shell.WaitForServer("UNIT CREATE JOB -1 reference \"U-1\" 0 template 3 list 6v1 \"Extra run\" docket \"\" customer 42 list 7v2 odometer 120345 fuel 5400"
 					+ " legs [leg -2 Pickup customer 42 list 7v2] [leg -3 Delivery customer 43 list ]");
 
 				PalletsPickupLeg leg = new PalletsPickupLeg();
@@ -232,9 +205,9 @@ namespace MelbeMex.Transport.CE.Tests
 				leg.LegId = -4;
 				leg.Title = "Extra pickup";
 				Handler.SendCreateNewLeg(leg, 42, new ListId(7, 2));
-				WaitForServer("UNIT CREATE LEG customer 42 list 7v2 odometer 120345 fuel 5400 [leg -4 #0 of job 1001 Pickup \"Extra pickup\"");
+				_shell.WaitForServer("UNIT CREATE LEG customer 42 list 7v2 odometer 120345 fuel 5400 [leg -4 #0 of job 1001 Pickup \"Extra pickup\"");
 				_shell.ServerCommand("legreply");
-				SendCreatedLegIdSegment legReply = NextEvent<SendCreatedLegIdSegment>();
+				SendCreatedLegIdSegment legReply = _events.Next<SendCreatedLegIdSegment>();
 				Assert.Equal("1001|-4", legReply.DispatchId + "|" + legReply.UnitLegId);
 				Assert.Contains("-> LEG REPLY job 1001 unit leg -4 leg " + legReply.LegId, _shell.ServerOutput);
 
@@ -243,9 +216,9 @@ namespace MelbeMex.Transport.CE.Tests
 				jobAction.JobActionId = -5;
 				jobAction.JobActionType = 2;
 				Handler.SendCreateNewJobAction(jobAction, null);
-				WaitForServer("UNIT CREATE JOB ACTION job 1001 action -5 type 2 Normal done none");
+				_shell.WaitForServer("UNIT CREATE JOB ACTION job 1001 action -5 type 2 Normal done none");
 				_shell.ServerCommand("jobactionreply");
-				SendCreatedJobActionIdSegment jobActionReply = NextEvent<SendCreatedJobActionIdSegment>();
+				SendCreatedJobActionIdSegment jobActionReply = _events.Next<SendCreatedJobActionIdSegment>();
 				Assert.Equal("1001|-5", jobActionReply.DispatchId + "|" + jobActionReply.UnitJobActionId);
 				Assert.Contains("-> JOB ACTION REPLY job 1001 unit action -5 action " + jobActionReply.JobActionId, _shell.ServerOutput);
 
@@ -254,14 +227,14 @@ namespace MelbeMex.Transport.CE.Tests
 				action.LegActionId = -6;
 				action.Pallets.Add(Load(2, 5));
 				Handler.SendCreateNewLegAction(1001, action, null);
-				WaitForServer("UNIT CREATE LEG ACTION job 1001 [Pickup action -6 leg 11 Normal division 0 pallets 2x5] done [not done]");
+				_shell.WaitForServer("UNIT CREATE LEG ACTION job 1001 [Pickup action -6 leg 11 Normal division 0 pallets 2x5] done [not done]");
 				_shell.ServerCommand("legactionreply");
-				SendCreatedLegActionIdSegment legActionReply = NextEvent<SendCreatedLegActionIdSegment>();
+				SendCreatedLegActionIdSegment legActionReply = _events.Next<SendCreatedLegActionIdSegment>();
 				Assert.Equal("1001|11|-6", legActionReply.DispatchId + "|" + legActionReply.LegId + "|" + legActionReply.UnitLegActionId);
 				Assert.Contains("-> LEG ACTION REPLY job 1001 leg 11 unit action -6 action " + legActionReply.LegActionId, _shell.ServerOutput);
 
 				Handler.SendCreateContainerJobRequest(42, new ListId(7, 2), new List<string> { "MSCU1234567", "TGHU7654321" });
-				WaitForServer("CONTAINER JOB REQUEST customer 42 list 7v2 containers MSCU1234567,TGHU7654321");
+				_shell.WaitForServer("CONTAINER JOB REQUEST customer 42 list 7v2 containers MSCU1234567,TGHU7654321");
 			}
 			finally
 			{
@@ -274,9 +247,9 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void HistoryComesBackForADateRangeOrOneJob()
 		{
-			JobHistoryEvent history = delegate(SendJobHistorySegment received) { Event(received); };
-			JobHistoryDetailedEvent detailed = delegate(SendJobHistoryDetailedSegment received) { Event(received); };
-			JobEvent job = delegate(IJob received, int original) { Event(received, original); };
+			JobHistoryEvent history = delegate(SendJobHistorySegment received) { _events.Raised(received); };
+			JobHistoryDetailedEvent detailed = delegate(SendJobHistoryDetailedSegment received) { _events.Raised(received); };
+			JobEvent job = delegate(IJob received, int original) { _events.Raised(received, original); };
 			Handler.OnJobHistory += history;
 			Handler.OnJobHistoryDetailed += detailed;
 			Handler.OnJob += job;
@@ -284,27 +257,27 @@ namespace MelbeMex.Transport.CE.Tests
 			{
 				DateTime sent = DateTime.UtcNow;
 				_shell.ServerCommand("job jobs/sample.txt");
-				NextEvent<object[]>();
+				_events.Next<object[]>();
 				Handler.SendJobStatusChanged(1001, JobStatus.Started);
-				WaitForServer("JOB STATUS job 1001 Started");
+				_shell.WaitForServer("JOB STATUS job 1001 Started");
 
 				Handler.SendRequestJobHistory(sent.AddHours(-1), sent.AddHours(1));
-				SendJobHistorySegment.JobHistoryItem item = NextEvent<SendJobHistorySegment>().Jobs.Find(delegate(SendJobHistorySegment.JobHistoryItem i) { return i.DispatchId == 1001; });
+				SendJobHistorySegment.JobHistoryItem item = _events.Next<SendJobHistorySegment>().Jobs.Find(delegate(SendJobHistorySegment.JobHistoryItem i) { return i.DispatchId == 1001; });
 				Assert.Equal("Pallets Dandenong to Clayton|Started", item.Title + "|" + item.Status);
 				Assert.InRange(item.JobDate, sent.AddSeconds(-5), sent.AddSeconds(30));
 
 				Handler.SendRequestJobHistory(new DateTime(2000, 1, 1), new DateTime(2000, 1, 2));
-				Assert.Empty(NextEvent<SendJobHistorySegment>().Jobs);
-				WaitForServer(" from 2000-01-01 00:00:00 to 2000-01-02 00:00:00");
+				Assert.Empty(_events.Next<SendJobHistorySegment>().Jobs);
+				_shell.WaitForServer(" from 2000-01-01 00:00:00 to 2000-01-02 00:00:00");
 
 				Handler.SendRequestDetailedJobHistory(1001);
-				PalletsJob full = (PalletsJob)NextEvent<SendJobHistoryDetailedSegment>().Job;
+				PalletsJob full = (PalletsJob)_events.Next<SendJobHistoryDetailedSegment>().Job;
 				Assert.Equal("1001|Started|2|111|121", full.DispatchId + "|" + full.Status + "|" + full.Legs.Count + "|" + full.Legs[0].LegActions[0].LegActionId
 					+ "|" + full.Legs[1].LegActions[0].LegActionId);
 
 				// Unasked: the history of every job the back office sent.
 				_shell.ServerCommand("history");
-				Assert.Contains(NextEvent<SendJobHistorySegment>().Jobs, delegate(SendJobHistorySegment.JobHistoryItem i) { return i.DispatchId == 1001; });
+				Assert.Contains(_events.Next<SendJobHistorySegment>().Jobs, delegate(SendJobHistorySegment.JobHistoryItem i) { return i.DispatchId == 1001; });
 			}
 			finally
 			{

@@ -43,11 +43,6 @@ namespace MelbeMex.Transport.CE.Tests
 
 		#region Helpers
 
-		private static LoginService Logins
-		{
-			get { return (LoginService)ServicesList.Instance["LoginService"]; }
-		}
-
 		private static ListModel Lists
 		{
 			get { return (ListModel)((ModelList)ServicesList.Instance["Models"]).GetModel("Lists"); }
@@ -56,47 +51,6 @@ namespace MelbeMex.Transport.CE.Tests
 		private static CheckWaypointModel Waypoints
 		{
 			get { return (CheckWaypointModel)((ModelList)ServicesList.Instance["Models"]).GetModel("CheckWaypoint"); }
-		}
-
-		/// <summary>
-		/// Logs driver 123456 in on the keypad, as LoginTests does.
-		/// </summary>
-		private void LogIn()
-		{
-			ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Contains("connected to the MCC at"); }, 20000);
-			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
-			_shell.Invoke(delegate { Logins.Login("MccLoginProvider", null, null); return null; });
-			if (_shell.CurrentScreen.Name == "Disclaimer")
-			{
-				_shell.Press("I agree");
-			}
-			TypeOnKeypad("123456");
-			TypeOnKeypad("1234");
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 1; }, 10000);
-			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
-		}
-
-		private void LogOut()
-		{
-			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
-		}
-
-		private void TypeOnKeypad(string digits)
-		{
-			_shell.Invoke(delegate
-			{
-				StringNumberPanel keypad = ShellFixture.Find<StringNumberPanel>(_shell.Process, null);
-				Assert.True(keypad != null, "no keypad");
-				foreach (char digit in digits + "!")
-				{
-					string text = digit == '!' ? "Ok" : digit.ToString();
-					PictureButton button = ShellFixture.Find<PictureButton>(keypad, delegate(PictureButton b) { return text.Equals(b.TextObject); });
-					Assert.True(button != null, "no key " + text);
-					button.Press();
-				}
-				return null;
-			});
 		}
 
 		private IList Cached(int id, int version)
@@ -188,12 +142,12 @@ namespace MelbeMex.Transport.CE.Tests
 		public void ListAskedForIsRequestedOnceADriverIsInKeptInListDatAndServedFromItAfterARestart()
 		{
 			// Nobody logged in: the request waits, and goes out 10 s after the login.
-			Assert.Empty(Logins.UsersLoggedIn("MccLoginProvider"));
+			Assert.Empty(ShellFixture.Logins.UsersLoggedIn("MccLoginProvider"));
 			IList waited = null;
 			_shell.Invoke(delegate { return Lists.GetList(new ListId(7, 1), delegate(IList list) { waited = list; }); });
 			Thread.Sleep(2000);
 			Assert.DoesNotContain("REQUEST LIST 7v1", _shell.ServerOutput);
-			LogIn();
+			_shell.LogIn("123456", "1234");
 			try
 			{
 				DateTime loggedIn = DateTime.UtcNow;
@@ -220,7 +174,7 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 			finally
 			{
-				LogOut();
+				_shell.LogOut();
 			}
 		}
 
@@ -228,7 +182,7 @@ namespace MelbeMex.Transport.CE.Tests
 		public void ArrivingAtAPoiWhoseCategoryAlertsShowsItsMessageUntilOkOrLeaving()
 		{
 			DriveTo(FAR_LAT, FAR_LON);
-			LogIn();
+			_shell.LogIn("123456", "1234");
 			try
 			{
 				// The POI list arrives and asks for its category list; then its way-points are built.
@@ -277,14 +231,14 @@ namespace MelbeMex.Transport.CE.Tests
 			finally
 			{
 				DriveTo(FAR_LAT, FAR_LON);
-				LogOut();
+				_shell.LogOut();
 			}
 		}
 
 		[Fact]
 		public void DefaultListAndMultiListPushedByTheServerReplaceTheOlderVersions()
 		{
-			LogIn();
+			_shell.LogIn("123456", "1234");
 			try
 			{
 				_shell.ServerCommand("list 5 1 default");
@@ -311,7 +265,7 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 			finally
 			{
-				LogOut();
+				_shell.LogOut();
 			}
 		}
 

@@ -40,42 +40,6 @@ namespace MelbeMex.Transport.CE.Tests
 			_shell = shell;
 		}
 
-		internal static LoginService Logins
-		{
-			get { return (LoginService)ServicesList.Instance["LoginService"]; }
-		}
-
-		/// <summary>
-		/// Taps the keypad's buttons for each digit, then Ok.
-		/// </summary>
-		internal void TypeOnKeypad(string digits)
-		{
-			_shell.Invoke(delegate
-			{
-				StringNumberPanel keypad = ShellFixture.Find<StringNumberPanel>(_shell.Process, null);
-				Assert.True(keypad != null, "no keypad");
-				foreach (char digit in digits + "!")
-				{
-					string text = digit == '!' ? "Ok" : digit.ToString();
-					PictureButton button = ShellFixture.Find<PictureButton>(keypad, delegate(PictureButton b) { return text.Equals(b.TextObject); });
-					Assert.True(button != null, "no key " + text);
-					button.Press();
-				}
-				return null;
-			});
-		}
-
-		internal string MessageText()
-		{
-			MessageScreen message = _shell.CurrentScreen as MessageScreen;
-			if (message == null)
-			{
-				return null;
-			}
-			TextCell text = (TextCell)typeof(MessageScreen).GetField("_messageText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
-			return text.Text;
-		}
-
 		private const BindingFlags PRIVATE = BindingFlags.NonPublic | BindingFlags.Instance;
 		private const string PROVIDER = "MccLoginProvider";
 
@@ -83,7 +47,7 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			get
 			{
-				foreach (object provider in (IEnumerable)Logins)
+				foreach (object provider in (IEnumerable)ShellFixture.Logins)
 				{
 					if (provider is MccLoginProvider)
 					{
@@ -99,12 +63,6 @@ namespace MelbeMex.Transport.CE.Tests
 			get { return (LogisticsDataHandler)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler; }
 		}
 
-		internal static string LoggedIn()
-		{
-			IUser[] users = Logins.UsersLoggedIn(PROVIDER);
-			return users.Length == 0 ? null : users[0].UserName;
-		}
-
 		/// <summary>
 		/// Waits for the program and its MCC link, as every job starts.
 		/// </summary>
@@ -112,35 +70,6 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Contains("connected to the MCC at"); }, 20000);
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
-		}
-
-		/// <summary>
-		/// A driver logs in on the keypad (the disclaimer first when it is asked).
-		/// </summary>
-		internal void LogIn(string driver, string pin)
-		{
-			LogIn(driver, pin, null);
-		}
-
-		/// <summary>
-		/// A driver tries to log in on the keypad: logged in, or refused with the message given.
-		/// </summary>
-		private void LogIn(string driver, string pin, string refusal)
-		{
-			_shell.Invoke(delegate { Logins.Login(PROVIDER, null, null); return null; });
-			if (_shell.CurrentScreen.Name == "Disclaimer")
-			{
-				_shell.Press("I agree");
-			}
-			TypeOnKeypad(driver);
-			TypeOnKeypad(pin);
-			ShellFixture.Wait(delegate { return refusal == null ? driver == LoggedIn() : refusal.Equals(MessageText()); }, 20000);
-		}
-
-		internal void LogOut()
-		{
-			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
-			ShellFixture.Wait(delegate { return LoggedIn() == null; }, 15000);
 		}
 
 		/// <summary>
@@ -240,41 +169,41 @@ namespace MelbeMex.Transport.CE.Tests
 
 			// As a screen configured with Login = MccLoginProvider does when revealed with nobody
 			// logged in (the "Login" menu item alone shows the screen without the provider behind it).
-			_shell.Invoke(delegate { Logins.Login("MccLoginProvider", null, null); return null; });
+			_shell.Invoke(delegate { ShellFixture.Logins.Login("MccLoginProvider", null, null); return null; });
 			Assert.Equal("Disclaimer", _shell.CurrentScreen.Name);
 			_shell.Press("I agree");
 
-			TypeOnKeypad("123456");
-			TypeOnKeypad("9999");
-			ShellFixture.Wait(delegate { return "Login Failed: Invalid Pin".Equals(MessageText()); }, 10000);
+			_shell.TypeOnKeypad("123456");
+			_shell.TypeOnKeypad("9999");
+			ShellFixture.Wait(delegate { return "Login Failed: Invalid Pin".Equals(_shell.MessageText()); }, 10000);
 			Assert.Contains("LOGIN driver 123456 pin 9999", _shell.ServerOutput);
 			_shell.Press("Ok");
 
-			TypeOnKeypad("777777");
-			TypeOnKeypad("1234");
-			ShellFixture.Wait(delegate { return "Login Failed: Invalid Driver Id".Equals(MessageText()); }, 10000);
+			_shell.TypeOnKeypad("777777");
+			_shell.TypeOnKeypad("1234");
+			ShellFixture.Wait(delegate { return "Login Failed: Invalid Driver Id".Equals(_shell.MessageText()); }, 10000);
 			_shell.Press("Ok");
 
-			TypeOnKeypad("123456");
-			TypeOnKeypad("1234");
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 1; }, 10000);
-			Assert.Equal("123456", Logins.UsersLoggedIn("MccLoginProvider")[0].UserName);
+			_shell.TypeOnKeypad("123456");
+			_shell.TypeOnKeypad("1234");
+			ShellFixture.Wait(delegate { return ShellFixture.Logins.UsersLoggedIn("MccLoginProvider").Length == 1; }, 10000);
+			Assert.Equal("123456", ShellFixture.Logins.UsersLoggedIn("MccLoginProvider")[0].UserName);
 			Assert.Contains("LOGIN driver 123456 pin 1234", _shell.ServerOutput);
 			Assert.Contains("-> LOGIN RESPONSE LoggedIn driver 123456", _shell.ServerOutput);
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 			Assert.Contains("123456|1234|", File.ReadAllText(Path.Combine(ShellFixture.BaseDirectory, "login.dat")));
 
 			// Logging out again leaves the shell as the other tests expect it: the disclaimer first.
-			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
+			_shell.Invoke(delegate { ShellFixture.Logins.LogoutAllUsersAllProviders(); return null; });
+			ShellFixture.Wait(delegate { return ShellFixture.Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
 		}
 
 		[Fact]
 		public void DriverWhoLoggedInLatelyLogsInFromTheCacheWhileTheMccIsSilentAndTheMccGetsTheLoginOnceBack()
 		{
 			WaitForShell();
-			LogIn("123456", "1234");
-			LogOut();
+			_shell.LogIn("123456", "1234");
+			_shell.LogOut();
 			ShellFixture.Wait(delegate { return ReadLoginDat().Contains("123456|1234|"); }, 10000);
 
 			ServerCommand("silent on", "Silent on");
@@ -282,11 +211,11 @@ namespace MelbeMex.Transport.CE.Tests
 			try
 			{
 				// A driver not in the cache is refused for want of the MCC, and that login is dropped.
-				LogIn("777777", "1234", "Login Failed: No connection to the MCC");
+				_shell.LogIn("777777", "1234", "Login Failed: No connection to the MCC");
 				_shell.Press("Ok");
-				TypeOnKeypad("123456");
-				TypeOnKeypad("1234");
-				ShellFixture.Wait(delegate { return "123456" == LoggedIn(); }, 10000);
+				_shell.TypeOnKeypad("123456");
+				_shell.TypeOnKeypad("1234");
+				ShellFixture.Wait(delegate { return "123456" == ShellFixture.LoggedIn(); }, 10000);
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 				Assert.True(Handler.IsLoginCacheBeingProcessed);
 				Assert.DoesNotContain("LOGIN driver", ServerSince(mark));
@@ -301,15 +230,15 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.Contains("LOGIN driver 123456 pin 1234 terminal True", ServerSince(mark));
 			Assert.DoesNotContain("LOGIN driver 777777", ServerSince(mark));
 			ShellFixture.Wait(delegate { return !Handler.IsLoginCacheBeingProcessed; }, 5000);
-			Assert.Equal("123456", LoggedIn());
-			LogOut();
+			Assert.Equal("123456", ShellFixture.LoggedIn());
+			_shell.LogOut();
 		}
 
 		[Fact]
 		public void IgnitionOffWarnsOfTheAutoLogoffOkCancelsItAndLeftAloneTheDriverIsLoggedOut()
 		{
 			WaitForShell();
-			LogIn("123456", "1234");
+			_shell.LogIn("123456", "1234");
 			// The shipped configuration has AutoLogoffAfterIgnitionTimeout 0 (off), read at
 			// Initialise only: this test sets the provider's field to one second.
 			FieldInfo timeout = typeof(MccLoginProvider).GetField("_autoLogoffAfterIgnitionTime", PRIVATE);
@@ -319,17 +248,17 @@ namespace MelbeMex.Transport.CE.Tests
 			{
 				const string warning = "You are about to be logged out, Press Ok to cancel";
 				NecLines("IGNITION_ON", "IGNITION_OFF");
-				ShellFixture.Wait(delegate { return warning.Equals(MessageText()); }, 10000);
+				ShellFixture.Wait(delegate { return warning.Equals(_shell.MessageText()); }, 10000);
 				int mark = _shell.ServerOutput.Length;
 				_shell.Press("Ok");
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 				Thread.Sleep(11000);
-				Assert.Equal("123456", LoggedIn());
+				Assert.Equal("123456", ShellFixture.LoggedIn());
 				Assert.DoesNotContain("LOGOUT", ServerSince(mark));
 
 				NecLines("IGNITION_ON", "IGNITION_OFF");
-				ShellFixture.Wait(delegate { return warning.Equals(MessageText()); }, 10000);
-				ShellFixture.Wait(delegate { return LoggedIn() == null; }, 20000);
+				ShellFixture.Wait(delegate { return warning.Equals(_shell.MessageText()); }, 10000);
+				ShellFixture.Wait(delegate { return ShellFixture.LoggedIn() == null; }, 20000);
 				Assert.Contains("LOGOUT odometer 120345", ServerSince(mark));
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 			}
@@ -343,26 +272,26 @@ namespace MelbeMex.Transport.CE.Tests
 		public void ForcedLogoutFromTheMccIsShownAndAfterOkTheLoginIsAskedAgain()
 		{
 			WaitForShell();
-			LogIn("123456", "1234");
+			_shell.LogIn("123456", "1234");
 			// As the shipped configuration's initial screen asks for the login (the fixture's does not).
 			Screen about = _shell.CurrentScreen;
 			Assert.Equal("About", about.Name);
 			typeof(Screen).GetField("_loginProvider", PRIVATE).SetValue(about, PROVIDER);
-			typeof(Screen).GetField("_loginService", PRIVATE).SetValue(about, Logins);
+			typeof(Screen).GetField("_loginService", PRIVATE).SetValue(about, ShellFixture.Logins);
 			try
 			{
 				int mark = _shell.ServerOutput.Length;
 				_shell.ServerCommand("forcelogout");
-				ShellFixture.Wait(delegate { return "You have been logged out of this unit as you have logged into another one.".Equals(MessageText()); }, 10000);
-				ShellFixture.Wait(delegate { return LoggedIn() == null; }, 10000);
+				ShellFixture.Wait(delegate { return "You have been logged out of this unit as you have logged into another one.".Equals(_shell.MessageText()); }, 10000);
+				ShellFixture.Wait(delegate { return ShellFixture.LoggedIn() == null; }, 10000);
 				ShellFixture.Wait(delegate { return ServerSince(mark).Contains("LOGOUT odometer"); }, 10000);
 
 				_shell.Press("Ok");
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "Disclaimer"; }, 5000);
 				_shell.Press("I agree");
-				TypeOnKeypad("123456");
-				TypeOnKeypad("1234");
-				ShellFixture.Wait(delegate { return "123456" == LoggedIn(); }, 10000);
+				_shell.TypeOnKeypad("123456");
+				_shell.TypeOnKeypad("1234");
+				ShellFixture.Wait(delegate { return "123456" == ShellFixture.LoggedIn(); }, 10000);
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 			}
 			finally
@@ -370,7 +299,7 @@ namespace MelbeMex.Transport.CE.Tests
 				typeof(Screen).GetField("_loginProvider", PRIVATE).SetValue(about, null);
 				typeof(Screen).GetField("_loginService", PRIVATE).SetValue(about, null);
 			}
-			LogOut();
+			_shell.LogOut();
 		}
 
 		[Fact]
@@ -379,7 +308,7 @@ namespace MelbeMex.Transport.CE.Tests
 			// The program runs once per test run: a restart is a second MccLoginProvider initialised
 			// from the same section keys and a copy of login.dat written while the driver was in.
 			WaitForShell();
-			LogIn("123456", "1234");
+			_shell.LogIn("123456", "1234");
 			string loginDat = Path.Combine(ShellFixture.BaseDirectory, "login.dat");
 			string kept = Path.Combine(ShellFixture.BaseDirectory, "restart-kept-login.dat");
 			string notKept = Path.Combine(ShellFixture.BaseDirectory, "restart-login.dat");
@@ -404,7 +333,7 @@ namespace MelbeMex.Transport.CE.Tests
 					return false;
 				}
 			}, 15000);
-			LogOut();
+			_shell.LogOut();
 
 			MccLoginProvider restarted = NewProvider(kept, true);
 			Assert.Equal("123456", restarted.UsersLoggedIn()[0].UserName);
@@ -426,7 +355,7 @@ namespace MelbeMex.Transport.CE.Tests
 				Detach(ServicesList.Instance["M16"], "OnM16LoginStateChanged", restarted, "OnM16LoginStateChanged");
 				Detach(_shell.Process.Timer, "ResponseTimedOut", restarted, "Timer_ResponseTimedOut");
 			}
-			Assert.Null(LoggedIn());
+			Assert.Null(ShellFixture.LoggedIn());
 		}
 
 		[Fact]
@@ -435,21 +364,21 @@ namespace MelbeMex.Transport.CE.Tests
 			WaitForShell();
 			// The shipped start asks for the login on the initial screen, which attaches the
 			// provider's screen handlers; the fixture's does not, so a logout of nobody does it.
-			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
+			_shell.Invoke(delegate { ShellFixture.Logins.LogoutAllUsersAllProviders(); return null; });
 			M16Modem m16 = (M16Modem)ServicesList.Instance["M16"];
 			int mark = _shell.ServerOutput.Length;
 			m16.LineReceived("LOGIN 222222 2222");
-			ShellFixture.Wait(delegate { return "222222" == LoggedIn(); }, 10000);
+			ShellFixture.Wait(delegate { return "222222" == ShellFixture.LoggedIn(); }, 10000);
 			Assert.Equal("About", _shell.CurrentScreen.Name);
 			Assert.Contains("LOGIN driver 222222 pin 2222 terminal False", ServerSince(mark));
 
 			mark = _shell.ServerOutput.Length;
 			m16.LineReceived("REMOVED 222222");
-			ShellFixture.Wait(delegate { return LoggedIn() == null; }, 10000);
+			ShellFixture.Wait(delegate { return ShellFixture.LoggedIn() == null; }, 10000);
 			Assert.Contains("LOGOUT odometer", ServerSince(mark));
 			// The last driver, as login.dat keeps it for the "Logged off at" status text.
 			ShellFixture.Wait(delegate { return Regex.IsMatch(ReadLoginDat(), @"^Sam Driver\|.+\|222222\r?$", RegexOptions.Multiline); }, 5000);
-			ShellFixture.Wait(delegate { return "You have been logged out as you have logged into another vehicle".Equals(MessageText()); }, 5000);
+			ShellFixture.Wait(delegate { return "You have been logged out as you have logged into another vehicle".Equals(_shell.MessageText()); }, 5000);
 			_shell.Press("Ok");
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 		}
@@ -466,19 +395,19 @@ namespace MelbeMex.Transport.CE.Tests
 			{
 				// A receiver that lost its week count reports 1999, before MinValidDateTime.
 				_shell.GpsFix(new DateTime(1999, 8, 22, 10, 15, 0), -37.7, 145.1);
-				LogIn("123456", "1234", "Waiting for time synchronisation. Please try again once valid GPS time is acquired.");
+				_shell.LogIn("123456", "1234", "Waiting for time synchronisation. Please try again once valid GPS time is acquired.");
 				_shell.Press("Ok");
 				_shell.GpsFix(DateTime.UtcNow, -37.7, 145.1);
-				TypeOnKeypad("123456");
-				TypeOnKeypad("1234");
-				ShellFixture.Wait(delegate { return "123456" == LoggedIn(); }, 10000);
+				_shell.TypeOnKeypad("123456");
+				_shell.TypeOnKeypad("1234");
+				ShellFixture.Wait(delegate { return "123456" == ShellFixture.LoggedIn(); }, 10000);
 				ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 			}
 			finally
 			{
 				enforce.SetValue(Provider, false);
 			}
-			LogOut();
+			_shell.LogOut();
 		}
 
 		#region Rules

@@ -151,40 +151,6 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 		}
 
-		private LoginService Logins
-		{
-			get { return (LoginService)ServicesList.Instance["LoginService"]; }
-		}
-
-		private void TypeOnKeypad(string digits)
-		{
-			_shell.Invoke(delegate
-			{
-				StringNumberPanel keypad = ShellFixture.Find<StringNumberPanel>(_shell.Process, null);
-				Assert.True(keypad != null, "no keypad");
-				foreach (char digit in digits + "!")
-				{
-					string text = digit == '!' ? "Ok" : digit.ToString();
-					ShellFixture.Find<PictureButton>(keypad, delegate(PictureButton b) { return text.Equals(b.TextObject); }).Press();
-				}
-				return null;
-			});
-		}
-
-		/// <summary>
-		/// Logs driver 123456 in on the keypad, as LoginTests does.
-		/// </summary>
-		private void LogIn()
-		{
-			ShellFixture.Wait(delegate { return _shell.CurrentScreen != null; }, 10000);
-			_shell.Invoke(delegate { Logins.Login("MccLoginProvider", null, null); return null; });
-			_shell.Press("I agree");
-			TypeOnKeypad("123456");
-			TypeOnKeypad("1234");
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 1; }, 10000);
-			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
-		}
-
 		private static string LoginCache()
 		{
 			string path = Path.Combine(ShellFixture.BaseDirectory, "login.dat");
@@ -315,10 +281,9 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void ClearCachedLoginEmptiesTheLoginCache()
 		{
-			LogIn();
+			_shell.LogIn("123456", "1234");
 			ShellFixture.Wait(delegate { return LoginCache().Contains("123456|1234|"); }, 10000);
-			_shell.Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
+			_shell.LogOut();
 
 			Assert.Equal(new byte[] { 1 }, Predef("clearcache", "ClearCachedLogin"));
 			ShellFixture.Wait(delegate { return !LoginCache().Contains("123456|1234|"); }, 10000);
@@ -327,13 +292,13 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void PowerOffLogsTheDriverOutThenSuspends()
 		{
-			LogIn();
+			_shell.LogIn("123456", "1234");
 			int logouts = Count(_shell.ServerOutput, "LOGOUT odometer");
 			long calls = NativeCallsLength();
 
 			NecLine("POWER_OFF");
 
-			ShellFixture.Wait(delegate { return Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
+			ShellFixture.Wait(delegate { return ShellFixture.Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);
 			ShellFixture.Wait(delegate { return Count(_shell.ServerOutput, "LOGOUT odometer") > logouts; }, 10000);
 			ShellFixture.Wait(delegate { return NativeCallsSince(calls).Contains("SetSystemPowerState(null, 0x00200000, 0x00001000)"); }, 5000);
 			Assert.True(_shell.Form.Visible);

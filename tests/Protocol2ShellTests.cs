@@ -117,13 +117,7 @@ namespace MelbeMex.Transport.CE.Tests
 	public class Protocol2Shell : MarshalByRefObject, IDisposable
 	{
 		private readonly ShellFixture _shell = new ShellFixture();
-		private readonly LoginTests _login;
-		private readonly List<string> _events = new List<string>();
-
-		public Protocol2Shell()
-		{
-			_login = new LoginTests(_shell);
-		}
+		private readonly Events _events = new Events();
 
 		public override object InitializeLifetimeService()
 		{
@@ -156,58 +150,40 @@ namespace MelbeMex.Transport.CE.Tests
 			get { return (ListModel)((ModelList)ServicesList.Instance["Models"]).GetModel("Lists"); }
 		}
 
-		private void WaitForServer(string text)
-		{
-			ShellFixture.Wait(delegate { return _shell.ServerOutput.Contains(text); }, 15000);
-		}
-
-		private void Event(string format, params object[] values)
-		{
-			lock (_events)
-			{
-				_events.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, format, values));
-			}
-		}
-
-		private void WaitForEvent(string text)
-		{
-			ShellFixture.Wait(delegate { lock (_events) { return _events.Contains(text); } }, 10000);
-		}
-
 		private void FailedLogin(string driver, string pin, string message)
 		{
-			_login.TypeOnKeypad(driver);
-			_login.TypeOnKeypad(pin);
-			ShellFixture.Wait(delegate { return ("Login Failed: " + message).Equals(_login.MessageText()); }, 10000);
+			_shell.TypeOnKeypad(driver);
+			_shell.TypeOnKeypad(pin);
+			ShellFixture.Wait(delegate { return ("Login Failed: " + message).Equals(_shell.MessageText()); }, 10000);
 			_shell.Press("Ok");
 		}
 
 		public void DriverLogsInAndOutOnTheKeypadWithTheFailuresOfProtocol1AndIsForcedOut()
 		{
-			_shell.Invoke(delegate { LoginTests.Logins.Login("MccLoginProvider", null, null); return null; });
+			_shell.Invoke(delegate { ShellFixture.Logins.Login("MccLoginProvider", null, null); return null; });
 			_shell.Press("I agree");
 			FailedLogin("123456", "9999", "Invalid Pin");
-			WaitForServer("LOGIN driver 123456 pin 9999 unit 100200 build");
+			_shell.WaitForServer("LOGIN driver 123456 pin 9999 unit 100200 build");
 			FailedLogin("999999", "1234", "Invalid Driver Id");
 
-			_login.TypeOnKeypad("123456");
-			_login.TypeOnKeypad("1234");
-			ShellFixture.Wait(delegate { return LoginTests.LoggedIn() == "123456"; }, 10000);
-			WaitForServer("-> LOGIN RESPONSE LoggedIn driver 123456 Jane Citizen");
+			_shell.TypeOnKeypad("123456");
+			_shell.TypeOnKeypad("1234");
+			ShellFixture.Wait(delegate { return ShellFixture.LoggedIn() == "123456"; }, 10000);
+			_shell.WaitForServer("-> LOGIN RESPONSE LoggedIn driver 123456 Jane Citizen");
 			Assert.Contains("odometer 120345 fuel 5400", _shell.ServerOutput);
 			Assert.Equal("Jane", Handler.LoginData.DriverName);
 			Assert.True(Handler.AllowFreeDial);
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 
-			_login.LogOut();
-			WaitForServer("LOGOUT odometer 120345 fuel 5400");
+			_shell.LogOut();
+			_shell.WaitForServer("LOGOUT odometer 120345 fuel 5400");
 			Assert.Null(Handler.LoginData);
 
-			_login.LogIn("222222", "2222");
+			_shell.LogIn("222222", "2222");
 			int mark = _shell.ServerOutput.Length;
 			_shell.ServerCommand("forcelogout");
-			ShellFixture.Wait(delegate { return "You have been logged out of this unit as you have logged into another one.".Equals(_login.MessageText()); }, 10000);
-			Assert.Null(LoginTests.LoggedIn());
+			ShellFixture.Wait(delegate { return "You have been logged out of this unit as you have logged into another one.".Equals(_shell.MessageText()); }, 10000);
+			Assert.Null(ShellFixture.LoggedIn());
 			Assert.False(Handler.AllowFreeDial);
 			ShellFixture.Wait(delegate { return _shell.ServerOutput.Substring(mark).Contains("LOGOUT odometer 120345"); }, 10000);
 			_shell.Press("Ok");
@@ -216,7 +192,7 @@ namespace MelbeMex.Transport.CE.Tests
 
 		public void ListsAndQuestionsReachTheListModelAndTheHandlersEvents()
 		{
-			ListReceivedEvent received = delegate(object data) { Event("{0}", ((IList)data).Id); };
+			ListReceivedEvent received = delegate(object data) { _events.Add("{0}", ((IList)data).Id); };
 			Handler.OnDivisionList += received;
 			Handler.OnDelayReasonList += received;
 			Handler.OnTrailerList += received;
@@ -225,7 +201,7 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.OnFuelStations += received;
 			Handler.OnPreTrip += received;
 			// The MCC pushes to the unit of the driver logged in.
-			_login.LogIn("123456", "1234");
+			_shell.LogIn("123456", "1234");
 			try
 			{
 				// From the stand-in's list files.
@@ -236,13 +212,13 @@ namespace MelbeMex.Transport.CE.Tests
 				_shell.ServerCommand("questions pretrip 10 1");
 				_shell.ServerCommand("questions pickup 11 1");
 				_shell.ServerCommand("questions fuel 4 2");
-				WaitForEvent("6v1");
-				WaitForEvent("5v2");
-				WaitForEvent("12v1");
-				WaitForEvent("3v1");
-				WaitForEvent("10v1");
-				WaitForEvent("11v1");
-				WaitForEvent("4v2");
+				_events.WaitFor("6v1");
+				_events.WaitFor("5v2");
+				_events.WaitFor("12v1");
+				_events.WaitFor("3v1");
+				_events.WaitFor("10v1");
+				_events.WaitFor("11v1");
+				_events.WaitFor("4v2");
 			}
 			finally
 			{
@@ -253,7 +229,7 @@ namespace MelbeMex.Transport.CE.Tests
 				Handler.OnPickupQuestions -= received;
 				Handler.OnFuelStations -= received;
 				Handler.OnPreTrip -= received;
-				_login.LogOut();
+				_shell.LogOut();
 			}
 
 			ShellFixture.Wait(delegate { return Lists.GetListNoDownload(new ListId(4, 2)) != null; }, 5000);
@@ -281,16 +257,16 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			DriverMessageEvent message = delegate(int id, string text, bool reply, string name, string address, string phone, double latitude, double longitude, DateTime expiry)
 			{
-				Event("{0}|{1}|{2}|{3}|{4}|{5}|{6:0.####}|{7:0.####}", id, text, reply, name, address, phone, latitude, longitude);
+				_events.Add("{0}|{1}|{2}|{3}|{4}|{5}|{6:0.####}|{7:0.####}", id, text, reply, name, address, phone, latitude, longitude);
 			};
 			Handler.OnDriverMessage += message;
-			_login.LogIn("123456", "1234");
+			_shell.LogIn("123456", "1234");
 			try
 			{
 				// Numbered from 1 as in protocol 1; the sender from the command.
 				_shell.ServerCommand("message Please call the depot|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
-				WaitForEvent("1|Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
-				WaitForServer("MESSAGE RECEIVED 1");
+				_events.WaitFor("1|Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
+				_shell.WaitForServer("MESSAGE RECEIVED 1");
 			}
 			finally
 			{
@@ -300,15 +276,15 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.ReplyToMessage(1, "On my way");
 			Handler.SendPreDefined(204, 2, 3);
 			Handler.SendMessage("Running 10 minutes late");
-			WaitForServer("MESSAGE READ 1");
-			WaitForServer("MESSAGE REPLY 1 \"On my way\"");
-			WaitForServer("MESSAGE PREDEFINED list 204v2 id 3");
-			WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
+			_shell.WaitForServer("MESSAGE READ 1");
+			_shell.WaitForServer("MESSAGE REPLY 1 \"On my way\"");
+			_shell.WaitForServer("MESSAGE PREDEFINED list 204v2 id 3");
+			_shell.WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
 
 			// The program's predefined functions run it: the log file goes back zipped.
 			_shell.ServerCommand("predef sendlog 100");
-			WaitForServer("PREDEF RESULT SendLogFile complete True");
-			_login.LogOut();
+			_shell.WaitForServer("PREDEF RESULT SendLogFile complete True");
+			_shell.LogOut();
 		}
 
 		/// <summary>
@@ -326,7 +302,7 @@ namespace MelbeMex.Transport.CE.Tests
 			LegsEvent legsReceived = delegate(List<ILeg> legs) { if (legs[0].DispatchId == 1001) { delivery = legs[0]; } };
 			Handler.OnJob += jobReceived;
 			Handler.OnLegs += legsReceived;
-			_login.LogIn("123456", "1234");
+			_shell.LogIn("123456", "1234");
 			try
 			{
 				_shell.ServerCommand("job jobs/sample.txt 3");
@@ -337,7 +313,7 @@ namespace MelbeMex.Transport.CE.Tests
 				Handler.OnJob -= jobReceived;
 				Handler.OnLegs -= legsReceived;
 			}
-			WaitForServer("JOB RECEIVED allocation");
+			_shell.WaitForServer("JOB RECEIVED allocation");
 
 			PalletsJob pallets = (PalletsJob)job;
 			Assert.Equal("Ref 4711 (0)|Pick up at the depot|General|17,18", pallets.JobReference + "|" + pallets.Title + "|" + pallets.LoadType + "|"
@@ -350,13 +326,13 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.False(pickupLeg.DangerousGoods);
 			Assert.Equal("Gate 2, ask for Sam", pickupLeg.Notes);
 			PalletsPickupAction pickupAction = (PalletsPickupAction)pickupLeg.LegActions[0];
-			Assert.Equal("3|1x10 2x4", pickupAction.DivisionId + "|" + Pallets(pickupAction.Pallets));
+			Assert.Equal("3|1x10+2x4", pickupAction.DivisionId + "|" + JobTrafficTests.Pallets(pickupAction.Pallets));
 
 			PalletsDeliveryLeg deliveryLeg = (PalletsDeliveryLeg)delivery;
 			Assert.Equal("2|Deliver to Acme|Acme Warehouse|Dock 4 at the rear|EX-77", deliveryLeg.LegNumber + "|" + deliveryLeg.Title + "|" + deliveryLeg.Location.Name + "|" + deliveryLeg.Notes + "|" + deliveryLeg.ExchangePalletOrderNo);
 			Assert.Equal(new DateTime(2024, 5, 1, 10, 45, 0), deliveryLeg.Time.DepartTime);
 			PalletsDeliveryAction deliveryAction = (PalletsDeliveryAction)deliveryLeg.LegActions[0];
-			Assert.Equal("1x10 2x4|1x2", Pallets(deliveryAction.Pallets) + "|" + Pallets(deliveryAction.ExchangePallets));
+			Assert.Equal("1x10+2x4|1x2", JobTrafficTests.Pallets(deliveryAction.Pallets) + "|" + JobTrafficTests.Pallets(deliveryAction.ExchangePallets));
 			// The delivery leg asks the delivery questions and follows the pickup leg (leg 0) once.
 			Assert.Equal(jobs.DeliveryQuestions.Id, ((PalletsQuestionAction)deliveryLeg.LegActions[1]).QuestionListId);
 			Assert.Equal(new List<int> { 0 }, deliveryLeg.PreviousCompletedLegs);
@@ -366,52 +342,39 @@ namespace MelbeMex.Transport.CE.Tests
 			answers.Add(new Answer(1, "Y"));
 			PalletsPickupCompletedAction pickedUp = new PalletsPickupCompletedAction();
 			pickedUp.PalletListId = new ListId(208, 1);
-			pickedUp.Pallets.Add(Pallet(1, 10));
-			pickedUp.Pallets.Add(Pallet(2, 3));
+			pickedUp.Pallets.Add(JobTrafficTests.Load(1, 10));
+			pickedUp.Pallets.Add(JobTrafficTests.Load(2, 3));
 			PalletsQuestionCompletedAction pickupAnswers = new PalletsQuestionCompletedAction();
 			pickupAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(206, 1), answers, new byte[] { 1, 2 });
 			pickupAnswers.HasDocumentation = true;
 			pickupLeg.CompletedActions.Add(pickedUp);
 			pickupLeg.CompletedActions.Add(pickupAnswers);
 			Handler.SendLegCompleted(pickupLeg);
-			WaitForServer("PICKUP DONE dispatch 1001 no delay odometer 120345 fuel 5400 documents True pallet list 208v1 pallets 1x10 2x3 list 206v1 answers 1=\"Y\" signature 2 bytes");
+			_shell.WaitForServer("PICKUP DONE dispatch 1001 no delay odometer 120345 fuel 5400 documents True pallet list 208v1 pallets 1x10 2x3 list 206v1 answers 1=\"Y\" signature 2 bytes");
 
 			PalletsDeliveryCompletedAction delivered = new PalletsDeliveryCompletedAction();
 			delivered.PalletListId = new ListId(208, 1);
-			delivered.Pallets.Add(Pallet(1, 9));
-			delivered.RejectedPallets.Add(Pallet(1, 1));
+			delivered.Pallets.Add(JobTrafficTests.Load(1, 9));
+			delivered.RejectedPallets.Add(JobTrafficTests.Load(1, 1));
 			delivered.RejectReasonId = 2;
 			delivered.RejectListId = new ListId(209, 1);
 			delivered.ExchangedPalletsOrderNumber = "EX-99";
-			delivered.ExchangedPallets.Add(Pallet(1, 3));
+			delivered.ExchangedPallets.Add(JobTrafficTests.Load(1, 3));
 			PalletsQuestionCompletedAction deliveryAnswers = new PalletsQuestionCompletedAction();
 			deliveryAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(0, 0), new List<Answer>(), null);
 			deliveryAnswers.Pod = "J Smith";
 			deliveryLeg.CompletedActions.Add(delivered);
 			deliveryLeg.CompletedActions.Add(deliveryAnswers);
 			Handler.SendLegCompleted(deliveryLeg);
-			WaitForServer("DELIVERY DONE dispatch 1001 leg 2 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
+			_shell.WaitForServer("DELIVERY DONE dispatch 1001 leg 2 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
 				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 1x1 no answers signature 0 bytes");
 
 			// Version 3's fuel price in thousandths; the vehicle usage list with its id.
 			Handler.SendFuelReport(4, 2, 7, 1.855f, 120.5f, 222.93f, 0);
-			WaitForServer("FUEL list 4v2 station 7 price 1.855 litres");
+			_shell.WaitForServer("FUEL list 4v2 station 7 price 1.855 litres");
 			Handler.SendVehicleUsageReport(true, 3, 2);
-			WaitForServer("VEHICLE USAGE list " + jobs.VehicleUsages.Id.Id + "v3 id 2 start True");
-			_login.LogOut();
-		}
-
-		private static string Pallets(List<PalletLoad> pallets)
-		{
-			return string.Join(" ", pallets.ConvertAll(delegate(PalletLoad p) { return p.PalletType + "x" + p.Count; }).ToArray());
-		}
-
-		private static PalletLoad Pallet(int type, int count)
-		{
-			PalletLoad pallet = new PalletLoad();
-			pallet.PalletType = type;
-			pallet.Count = count;
-			return pallet;
+			_shell.WaitForServer("VEHICLE USAGE list " + jobs.VehicleUsages.Id.Id + "v3 id 2 start True");
+			_shell.LogOut();
 		}
 
 		public void Dispose()

@@ -19,7 +19,7 @@ namespace MelbeMex.Transport.CE.Tests
 	[Collection("Shell")]
 	public class Protocol2Tests
 	{
-		private readonly List<string> _events = new List<string>();
+		private readonly Events _events = new Events();
 
 		public Protocol2Tests(ShellFixture shell)
 		{
@@ -55,19 +55,6 @@ namespace MelbeMex.Transport.CE.Tests
 				jobs.Initialise("Jobs", null);
 				models.AddProvider(jobs);
 			}
-		}
-
-		private void Event(string format, params object[] values)
-		{
-			lock (_events)
-			{
-				_events.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, format, values));
-			}
-		}
-
-		private void WaitForEvent(string text)
-		{
-			ShellFixture.Wait(delegate { lock (_events) { return _events.Contains(text); } }, 10000);
 		}
 
 		/// <summary>
@@ -119,31 +106,22 @@ namespace MelbeMex.Transport.CE.Tests
 		{
 			// Parts in any order; a single frame amid the parts drops them and is read itself.
 			LogisticsDataHandlerProtocol2 handler = NewHandler(3);
-			MccLoginStatusEvent status = delegate(bool success, string text) { Event("{0}|{1}", success, text); };
+			MccLoginStatusEvent status = delegate(bool success, string text) { _events.Add("{0}|{1}", success, text); };
 			handler.OnMccLoginStatus += status;
 			byte[] logout = Data('O');
 			Assert.True(handler.ParseDataPacket(Frame(3, 2, 2, Part(logout, 3, 2))));
 			Assert.True(handler.ParseDataPacket(Frame(3, 1, 2, Part(logout, 0, 3))));
-			WaitForEvent("True|You have been logged out of this unit as you have logged into another one.");
-			lock (_events)
-			{
-				_events.Clear();
-			}
+			_events.WaitFor("True|You have been logged out of this unit as you have logged into another one.");
+			_events.Clear();
 			Assert.True(handler.ParseDataPacket(Frame(3, 1, 2, Part(logout, 0, 3))));
 			Assert.True(handler.ParseDataPacket(Frame(3, 1, 1, logout)));
-			WaitForEvent("True|You have been logged out of this unit as you have logged into another one.");
-			lock (_events)
-			{
-				_events.Clear();
-			}
+			_events.WaitFor("True|You have been logged out of this unit as you have logged into another one.");
+			_events.Clear();
 			Assert.True(handler.ParseDataPacket(Frame(3, 2, 2, Part(logout, 3, 2))));
 			// A packet number outside 1..total is refused.
 			Assert.False(handler.ParseDataPacket(Frame(3, 3, 2, Part(logout, 0, 3))));
 			System.Threading.Thread.Sleep(300);
-			lock (_events)
-			{
-				Assert.Empty(_events);
-			}
+			Assert.Equal(0, _events.Count);
 		}
 
 		[Fact]
@@ -152,7 +130,7 @@ namespace MelbeMex.Transport.CE.Tests
 			// In: each version takes only its own frames; lists other than divisions carry an id in v3 only.
 			LogisticsDataHandlerProtocol2 v2 = NewHandler(2);
 			LogisticsDataHandlerProtocol2 v3 = NewHandler(3);
-			ListReceivedEvent received = delegate(object data) { Event("{0}", ((IList)data).Id); };
+			ListReceivedEvent received = delegate(object data) { _events.Add("{0}", ((IList)data).Id); };
 			v2.OnDelayReasonList += received;
 			v3.OnDelayReasonList += received;
 			ByteStreamWriter delays = new ByteStreamWriter();
@@ -164,25 +142,22 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.False(v3.ParseDataPacket(Frame(2, 1, 1, Data('C', delays.ToByteArray()))));
 			Assert.True(v2.ParseDataPacket(Frame(2, 1, 1, Data('C', new byte[] { (byte)'E', 0, 0, 0, 6, 0, 0 }))));
 			Assert.True(v3.ParseDataPacket(Frame(3, 1, 1, Data('C', new byte[] { (byte)'E', 0, 0, 0, 9, 0, 0, 0, 6, 0, 0 }))));
-			WaitForEvent("0v6");
-			WaitForEvent("9v6");
+			_events.WaitFor("0v6");
+			_events.WaitFor("9v6");
 		}
 
 		[Fact]
 		public void FramesEndWithTheSpareByteAndTheEndMarker()
 		{
 			LogisticsDataHandlerProtocol2 handler = NewHandler(3);
-			MccLoginStatusEvent status = delegate(bool success, string text) { Event("{0}", success); };
+			MccLoginStatusEvent status = delegate(bool success, string text) { _events.Add("{0}", success); };
 			handler.OnMccLoginStatus += status;
 			Assert.False(handler.ParseDataPacket(Frame(3, 1, 1, Data('O'), 0x00, 0x03)));
 			Assert.False(handler.ParseDataPacket(Frame(3, 1, 1, Data('O'), 0x07, 0x00)));
 			System.Threading.Thread.Sleep(300);
-			lock (_events)
-			{
-				Assert.Empty(_events);
-			}
+			Assert.Equal(0, _events.Count);
 			Assert.True(handler.ParseDataPacket(Frame(3, 1, 1, Data('O'))));
-			WaitForEvent("True");
+			_events.WaitFor("True");
 		}
 
 		#endregion

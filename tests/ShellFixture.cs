@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -10,7 +12,9 @@ using Screen = MelbeMex.Transport.CE.Gui.Screen;
 using MelbeMex.Stubs.Devices;
 using MelbeMex.Sys.Services;
 using MelbeMex.Transport.CE.API;
+using MelbeMex.Transport.CE.Core.Security;
 using MelbeMex.Transport.CE.Gui;
+using MelbeMex.Transport.CE.Gui.Controls;
 using MelbeMex.Transport.GenericProtocol.Logistics.Lists;
 using Xunit;
 
@@ -187,10 +191,155 @@ namespace MelbeMex.Transport.CE.Tests
 			get { return (Screen)Invoke(delegate { return Find<Screen>(Process, null); }); }
 		}
 
+		public void WaitForServer(string text)
+		{
+			Wait(delegate { return ServerOutput.Contains(text); }, 15000);
+		}
+
+		#region The driver's login
+
+		public static LoginService Logins
+		{
+			get { return (LoginService)ServicesList.Instance["LoginService"]; }
+		}
+
+		/// <summary>
+		/// The driver MccLoginProvider has logged in (null: nobody).
+		/// </summary>
+		public static string LoggedIn()
+		{
+			IUser[] users = Logins.UsersLoggedIn("MccLoginProvider");
+			return users.Length == 0 ? null : users[0].UserName;
+		}
+
+		/// <summary>
+		/// Taps the keypad's buttons for each digit, then Ok.
+		/// </summary>
+		public void TypeOnKeypad(string digits)
+		{
+			Invoke(delegate
+			{
+				StringNumberPanel keypad = Find<StringNumberPanel>(Process, null);
+				Assert.True(keypad != null, "no keypad");
+				foreach (char digit in digits + "!")
+				{
+					string text = digit == '!' ? "Ok" : digit.ToString();
+					PictureButton button = Find<PictureButton>(keypad, delegate(PictureButton b) { return text.Equals(b.TextObject); });
+					Assert.True(button != null, "no key " + text);
+					button.Press();
+				}
+				return null;
+			});
+		}
+
+		/// <summary>
+		/// The text of the message on show (null when another screen shows).
+		/// </summary>
+		public string MessageText()
+		{
+			MessageScreen message = CurrentScreen as MessageScreen;
+			if (message == null)
+			{
+				return null;
+			}
+			TextCell text = (TextCell)typeof(MessageScreen).GetField("_messageText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+			return text.Text;
+		}
+
+		/// <summary>
+		/// A driver logs in on the keypad (the disclaimer first when it is asked), back on the
+		/// initial screen.
+		/// </summary>
+		public void LogIn(string driver, string pin)
+		{
+			LogIn(driver, pin, null);
+			Wait(delegate { return CurrentScreen.Name == "About"; }, 5000);
+		}
+
+		/// <summary>
+		/// A driver tries to log in on the keypad: logged in, or refused with the message given.
+		/// </summary>
+		public void LogIn(string driver, string pin, string refusal)
+		{
+			Wait(delegate { return CurrentScreen != null; }, 10000);
+			Invoke(delegate { Logins.Login("MccLoginProvider", null, null); return null; });
+			if (CurrentScreen.Name == "Disclaimer")
+			{
+				Press("I agree");
+			}
+			TypeOnKeypad(driver);
+			TypeOnKeypad(pin);
+			Wait(delegate { return refusal == null ? driver == LoggedIn() : refusal.Equals(MessageText()); }, 20000);
+		}
+
+		public void LogOut()
+		{
+			Invoke(delegate { Logins.LogoutAllUsersAllProviders(); return null; });
+			Wait(delegate { return LoggedIn() == null; }, 15000);
+		}
+
+		#endregion
+
 		public void Dispose()
 		{
 			Server.Kill();
 			Form.BeginInvoke(new MethodInvoker(Form.Close));
+		}
+	}
+
+	/// <summary>
+	/// What a test's handlers raised, in order: as text to wait for, or as raised to take one by one.
+	/// </summary>
+	public class Events
+	{
+		private readonly List<object> _events = new List<object>();
+
+		public void Add(string format, params object[] values)
+		{
+			Raised(string.Format(CultureInfo.InvariantCulture, format, values));
+		}
+
+		/// <summary>
+		/// The values of one event (one value alone, several as an array).
+		/// </summary>
+		public void Raised(params object[] values)
+		{
+			lock (_events)
+			{
+				_events.Add(values.Length == 1 ? values[0] : values);
+			}
+		}
+
+		public int Count
+		{
+			get { lock (_events) { return _events.Count; } }
+		}
+
+		public void Clear()
+		{
+			lock (_events)
+			{
+				_events.Clear();
+			}
+		}
+
+		public void WaitFor(string text)
+		{
+			ShellFixture.Wait(delegate { lock (_events) { return _events.Contains(text); } }, 10000);
+		}
+
+		/// <summary>
+		/// Waits for the next event and takes it.
+		/// </summary>
+		public T Next<T>()
+		{
+			ShellFixture.Wait(delegate { lock (_events) { return _events.Count > 0; } }, 10000);
+			lock (_events)
+			{
+				object next = _events[0];
+				_events.RemoveAt(0);
+				return (T)next;
+			}
 		}
 	}
 

@@ -28,7 +28,7 @@ namespace MelbeMex.Transport.CE.Tests
 	public class TrafficTests
 	{
 		private readonly ShellFixture _shell;
-		private readonly List<string> _events = new List<string>();
+		private readonly Events _events = new Events();
 
 		public TrafficTests(ShellFixture shell)
 		{
@@ -41,38 +41,20 @@ namespace MelbeMex.Transport.CE.Tests
 			get { return (BaseMccDataHandler)((InterfaceCommsService)ServicesList.Instance["Mcc"]).DataHandler; }
 		}
 
-		private void Event(string format, params object[] values)
-		{
-			lock (_events)
-			{
-				_events.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, format, values));
-			}
-		}
-
-		private void WaitForEvent(string text)
-		{
-			ShellFixture.Wait(delegate { lock (_events) { return _events.Contains(text); } }, 10000);
-		}
-
-		private void WaitForServer(string text)
-		{
-			ShellFixture.Wait(delegate { return _shell.ServerOutput.Contains(text); }, 10000);
-		}
-
 		[Fact]
 		public void DriverMessagesGoBothWays()
 		{
 			DriverMessageEvent received = delegate(int id, string message, bool reply, string name, string address, string phone, double latitude, double longitude, DateTime expiry)
 			{
-				Event("{1}|{2}|{3}|{4}|{5}|{6}|{7}|{8:yyyy-MM-dd}", id, message, reply, name, address, phone, latitude, longitude, expiry);
+				_events.Add("{1}|{2}|{3}|{4}|{5}|{6}|{7}|{8:yyyy-MM-dd}", id, message, reply, name, address, phone, latitude, longitude, expiry);
 			};
 			Handler.OnDriverMessage += received;
 			try
 			{
 				_shell.ServerCommand("message Please call the depot|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291");
-				WaitForEvent("Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291|"
+				_events.WaitFor("Please call the depot|True|Yard office|3 Gate Street, Clayton|0395550101|-37.9142|145.1291|"
 					+ DateTime.UtcNow.Date.AddDays(1).ToString("yyyy-MM-dd"));
-				WaitForServer("MESSAGE RECEIVED ");
+				_shell.WaitForServer("MESSAGE RECEIVED ");
 			}
 			finally
 			{
@@ -84,11 +66,11 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.SendPreDefined(3, 1, 4);
 			Handler.SendMessage("Running 10 minutes late");
 			Handler.SendEmail("dispatch@example.com", "Delivered, signed J. Smith");
-			WaitForServer("MESSAGE READ 71");
-			WaitForServer("MESSAGE REPLY 71 \"On my way\"");
-			WaitForServer("MESSAGE PREDEFINED list 3v1 id 4");
-			WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
-			WaitForServer("EMAIL to dispatch@example.com \"Delivered, signed J. Smith\"");
+			_shell.WaitForServer("MESSAGE READ 71");
+			_shell.WaitForServer("MESSAGE REPLY 71 \"On my way\"");
+			_shell.WaitForServer("MESSAGE PREDEFINED list 3v1 id 4");
+			_shell.WaitForServer("MESSAGE FROM DRIVER \"Running 10 minutes late\"");
+			_shell.WaitForServer("EMAIL to dispatch@example.com \"Delivered, signed J. Smith\"");
 		}
 
 		[Fact]
@@ -123,27 +105,27 @@ namespace MelbeMex.Transport.CE.Tests
 			Handler.NewDriverAddress(address);
 			Handler.DeleteDriverAddress(5);
 
-			WaitForServer("TRIP ANSWERS pre True list 5v1 answers 1=\"Y\" 2=\"Tyres checked\" signature 3 bytes");
-			WaitForServer("PHONE CALL OutboundCall time 95 number 0397001234 sim 8961012345 sms \"\"");
-			WaitForServer("FUEL list 4v2 station 7 price 1.85 litres 120.5 cost 222.93 odometer 0 fuel 5400");
-			WaitForServer("BREAK Lunch start True odometer 120345 fuel 5400");
-			WaitForServer("BREAK NonDrivingWork start False");
-			WaitForServer("VEHICLE USAGE list " + usages + " id 2 start True odometer 120345 fuel 5400");
-			WaitForServer("ADDRESS ADD -1 \"Acme Warehouse\" \"22 Example Street\" note \"Dock 4\" at -37.9142 145.1291");
-			WaitForServer("ADDRESS DELETE 5");
+			_shell.WaitForServer("TRIP ANSWERS pre True list 5v1 answers 1=\"Y\" 2=\"Tyres checked\" signature 3 bytes");
+			_shell.WaitForServer("PHONE CALL OutboundCall time 95 number 0397001234 sim 8961012345 sms \"\"");
+			_shell.WaitForServer("FUEL list 4v2 station 7 price 1.85 litres 120.5 cost 222.93 odometer 0 fuel 5400");
+			_shell.WaitForServer("BREAK Lunch start True odometer 120345 fuel 5400");
+			_shell.WaitForServer("BREAK NonDrivingWork start False");
+			_shell.WaitForServer("VEHICLE USAGE list " + usages + " id 2 start True odometer 120345 fuel 5400");
+			_shell.WaitForServer("ADDRESS ADD -1 \"Acme Warehouse\" \"22 Example Street\" note \"Dock 4\" at -37.9142 145.1291");
+			_shell.WaitForServer("ADDRESS DELETE 5");
 
-			TrailerQueryReplyEvent reply = delegate(TrailerItem trailer) { Event("{0}|{1}|{2}", trailer.ItemId, trailer.Name, BitConverter.ToString(trailer.TrailerEsn)); };
-			ErrorMessageEvent error = delegate(int code, string text, string data) { Event("{0}|{1}|{2}", code, text, data); };
+			TrailerQueryReplyEvent reply = delegate(TrailerItem trailer) { _events.Add("{0}|{1}|{2}", trailer.ItemId, trailer.Name, BitConverter.ToString(trailer.TrailerEsn)); };
+			ErrorMessageEvent error = delegate(int code, string text, string data) { _events.Add("{0}|{1}|{2}", code, text, data); };
 			Handler.OnTrailerQueryReply += reply;
 			Handler.OnErrorMessage += error;
 			try
 			{
 				Handler.SendTrailerQuery(17, new byte[] { 0x0A, 0x1B, 0x2C, 0x3D, 0x4E, 0x5F });
-				WaitForServer("TRAILER QUERY 17 esn 0A-1B-2C-3D-4E-5F");
+				_shell.WaitForServer("TRAILER QUERY 17 esn 0A-1B-2C-3D-4E-5F");
 				_shell.ServerCommand("trailerreply 17 Flat top 12m");
-				WaitForEvent("17|Flat top 12m|0A-1B-2C-3D-4E-5F");
+				_events.WaitFor("17|Flat top 12m|0A-1B-2C-3D-4E-5F");
 				_shell.ServerCommand("error 42 Unknown trailer");
-				WaitForEvent("42|Unknown trailer|TrailerRequest");
+				_events.WaitFor("42|Unknown trailer|TrailerRequest");
 			}
 			finally
 			{
@@ -155,14 +137,14 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void NewerVersionsAreDownloadedByTheDownloadService()
 		{
-			MccPacketReceivedEvent packet = delegate(DateTime time, MCCPacketType type) { Event("{0}", type); };
+			MccPacketReceivedEvent packet = delegate(DateTime time, MCCPacketType type) { _events.Add("{0}", type); };
 			Handler.OnPacketReceived += packet;
 			try
 			{
 				if (ServicesList.Instance["DownloadUpdates"] == null)
 				{
 					_shell.ServerCommand("versions 9.1 0.0 0.0");
-					WaitForEvent("SEND_VERSION_NUMBERS");
+					_events.WaitFor("SEND_VERSION_NUMBERS");
 					ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Contains("No download provider WinCE configured"); }, 5000);
 					string config = Path.Combine(ShellFixture.BaseDirectory, "downloads.config");
 					File.WriteAllText(config, "<Configuration><Section Name=\"Services\"><Section Name=\"DownloadUpdates\" ClassName=\"" + typeof(Downloads).FullName + ", MelbeMex.Transport.CE.Tests\" />"
@@ -184,13 +166,13 @@ namespace MelbeMex.Transport.CE.Tests
 				_shell.ServerCommand("download " + path + " nec 2.5");
 				string expected = "header 2.5 3 " + sum + "|segment 1 1024|segment 2 1024|segment 3 452|verify " + sum + " 2500 3";
 				ShellFixture.Wait(delegate { return downloads.Calls("NEC") == expected; }, 10000);
-				WaitForEvent("LOGISTICS_RETRIEVE_DOWNLOAD_SEGMENT");
+				_events.WaitFor("LOGISTICS_RETRIEVE_DOWNLOAD_SEGMENT");
 
 				// A newer NEC version than none running asks the MCC for the header, which answers
 				// with the whole download.
 				downloads.Clear();
 				_shell.ServerCommand("versions 0.0 2.5 0.0");
-				WaitForServer("DOWNLOAD HEADER REQUEST NEC fleet 12 vehicle 3456");
+				_shell.WaitForServer("DOWNLOAD HEADER REQUEST NEC fleet 12 vehicle 3456");
 				ShellFixture.Wait(delegate { return downloads.Calls("NEC") == expected; }, 10000);
 			}
 			finally
@@ -203,7 +185,7 @@ namespace MelbeMex.Transport.CE.Tests
 		public void AssetReportCarriesVersionsBatteryBuildsAndStorage()
 		{
 			// Sent when the program connects to the MCC.
-			WaitForServer("ASSET VERSIONS");
+			_shell.WaitForServer("ASSET VERSIONS");
 			Assert.Contains("ASSET battery 126 queue 0 storage 0 MB free 0 MB customer \"\" map data \"\" 0.0 config \"TransportShell\" 1.0 windows \"Mono\" 6.0 os "
 				+ Environment.OSVersion.Version.Major + "." + Environment.OSVersion.Version.Minor, _shell.ServerOutput);
 			Assert.Contains("ASSET VERSIONS Api 0.0 Core 0.0 CoreUi 0.0 DownloadUpdates 0.0 Gui 1.0 Iap 0.0", _shell.ServerOutput);
