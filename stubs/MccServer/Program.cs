@@ -54,13 +54,29 @@ namespace MelbeMex.Stubs.MccServer
 			MccLink link = new MccLink(port);
 			if (protocol2)
 			{
-				return Protocol2Main(link, new Protocol2(link, new DriversFile(driversPath), new ListFiles(Path.Combine(folder, "lists"))), driversPath);
+				Protocol2 protocol2Server = new Protocol2(link, new DriversFile(driversPath), new ListFiles(Path.Combine(folder, "lists")));
+				link.MessageReceived += protocol2Server.MessageReceived;
+				return Serve(link, driversPath, Protocol2.HELP, delegate(string[] words)
+				{
+					if (!protocol2Server.Command(words))
+					{
+						Console.WriteLine(words[0] == "help" ? Protocol2.HELP : "Unknown command " + words[0] + "; type help");
+					}
+				});
 			}
 			LogisticsProtocol protocol = new LogisticsProtocol(link, new DriversFile(driversPath), new ListFiles(Path.Combine(folder, "lists")));
 			link.MessageReceived += protocol.MessageReceived;
+			return Serve(link, driversPath, HELP, delegate(string[] words) { RunCommand(protocol, words); });
+		}
+
+		/// <summary>
+		/// Starts the link and runs each command line of standard input, in either protocol.
+		/// </summary>
+		private static int Serve(MccLink link, string driversPath, string help, Action<string[]> runCommand)
+		{
 			link.Start();
 			Console.WriteLine("Drivers from {0}", driversPath);
-			Console.WriteLine(HELP);
+			Console.WriteLine(help);
 
 			string line;
 			while ((line = Console.ReadLine()) != null)
@@ -76,7 +92,7 @@ namespace MelbeMex.Stubs.MccServer
 				}
 				try
 				{
-					RunCommand(protocol, words);
+					runCommand(words);
 				}
 				catch (Exception ex)
 				{
@@ -85,43 +101,6 @@ namespace MelbeMex.Stubs.MccServer
 			}
 
 			// Without standard input (started in the background) the server runs until stopped.
-			Thread.Sleep(Timeout.Infinite);
-			return 0;
-		}
-
-		/// <summary>
-		/// The server speaking protocol 2 (--protocol2): the same loop over its own commands.
-		/// </summary>
-		private static int Protocol2Main(MccLink link, Protocol2 protocol, string driversPath)
-		{
-			link.MessageReceived += protocol.MessageReceived;
-			link.Start();
-			Console.WriteLine("Drivers from {0}", driversPath);
-			Console.WriteLine(Protocol2.HELP);
-			string line;
-			while ((line = Console.ReadLine()) != null)
-			{
-				string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-				if (words.Length == 0)
-				{
-					continue;
-				}
-				if (words[0] == "quit")
-				{
-					return 0;
-				}
-				try
-				{
-					if (!protocol.Command(words))
-					{
-						Console.WriteLine(words[0] == "help" ? Protocol2.HELP : "Unknown command " + words[0] + "; type help");
-					}
-				}
-				catch (Exception ex)
-				{
-					Console.WriteLine("{0}: {1}", line, ex.Message);
-				}
-			}
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}
