@@ -7,6 +7,7 @@ using log4net.Config;
 
 using MelbeMex.Sys.Config;
 using MelbeMex.Sys.IO;
+using MelbeMex.Transport.CE.Core;
 using MelbeMex.Transport.CE.Gui;
 
 namespace MelbeMex.Transport.CE.Shell
@@ -28,6 +29,11 @@ namespace MelbeMex.Transport.CE.Shell
 			form.Text = "Transport Shell";
 			form.ClientSize = Consts.ScreenSize;
 			form.KeyPreview = true;
+			// The services the process starts raise their events through UISafeInvoker: with the
+			// window's handle made first, those calls queue onto its thread and run once the
+			// screens are configured.
+			IntPtr handle = form.Handle;
+			UISafeInvoker.Instance.Control = form;
 
 			WinCEProcess process = new WinCEProcess(form.Text, settings.GetConfigSection("Target"), settings, Color.Black, Consts.ScreenSize.Width, Consts.ScreenSize.Height);
 			form.Controls.Add(process);
