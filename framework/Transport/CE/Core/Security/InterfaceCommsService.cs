@@ -31,8 +31,8 @@ namespace MelbeMex.Transport.CE.Core.Security
 	/// only keep-alives (which always go first) are sent. A packet not acked within AckTimeout ms
 	/// (10000) is given to the handler's PayloadRetryFail: true = send it again, false = drop it.
 	/// While there is no connection packets still "time out" that way, so the handler learns
-	/// that the MCC cannot be reached. Received data frames go to the handler's ParseDataPacket
-	/// (split messages once all parts are in).
+	/// that the MCC cannot be reached; one still waiting when the connection comes goes first then.
+	/// Received data frames go to the handler's ParseDataPacket (split messages once all parts are in).
 	///
 	/// Settings: Host, Port, MaxPacketSize, AckTimeout, ReconnectInterval, IsSatelliteModemUsed (false).
 	/// The size of every frame sent and received goes to the logger "DataUsage" (DataUsageLog.txt).
@@ -63,6 +63,7 @@ namespace MelbeMex.Transport.CE.Core.Security
 		private readonly object _lock = new object();
 		private readonly LinkedList<MccLayer> _queue = new LinkedList<MccLayer>();
 		private MccLayer _inFlight;
+		private bool _inFlightUnwritten;
 		private DateTime _sentAt;
 		private MccLayer _held;
 		private int _lastQueueSize = -1;
@@ -229,6 +230,12 @@ namespace MelbeMex.Transport.CE.Core.Security
 					}
 					lock (_lock)
 					{
+						// a packet sent while there was no connection goes first now
+						if (_inFlight != null && _inFlightUnwritten)
+						{
+							_queue.AddFirst(_inFlight);
+							_inFlight = null;
+						}
 						Pump();
 					}
 					ReadFrames(client.GetStream());
@@ -450,6 +457,7 @@ namespace MelbeMex.Transport.CE.Core.Security
 
 			_queue.Remove(next);
 			_inFlight = next;
+			_inFlightUnwritten = _stream == null;
 			_sentAt = DateTime.Now;
 			WriteFrame(DATA_FRAME, next.PacketNumber, next.PacketTotal, next.Payload);
 			QueueChanged();
