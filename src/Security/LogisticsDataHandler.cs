@@ -1143,6 +1143,7 @@ namespace MelbeMex.Transport.CE.Gui.Security
 
 		public override void SendCachedLoginPacket(string username, string password, int odometer, LoginResponseData cachedLoginData, bool allowFreeDial, bool terminalLogin)
 		{
+			SendRebootLogout();
 			_driverId = cachedLoginData.DriverId;
             base.SendCachedLoginPacket(username, password, odometer, cachedLoginData, allowFreeDial, terminalLogin);
 		}
@@ -1397,8 +1398,9 @@ namespace MelbeMex.Transport.CE.Gui.Security
 		}
 
 		/// <summary>
-		/// Every response clears the awaiting state and LoginData. Only a LoggedIn result sets the
-		/// driver id, LoginData and the update check.
+		/// Every response clears the awaiting state. A LoggedIn result sets the driver id, replaces
+		/// LoginData (never leaving it empty for a login being completed) and checks for updates;
+		/// the others clear LoginData.
 		/// </summary>
 		private void ParseLoginResponse(SegmentLayer segment)
 		{
@@ -1408,7 +1410,10 @@ namespace MelbeMex.Transport.CE.Gui.Security
 			string failReason = null;
 			bool success = false;
 
-			LoginData = null;
+			if (response.LoginResult != SendLoginResponseSegment.ELoginResult.LoggedIn)
+			{
+				LoginData = null;
+			}
 
 			switch (response.LoginResult)
 			{
@@ -1842,7 +1847,7 @@ namespace MelbeMex.Transport.CE.Gui.Security
 				provider.VerifyDownload(verify.Checksum, verify.TotalBytes, verify.SegmentCount);
             }
 
-            UISafeInvoker.Instance.BeginInvoke(new MethodCallInvoker(SafePacketReceived), DateTime.Now, MCCPacketType.LOGISTICS_RETRIEVE_DOWNLOAD_HEADER);
+            UISafeInvoker.Instance.BeginInvoke(new MethodCallInvoker(SafePacketReceived), DateTime.Now, MCCPacketType.LOGISTICS_RETRIEVE_DOWNLOAD_VERIFY);
 
             // triggers Shell Forceable Logout
             if (verify.ForceUpdate)
