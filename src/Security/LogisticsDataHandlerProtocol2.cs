@@ -1180,6 +1180,7 @@ namespace MelbeMex.Transport.CE.Gui.Security
 
 		public override void SendCachedLoginPacket(string username, string password, int odometer, LoginResponseData cachedLoginData, bool allowFreeDial, bool terminalLogin)
 		{
+			SendRebootLogout();
 			_driverId = cachedLoginData.DriverId;
 			base.SendCachedLoginPacket(username,password,odometer,cachedLoginData,allowFreeDial, terminalLogin);
 		}

@@ -64,6 +64,7 @@ namespace MelbeMex.Transport.CE.Core.Security
 		private int _rebootLogoutOdometer;
 		private bool _rebootLogoutStoreValues;
 		private bool _rebootLogoutUseStoredValues;
+		private readonly object _rebootLogoutLock = new object();
 
 		private InterfaceCommsService _commsService;
 		private readonly Dictionary<string, System.Threading.Timer> _timers = new Dictionary<string, System.Threading.Timer>();
@@ -425,10 +426,12 @@ namespace MelbeMex.Transport.CE.Core.Security
 		#region Login
 
 		/// <summary>
-		/// Sends a login to the MCC; its response arrives as OnMccLoginStatus.
+		/// Sends a login to the MCC, after a logout left over from a reboot; its response arrives
+		/// as OnMccLoginStatus.
 		/// </summary>
 		public void Login(string username, string password, int odometer, bool terminalLogin)
 		{
+			SendRebootLogout();
 			CreateLoginPacket(username, password, odometer, terminalLogin);
 		}
 
@@ -495,7 +498,8 @@ namespace MelbeMex.Transport.CE.Core.Security
 		}
 
 		/// <summary>
-		/// Logs out on the MCC as soon as the unit's id is known (at once if it is).
+		/// Logs out on the MCC as soon as the unit's id is known (at once if it is), and always
+		/// before a new login.
 		/// </summary>
 		public void LogoutOnReboot(int odometer)
 		{
@@ -511,15 +515,22 @@ namespace MelbeMex.Transport.CE.Core.Security
 			SendRebootLogout();
 		}
 
-		private void SendRebootLogout()
+		/// <summary>
+		/// Sends the pending reboot logout once the unit's id is known; a login that calls it
+		/// first waits until a logout another thread is sending has been queued.
+		/// </summary>
+		protected void SendRebootLogout()
 		{
-			if (!_rebootLogoutPending || MobileId == 0)
+			lock (_rebootLogoutLock)
 			{
-				return;
+				if (!_rebootLogoutPending || MobileId == 0)
+				{
+					return;
+				}
+				_rebootLogoutPending = false;
+				_log.InfoFormat("{0}: logging out the driver of before the reboot", _name);
+				Logout(_rebootLogoutOdometer, _rebootLogoutStoreValues, _rebootLogoutUseStoredValues);
 			}
-			_rebootLogoutPending = false;
-			_log.InfoFormat("{0}: logging out the driver of before the reboot", _name);
-			Logout(_rebootLogoutOdometer, _rebootLogoutStoreValues, _rebootLogoutUseStoredValues);
 		}
 
 		#endregion
