@@ -309,7 +309,9 @@ namespace MelbeMex.Transport.CE.Gui
                     }
                 }
 
-                if (list.ListType == ListTypes.Poi && !_poiLists.Contains(list.Id))
+                // An older version arriving after a newer one is not used, as with other lists.
+                if (list.ListType == ListTypes.Poi && !_poiLists.Contains(list.Id)
+                    && !_poiLists.Exists((ListId listId) => listId.Id == list.Id.Id && listId.Version > list.Id.Version))
                 {
                     _log.DebugFormat("Poi List Received : {0}, {1}",list.Id.Id,list.Id.Version);
                     _poiLists.Add(list.Id);
