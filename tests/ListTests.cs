@@ -262,6 +262,15 @@ namespace MelbeMex.Transport.CE.Tests
 				pois = (List<IList>)_shell.Invoke(delegate { return Lists.GetPoiLists(); });
 				Assert.Contains(pois, delegate(IList list) { return list.Id.Equals(new ListId(104, 3)); });
 				Assert.DoesNotContain(pois, delegate(IList list) { return list.Id.Id == 104 && list.Id.Version == 2; });
+
+				// An older version pushed after the newer one is not kept, nor used for way-points.
+				int logStart = ShellFixture.ReadLog().Length;
+				_shell.ServerCommand("list 104 2");
+				ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Substring(logStart).Contains("Received list id 104 ver 2"); }, 10000);
+				Assert.Null(Cached(104, 2));
+				pois = (List<IList>)_shell.Invoke(delegate { return Lists.GetPoiLists(); });
+				Assert.DoesNotContain(pois, delegate(IList list) { return list.Id.Id == 104 && list.Id.Version == 2; });
+				Assert.NotNull(Cached(104, 3));
 			}
 			finally
 			{

@@ -340,22 +340,35 @@ namespace MelbeMex.Transport.CE.Tests
 
 			restarted = NewProvider(notKept, false);
 			Assert.Empty(restarted.UsersLoggedIn());
+			// Started before the M16 gave the unit's id: the logout waits for it, then goes before
+			// the next driver's login, which it leaves logged in.
+			M16Modem m16 = (M16Modem)ServicesList.Instance["M16"];
+			FieldInfo unitId = typeof(M16Modem).GetField("_unitId", PRIVATE);
+			object id = unitId.GetValue(m16);
+			unitId.SetValue(m16, 0);
 			int mark = _shell.ServerOutput.Length;
 			_shell.Invoke(delegate { restarted.Run(); return null; });
 			try
 			{
-				ShellFixture.Wait(delegate { return ServerSince(mark).Contains("LOGOUT odometer 120345"); }, 10000);
-				Assert.Contains("driver 123456 fleet", ServerSince(mark));
-				ShellFixture.Wait(delegate { return Handler.Status == LoginStatus.LoggedOut; }, 5000);
+				Thread.Sleep(1000);
+				Assert.DoesNotContain("LOGOUT", ServerSince(mark));
+				unitId.SetValue(m16, id);
+				_shell.LogIn("123456", "1234");
+				string since = ServerSince(mark);
+				Assert.InRange(since.IndexOf("LOGOUT odometer 120345"), 0, since.IndexOf("LOGIN driver 123456"));
+				Assert.Contains("driver 123456 fleet", since);
+				Thread.Sleep(3000);
+				Assert.Equal("123456", ShellFixture.LoggedIn());
 			}
 			finally
 			{
+				unitId.SetValue(m16, id);
 				Detach(Handler, "OnMccLoginStatus", restarted, "OnMccLoginStatusChanged");
 				Detach(Handler, "OnPredefinedFunction", restarted, "PredefinedFunctionStart");
 				Detach(ServicesList.Instance["M16"], "OnM16LoginStateChanged", restarted, "OnM16LoginStateChanged");
 				Detach(_shell.Process.Timer, "ResponseTimedOut", restarted, "Timer_ResponseTimedOut");
 			}
-			Assert.Null(ShellFixture.LoggedIn());
+			_shell.LogOut();
 		}
 
 		[Fact]
@@ -455,6 +468,56 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 		}
 
+		[Fact]
+		public void LoggedInAnswerNeverLeavesTheLoginDataEmpty()
+		{
+			WaitForShell();
+			// A handler of its own, in a Mcc service that is not started, answered as the MCC answers
+			// while another thread (the login being completed) reads its login data.
+			using (InterfaceCommsService service = new InterfaceCommsService())
+			{
+				service.Initialise("Mcc", new ConfigurationSection("Mcc"));
+				LogisticsDataHandler handler = new LogisticsDataHandler();
+				handler.Initialise("LogisticsDataHandler", new ConfigurationSection("LogisticsDataHandler"));
+				service.AddProvider(handler);
+				SendLoginResponseSegment response = new SendLoginResponseSegment();
+				response.FirmwareVersion = new VersionInfo(0, 0);
+				response.NecVersion = new VersionInfo(0, 0);
+				response.ShellConfigVersion = new VersionInfo(0, 0);
+				response.LoginResult = SendLoginResponseSegment.ELoginResult.LoggedIn;
+				response.DriverId = 123456;
+				response.DriverName = "Sam Driver";
+				response.WebServiceUrl = "user:password@http://127.0.0.1/ws";
+				DeviceLayer device = new DeviceLayer();
+				device.Type = (int)Commands.DeviceLayerTypes.MccDeviceLayer;
+				device.StandardDeviceFlag = true;
+				device.Segments.Add(response);
+				byte[] answer = device.GetBytes();
+				handler.ParseDataPacket(answer);
+
+				bool done = false;
+				int emptied = 0;
+				Thread reader = new Thread(delegate()
+				{
+					while (!Volatile.Read(ref done))
+					{
+						if (handler.LoginData == null)
+						{
+							emptied++;
+						}
+					}
+				});
+				reader.Start();
+				for (int i = 0; i < 300; i++)
+				{
+					handler.ParseDataPacket(answer);
+				}
+				Volatile.Write(ref done, true);
+				reader.Join();
+				Assert.Equal(0, emptied);
+			}
+		}
+
 		private static void AcksAndRetries(LogisticsDataHandler handler)
 		{
 			Assert.False(handler.AcknowledgeReceived(Packet(new LoginSegment())));
@@ -488,23 +551,65 @@ namespace MelbeMex.Transport.CE.Tests
 			return new MccLayer(device.GetBytes(), 1, 1);
 		}
 
+		/// <summary>
+		/// A Mcc service of its own with a LogisticsDataHandler, for the MCC at the listener's port.
+		/// </summary>
+		private static InterfaceCommsService NewMccService(TcpListener listener, string ackTimeout, out LogisticsDataHandler handler)
+		{
+			ConfigurationSection section = new ConfigurationSection("Mcc");
+			section.GetStrings()["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+			section.GetStrings()["AckTimeout"] = ackTimeout;
+			section.GetStrings()["MaxPacketSize"] = "400";
+			ConfigurationSection handlerSection = new ConfigurationSection("LogisticsDataHandler");
+			handlerSection.GetStrings()["KeepAliveMilliSeconds"] = "600000";
+			InterfaceCommsService service = new InterfaceCommsService();
+			service.Initialise("Mcc", section);
+			handler = new LogisticsDataHandler();
+			handler.Initialise("LogisticsDataHandler", handlerSection);
+			service.AddProvider(handler);
+			return service;
+		}
+
+		[Fact]
+		public void MccServiceSendsAPacketQueuedBeforeItConnectedOnceItConnects()
+		{
+			WaitForShell();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			LogisticsDataHandler handler;
+			InterfaceCommsService service = NewMccService(listener, "10000", out handler);
+			try
+			{
+				// A login made before the link is up, as the MccTraffic example's at its start, goes
+				// once connected, after the asset report (sent first, as keep-alives are), well within
+				// the ack timeout.
+				handler.Login("123456", "1234", 0, true);
+				service.Run();
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					NetworkStream stream = client.GetStream();
+					stream.ReadTimeout = 5000;
+					byte[] frame = ReadFrame(stream);
+					Assert.Equal((int)Commands.LogisticsSegmentTypes.Asset5080, SegmentType(frame));
+					Ack(stream, frame);
+					Assert.Equal((int)Commands.LogisticsSegmentTypes.Login, SegmentType(ReadFrame(stream)));
+				}
+			}
+			finally
+			{
+				service.Dispose();
+				listener.Stop();
+			}
+		}
+
 		[Fact]
 		public void MccServiceResendsAPacketNotAckedAsTheHandlerSaysAndSendsASplitPacketPartByPart()
 		{
 			WaitForShell();
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			ConfigurationSection section = new ConfigurationSection("Mcc");
-			section.GetStrings()["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
-			section.GetStrings()["AckTimeout"] = "500";
-			section.GetStrings()["MaxPacketSize"] = "400";
-			ConfigurationSection handlerSection = new ConfigurationSection("LogisticsDataHandler");
-			handlerSection.GetStrings()["KeepAliveMilliSeconds"] = "600000";
-			InterfaceCommsService service = new InterfaceCommsService();
-			service.Initialise("Mcc", section);
-			LogisticsDataHandler handler = new LogisticsDataHandler();
-			handler.Initialise("LogisticsDataHandler", handlerSection);
-			service.AddProvider(handler);
+			LogisticsDataHandler handler;
+			InterfaceCommsService service = NewMccService(listener, "500", out handler);
 			try
 			{
 				service.Run();

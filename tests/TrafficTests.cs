@@ -167,6 +167,7 @@ namespace MelbeMex.Transport.CE.Tests
 				string expected = "header 2.5 3 " + sum + "|segment 1 1024|segment 2 1024|segment 3 452|verify " + sum + " 2500 3";
 				ShellFixture.Wait(delegate { return downloads.Calls("NEC") == expected; }, 10000);
 				_events.WaitFor("LOGISTICS_RETRIEVE_DOWNLOAD_SEGMENT");
+				_events.WaitFor("LOGISTICS_RETRIEVE_DOWNLOAD_VERIFY");
 
 				// A newer NEC version than none running asks the MCC for the header, which answers
 				// with the whole download.
