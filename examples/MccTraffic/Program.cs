@@ -39,7 +39,7 @@ namespace MelbeMex.Examples.MccTraffic
 			bool protocol2 = Array.IndexOf(args, "--protocol2") >= 0;
 			List<string> files = new List<string>(args);
 			files.Remove("--protocol2");
-			Dictionary<string, string> values = ReadValues(SatelliteFile.ResolveFileName(files.Count > 0 ? files[0] : "MccTraffic.txt"));
+			Dictionary<string, string> values = ReadValues(files.Count > 0 ? files[0] : SatelliteFile.ResolveFileName("MccTraffic.txt"));
 			ConfigurationSettings settings = new ConfigurationSettings(SatelliteFile.ResolveFileName("MccTraffic.config"), protocol2 ? "Protocol2" : "Protocol1", null);
 			ServicesList.InitialiseFromConfig(settings.GetConfigSection("Services"));
 			// As the shell's WinCEProcess does: the status model reports the configuration's name and
