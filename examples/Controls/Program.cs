@@ -245,13 +245,15 @@ namespace MelbeMex.Examples.Controls
 		/// gives a bare controller a Menu through reflection instead, the smallest setup the code
 		/// allows. As in the shell the menu stands at the top of its side, beside the screens (a
 		/// sub-menu takes the menu's bounds inside it). Back reveals an empty screen, which ends
-		/// the example.
+		/// the example; Main reveals the controller's initial screen, set the same way to the
+		/// list search.
 		/// </summary>
 		private static void ShowListSearch()
 		{
 			ScreenController controller = new ScreenController();
 			Menu menu = new Menu(controller);
 			typeof(ScreenController).GetField("_menuControl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, menu);
+			typeof(ScreenController).GetField("_initialScreen", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, "ListSearch");
 			_form.ClientSize = new Size(840, 480);
 			menu.Bounds = new Rectangle(720, 0, 120, 480);
 			_form.Controls.Add(menu);
