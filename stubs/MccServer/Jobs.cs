@@ -100,6 +100,13 @@ namespace MelbeMex.Stubs.MccServer
 					{
 						delete.LegIds.Add(Int32.Parse(words[i]));
 					}
+					lock (_jobs)
+					{
+						if (_jobs.ContainsKey(delete.DispatchId))
+						{
+							_jobs[delete.DispatchId].Legs.RemoveAll(delegate(ILeg deleted) { return delete.LegIds.Contains(deleted.LegId); });
+						}
+					}
 					Print("-> DELETE LEGS allocation {0} job {1} legs {2}", delete.AllocationId, delete.DispatchId, Join(delete.LegIds));
 					protocol.Send(delete);
 					break;

@@ -22,8 +22,9 @@ namespace MelbeMex.Stubs.MccServer
 			"  forcelogout                            log the driver out\n" +
 			"  list <kind> <id> <version>             kind: messages divisions delays rejects pallets trailers usages\n" +
 			"  questions <kind> <id> <version>        kind: pretrip posttrip pickup delivery fuel\n" +
-			"  job <dispatchId> [parts]               a job (pickup leg) then its delivery leg 1; the job split in parts frames\n" +
-			"  message <text>                         a driver message with sender, address, phone and position\n" +
+			"  job <file> [parts]                     the job of a job file (jobs/sample.txt): its pickup leg, split in parts\n" +
+			"                                         frames, then each delivery leg\n" +
+			"  message <text>[|<sender>|<address>|<phone>|<latitude>|<longitude>]   send a driver message (reply wanted, no expiry)\n" +
 			PredefinedFunctions.HELP + "\n" +
 			"  help                                   show this help\n" +
 			"  quit                                   stop the server";
