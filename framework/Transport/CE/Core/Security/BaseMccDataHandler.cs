@@ -326,11 +326,17 @@ namespace MelbeMex.Transport.CE.Core.Security
 		#region Comms service
 
 		/// <summary>
-		/// Called by the service when it starts: starts the keep-alives.
+		/// Called by the service when it starts: starts the keep-alives, and sends a logout left
+		/// over from a reboot as soon as the M16 answers its polls (the unit's id is known then).
 		/// </summary>
 		internal void Start()
 		{
 			SetTimer(_keepAliveMilliSeconds, KEEP_ALIVE_COOKIE);
+			IM16Service m16 = M16;
+			if (m16 != null)
+			{
+				m16.OnMDTServerAddress += delegate { SendRebootLogout(); };
+			}
 		}
 
 		/// <summary>
