@@ -340,8 +340,8 @@ namespace MelbeMex.Transport.CE.Tests
 
 			restarted = NewProvider(notKept, false);
 			Assert.Empty(restarted.UsersLoggedIn());
-			// Started before the M16 gave the unit's id: the logout waits for it, then goes before
-			// the next driver's login, which it leaves logged in.
+			// Started before the M16 gave the unit's id: the logout waits for it, goes as soon as
+			// the M16 answers the program's poll, and the next driver's login stays.
 			M16Modem m16 = (M16Modem)ServicesList.Instance["M16"];
 			FieldInfo unitId = typeof(M16Modem).GetField("_unitId", PRIVATE);
 			object id = unitId.GetValue(m16);
@@ -352,13 +352,16 @@ namespace MelbeMex.Transport.CE.Tests
 			{
 				Thread.Sleep(1000);
 				Assert.DoesNotContain("LOGOUT", ServerSince(mark));
+				// The M16's answers to the program's poll, on the window's thread.
 				unitId.SetValue(m16, id);
+				MelbeMex.Transport.CE.Core.M16.MDTServerAddress answer = (MelbeMex.Transport.CE.Core.M16.MDTServerAddress)typeof(M16Modem).GetField("OnMDTServerAddress", PRIVATE).GetValue(m16);
+				_shell.Invoke(delegate { answer(new IPEndPoint(IPAddress.Loopback, 5100)); return null; });
+				ShellFixture.Wait(delegate { return ServerSince(mark).Contains("LOGOUT odometer 120345") && Handler.Status == LoginStatus.LoggedOut; }, 10000);
+				Assert.Contains("driver 123456 fleet", ServerSince(mark));
 				_shell.LogIn("123456", "1234");
-				string since = ServerSince(mark);
-				Assert.InRange(since.IndexOf("LOGOUT odometer 120345"), 0, since.IndexOf("LOGIN driver 123456"));
-				Assert.Contains("driver 123456 fleet", since);
 				Thread.Sleep(3000);
 				Assert.Equal("123456", ShellFixture.LoggedIn());
+				Assert.Equal(1, Regex.Matches(ServerSince(mark), "LOGOUT odometer").Count);
 			}
 			finally
 			{
