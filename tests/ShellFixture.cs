@@ -40,6 +40,9 @@ namespace MelbeMex.Transport.CE.Tests
 
 		public ShellFixture()
 		{
+			// The tests and the stand-in's output reader hold pool threads for long: more are kept
+			// ready, so the program's timers fire on time, as they do when it runs alone.
+			ThreadPool.SetMinThreads(16, 16);
 			File.Delete(Path.Combine(BaseDirectory, "log.txt"));
 			File.Delete(CommandMarker);
 			File.Delete(Path.Combine(BaseDirectory, "login.dat"));
