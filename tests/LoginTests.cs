@@ -456,17 +456,29 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.False(cachedAfter(0, "9999"));
 		}
 
+		/// <summary>
+		/// A Mcc service of its own with a LogisticsDataHandler (keep-alives 10 minutes apart).
+		/// </summary>
+		private static InterfaceCommsService NewMccService(ConfigurationSection section, out LogisticsDataHandler handler)
+		{
+			ConfigurationSection handlerSection = new ConfigurationSection("LogisticsDataHandler");
+			handlerSection.GetStrings()["KeepAliveMilliSeconds"] = "600000";
+			InterfaceCommsService service = new InterfaceCommsService();
+			service.Initialise("Mcc", section);
+			handler = new LogisticsDataHandler();
+			handler.Initialise("LogisticsDataHandler", handlerSection);
+			service.AddProvider(handler);
+			return service;
+		}
+
 		[Fact]
 		public void AckOfALoginAwaitsItsResponseAndSplitPacketsAreDoneWithTheirLastPart()
 		{
 			WaitForShell();
 			// A handler of its own, in a Mcc service that is not started (what it sends stays queued).
-			using (InterfaceCommsService service = new InterfaceCommsService())
+			LogisticsDataHandler handler;
+			using (NewMccService(new ConfigurationSection("Mcc"), out handler))
 			{
-				service.Initialise("Mcc", new ConfigurationSection("Mcc"));
-				LogisticsDataHandler handler = new LogisticsDataHandler();
-				handler.Initialise("LogisticsDataHandler", new ConfigurationSection("LogisticsDataHandler"));
-				service.AddProvider(handler);
 				AcksAndRetries(handler);
 			}
 		}
@@ -477,12 +489,9 @@ namespace MelbeMex.Transport.CE.Tests
 			WaitForShell();
 			// A handler of its own, in a Mcc service that is not started, answered as the MCC answers
 			// while another thread (the login being completed) reads its login data.
-			using (InterfaceCommsService service = new InterfaceCommsService())
+			LogisticsDataHandler handler;
+			using (NewMccService(new ConfigurationSection("Mcc"), out handler))
 			{
-				service.Initialise("Mcc", new ConfigurationSection("Mcc"));
-				LogisticsDataHandler handler = new LogisticsDataHandler();
-				handler.Initialise("LogisticsDataHandler", new ConfigurationSection("LogisticsDataHandler"));
-				service.AddProvider(handler);
 				SendLoginResponseSegment response = new SendLoginResponseSegment();
 				response.FirmwareVersion = new VersionInfo(0, 0);
 				response.NecVersion = new VersionInfo(0, 0);
@@ -555,22 +564,15 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		/// <summary>
-		/// A Mcc service of its own with a LogisticsDataHandler, for the MCC at the listener's port.
+		/// The Mcc section of a service of its own, for the MCC at the listener's port.
 		/// </summary>
-		private static InterfaceCommsService NewMccService(TcpListener listener, string ackTimeout, out LogisticsDataHandler handler)
+		private static ConfigurationSection MccSection(TcpListener listener, string ackTimeout)
 		{
 			ConfigurationSection section = new ConfigurationSection("Mcc");
 			section.GetStrings()["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
 			section.GetStrings()["AckTimeout"] = ackTimeout;
 			section.GetStrings()["MaxPacketSize"] = "400";
-			ConfigurationSection handlerSection = new ConfigurationSection("LogisticsDataHandler");
-			handlerSection.GetStrings()["KeepAliveMilliSeconds"] = "600000";
-			InterfaceCommsService service = new InterfaceCommsService();
-			service.Initialise("Mcc", section);
-			handler = new LogisticsDataHandler();
-			handler.Initialise("LogisticsDataHandler", handlerSection);
-			service.AddProvider(handler);
-			return service;
+			return section;
 		}
 
 		[Fact]
@@ -580,7 +582,7 @@ namespace MelbeMex.Transport.CE.Tests
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			LogisticsDataHandler handler;
-			InterfaceCommsService service = NewMccService(listener, "10000", out handler);
+			InterfaceCommsService service = NewMccService(MccSection(listener, "10000"), out handler);
 			try
 			{
 				// A login made before the link is up, as the MccTraffic example's at its start, goes
@@ -612,7 +614,7 @@ namespace MelbeMex.Transport.CE.Tests
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			LogisticsDataHandler handler;
-			InterfaceCommsService service = NewMccService(listener, "500", out handler);
+			InterfaceCommsService service = NewMccService(MccSection(listener, "500"), out handler);
 			try
 			{
 				service.Run();
