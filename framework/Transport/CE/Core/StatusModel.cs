@@ -143,12 +143,13 @@ namespace MelbeMex.Transport.CE.Core
 		}
 
 		/// <summary>
-		/// The clock counts as synchronised while the GPS gives valid fixes. The first check always
-		/// reports the state; later ones only a change.
+		/// The terminal's clock starts unsynchronised: the first check always reports NotSynced.
+		/// From the next check on the clock counts as synchronised while the GPS gives valid fixes,
+		/// and only a change is reported.
 		/// </summary>
 		private void CheckClockSync(object state)
 		{
-			ClockSyncStatus clockSync = _gpsActive ? ClockSyncStatus.Synced : ClockSyncStatus.NotSynced;
+			ClockSyncStatus clockSync = _gpsActive && _clockSyncReported ? ClockSyncStatus.Synced : ClockSyncStatus.NotSynced;
 			if (clockSync != _clockSync || !_clockSyncReported)
 			{
 				_clockSync = clockSync;
