@@ -1054,9 +1054,9 @@ namespace MelbeMex.Transport.CE.Gui
         }
 
         /// <summary>
-        /// A category list refreshes only the POI lists that use it. A POI list refreshes every POI
-        /// list with all known categories. Since RefreshPoiWayPoints removes all POI waypoints first,
-        /// POI lists left out here lose their waypoints until the next full refresh.
+        /// A category list or a POI list refreshes every POI list with all known categories, since
+        /// RefreshPoiWayPoints removes all POI waypoints first and POI lists left out would lose
+        /// their waypoints until the next full refresh.
         /// </summary>
         private void RefreshPoiWayPointsForList(List list)
         {
@@ -1068,19 +1068,7 @@ namespace MelbeMex.Transport.CE.Gui
                 if (list.ListType == ListTypes.PoiCategory)
                 {
                     poiLists = GetPoiLists();
-                    categoryLists.Add(list);
-
-                    for (var i = 0; i < poiLists.Count; i++)
-                    {
-                        var poiList = poiLists[i] as PoiList;
-                        // Entries that are not PoiList are kept. i is decremented so the entry
-                        // moved into slot i is still checked.
-                        if (poiList != null && poiList.CategoryListId.Id != list.Id.Id)
-                        {
-                            poiLists.RemoveAt(i);
-                            i--;
-                        }
-                    }
+                    categoryLists = GetPoiCategories();
                 }
                 else if (list.ListType == ListTypes.Poi)
                 {
