@@ -227,6 +227,40 @@ namespace MelbeMex.Transport.CE.Tests
 				DriveTo(FLINDERS_LAT, FLINDERS_LON);
 				ShellFixture.Wait(delegate { return PoiMessage() != null; }, 15000);
 				_shell.Press("Ok");
+				DriveTo(FAR_LAT, FAR_LON);
+
+				// A POI list of another category list (103, alert dismissed by itself) still alerts
+				// after category list 101 arrives again, and its message goes without Ok.
+				List categories = new List(ListTypes.PoiCategory);
+				categories.Id = new ListId(103, 1);
+				CategoryItem category = new CategoryItem();
+				category.ItemId = 1;
+				category.UniqueKey = 1031;
+				category.Name = "Museum";
+				category.CategoryType = CategoryTypes.Depot;
+				category.Alert = true;
+				category.AlertAutoDismiss = true;
+				categories.ListItems.Add(category);
+				PoiList pois = new PoiList();
+				pois.Id = new ListId(105, 1);
+				pois.CategoryListId = new ListId(103, 1);
+				pois.CategoryListItemId = 1;
+				pois.CategoryListItemUniqueKey = 1031;
+				PoiListItem poi = new PoiListItem();
+				poi.ItemId = 1;
+				poi.Name = "Melbourne Museum";
+				poi.Location = new Location(new LatLong(-3748.198, 14458.302), 150);
+				pois.ListItems.Add(poi);
+				MethodInfo received = typeof(ListModel).GetMethod("ListReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object) }, null);
+				logStart = ShellFixture.ReadLog().Length;
+				_shell.Invoke(delegate { received.Invoke(Lists, new object[] { categories }); received.Invoke(Lists, new object[] { pois }); return null; });
+				ShellFixture.Wait(delegate { return Regex.Matches(ShellFixture.ReadLog().Substring(logStart), "End - Refresh Poiwaypoints").Count == 2; }, 10000);
+				logStart = ShellFixture.ReadLog().Length;
+				_shell.ServerCommand("list 101 1");
+				ShellFixture.Wait(delegate { return ShellFixture.ReadLog().Substring(logStart).Contains("End - Refresh Poiwaypoints"); }, 10000);
+				DriveTo(-37.8033, 144.9717);
+				ShellFixture.Wait(delegate { return PoiMessage() != null && PoiMessage()[0] == "Melbourne Museum"; }, 15000);
+				ShellFixture.Wait(delegate { return PoiMessage() == null; }, 15000);
 			}
 			finally
 			{

@@ -237,6 +237,8 @@ namespace MelbeMex.Transport.CE.Gui.Poi
                     // the alert so its defaults apply.
                     if (_duration > 0)
                         pointAlert.DisplayedFor = _duration;
+                    if (_autoDismiss)
+                        pointAlert.AutoDismiss = true;
 
                     if (_massDeclaration)
                         pointAlert.ShowMassDeclaration = true;
@@ -325,8 +327,7 @@ namespace MelbeMex.Transport.CE.Gui.Poi
         #region IEquatable<Waypoint> Members
 
         /// <summary>
-        /// Two waypoints are equal when every configured field matches. AutoDismiss is compared but
-        /// is not passed on to the alert in Arrived.
+        /// Two waypoints are equal when every configured field matches.
         /// </summary>
         public override bool Equals(object obj)
         {

@@ -14,8 +14,8 @@ namespace MelbeMex.Transport.CE.Gui.Poi
         private bool _showPhoneCall = false;
 
         /// <summary>
-        /// This AutoDismiss is separate from any on the base alert, and PoiWayPoint.Arrived never
-        /// sets it.
+        /// This AutoDismiss is separate from any on the base alert; PoiWayPoint.Arrived sets it
+        /// from the category.
         /// </summary>
         private bool _autoDismiss;
 
