@@ -90,49 +90,53 @@ namespace MelbeMex.Transport.CE.Gui
         {
             downloadRequired = false;
 
-            if (_lists.ContainsKey(listId))
+            // Lists arrive on the window's thread while the save and refresh threads read them.
+            lock (_lists)
             {
-                return _lists[listId];
-            }
-
-            // A concrete version that is not cached returns null at once. Only the -1 "latest"
-            // form falls back to another cached version.
-            if (listId.Version == -1)
-            {
-                lock (_latestVersionSyncObject)
+                if (_lists.ContainsKey(listId))
                 {
-                    if (_latestVersionOfList.ContainsKey(listId.Id))
+                    return _lists[listId];
+                }
+
+                // A concrete version that is not cached returns null at once. Only the -1 "latest"
+                // form falls back to another cached version.
+                if (listId.Version == -1)
+                {
+                    lock (_latestVersionSyncObject)
                     {
-                        var key = new ListId(listId.Id, _latestVersionOfList[listId.Id]);
-                        if (_lists.ContainsKey(key))
+                        if (_latestVersionOfList.ContainsKey(listId.Id))
                         {
-                            return _lists[key];
+                            var key = new ListId(listId.Id, _latestVersionOfList[listId.Id]);
+                            if (_lists.ContainsKey(key))
+                            {
+                                return _lists[key];
+                            }
                         }
                     }
-                }
 
-                // -1 stays below every real version, so "version >= 0" below means at least one
-                // cached list has this id. For example, cached versions 3 and 7 give 7.
-                var version = -1;
+                    // -1 stays below every real version, so "version >= 0" below means at least one
+                    // cached list has this id. For example, cached versions 3 and 7 give 7.
+                    var version = -1;
 
-                // search for the latest version of any list
-                foreach (var id in _lists.Keys)
-                {
-                    if (id.Id == listId.Id)
+                    // search for the latest version of any list
+                    foreach (var id in _lists.Keys)
                     {
-                        version = Math.Max(version, id.Version);
+                        if (id.Id == listId.Id)
+                        {
+                            version = Math.Max(version, id.Version);
+                        }
+                    }
+
+                    if (version >= 0)
+                    {
+                        // The highest cached version is only a guess at the latest one, so the caller
+                        // is told to ask the server again while this copy is still handed back.
+                        downloadRequired = true;
+                        return _lists[new ListId(listId.Id, version)];
                     }
                 }
-
-                if (version >= 0)
-                {
-                    // The highest cached version is only a guess at the latest one, so the caller
-                    // is told to ask the server again while this copy is still handed back.
-                    downloadRequired = true;
-                    return _lists[new ListId(listId.Id, version)];
-                }
+                return null;
             }
-            return null;
         }
 
         /// <summary>
@@ -141,11 +145,14 @@ namespace MelbeMex.Transport.CE.Gui
         /// </summary>
         public void AddLists(List<IList> lists)
         {
-            foreach (var list in lists)
+            lock (_lists)
             {
-                if (!_lists.ContainsKey(list.Id))
+                foreach (var list in lists)
                 {
-                    _lists.Add(list.Id, list);
+                    if (!_lists.ContainsKey(list.Id))
+                    {
+                        _lists.Add(list.Id, list);
+                    }
                 }
             }
             RemoveUnusedLists(true);
@@ -161,11 +168,14 @@ namespace MelbeMex.Transport.CE.Gui
         public List<IList> GetPoiCategories()
         {
             var list = new List<IList>();
-            foreach (var listId in _categoryLists)
+            lock (_lists)
             {
-                IList tmpList = GetListNoDownload(listId);
-                if (tmpList != null && !list.Contains(tmpList))
-                    list.Add(tmpList);
+                foreach (var listId in _categoryLists)
+                {
+                    IList tmpList = GetListNoDownload(listId);
+                    if (tmpList != null && !list.Contains(tmpList))
+                        list.Add(tmpList);
+                }
             }
             return list;
         }
@@ -177,11 +187,14 @@ namespace MelbeMex.Transport.CE.Gui
         public List<IList> GetPoiLists()
         {
             var list = new List<IList>();
-            foreach (var listId in _poiLists)
+            lock (_lists)
             {
-                IList tmpPois = GetListNoDownload(listId);
-                if (tmpPois != null && !list.Contains(tmpPois))
-                    list.Add(tmpPois);
+                foreach (var listId in _poiLists)
+                {
+                    IList tmpPois = GetListNoDownload(listId);
+                    if (tmpPois != null && !list.Contains(tmpPois))
+                        list.Add(tmpPois);
+                }
             }
             return list;
         }
@@ -238,13 +251,16 @@ namespace MelbeMex.Transport.CE.Gui
                 _log.DebugFormat("Received list id {0} ver {1} form MCC", list.Id.Id, list.Id.Version);
 
                 // A new copy of the same id and version replaces the cached one.
-                if (_lists.ContainsKey(list.Id))
+                lock (_lists)
                 {
-                    _lists[list.Id] = list;
-                }
-                else
-                {
-                    _lists.Add(list.Id, list);
+                    if (_lists.ContainsKey(list.Id))
+                    {
+                        _lists[list.Id] = list;
+                    }
+                    else
+                    {
+                        _lists.Add(list.Id, list);
+                    }
                 }
 
                 RequestList requestList = null;
@@ -309,22 +325,25 @@ namespace MelbeMex.Transport.CE.Gui
                     }
                 }
 
-                // An older version arriving after a newer one is not used, as with other lists.
-                if (list.ListType == ListTypes.Poi && !_poiLists.Contains(list.Id)
-                    && !_poiLists.Exists((ListId listId) => listId.Id == list.Id.Id && listId.Version > list.Id.Version))
+                lock (_lists)
                 {
-                    _log.DebugFormat("Poi List Received : {0}, {1}",list.Id.Id,list.Id.Version);
-                    _poiLists.Add(list.Id);
-                    _poiLists.RemoveAll((ListId listId) => listId.Id == list.Id.Id && listId.Version < list.Id.Version);
-                }
+                    // An older version arriving after a newer one is not used, as with other lists.
+                    if (list.ListType == ListTypes.Poi && !_poiLists.Contains(list.Id)
+                        && !_poiLists.Exists((ListId listId) => listId.Id == list.Id.Id && listId.Version > list.Id.Version))
+                    {
+                        _log.DebugFormat("Poi List Received : {0}, {1}",list.Id.Id,list.Id.Version);
+                        _poiLists.Add(list.Id);
+                        _poiLists.RemoveAll((ListId listId) => listId.Id == list.Id.Id && listId.Version < list.Id.Version);
+                    }
 
-                if (list.ListType == ListTypes.PoiCategory && !_categoryLists.Contains(list.Id))
-                {
-                    _log.DebugFormat("Poi Category List Received: {0}, {1}", list.Id.Id, list.Id.Version);
-                    _categoryLists.Add(list.Id);
-                    // Only the newest version of each category id is kept. Version 5 arriving
-                    // removes entries for versions 1–4 of that id.
-                    _categoryLists.RemoveAll((ListId listId) => listId.Id == list.Id.Id && listId.Version < list.Id.Version);
+                    if (list.ListType == ListTypes.PoiCategory && !_categoryLists.Contains(list.Id))
+                    {
+                        _log.DebugFormat("Poi Category List Received: {0}, {1}", list.Id.Id, list.Id.Version);
+                        _categoryLists.Add(list.Id);
+                        // Only the newest version of each category id is kept. Version 5 arriving
+                        // removes entries for versions 1–4 of that id.
+                        _categoryLists.RemoveAll((ListId listId) => listId.Id == list.Id.Id && listId.Version < list.Id.Version);
+                    }
                 }
 
                 // Older cached versions of this id are pruned unless a CheckListBeingUsed handler
@@ -508,12 +527,21 @@ namespace MelbeMex.Transport.CE.Gui
                     {
                         using (var writeFile = new WriteDatFile(_listFileName, 1))
                         {
-                            _log.DebugFormat("Saving {0} lists",_lists.Count);
-                            writeFile.Write(_lists.Count);
+                            // The lists and ids are copied before writing, so the counts match
+                            // what is written. Even so, the foreach casts every entry to List, so
+                            // an IList of another type would throw here.
+                            List<IList> templists;
+                            List<ListId> poiLists;
+                            List<ListId> categoryLists;
+                            lock (_lists)
+                            {
+                                templists = new List<IList>(_lists.Values);
+                                poiLists = new List<ListId>(_poiLists);
+                                categoryLists = new List<ListId>(_categoryLists);
+                            }
+                            _log.DebugFormat("Saving {0} lists",templists.Count);
+                            writeFile.Write(templists.Count);
                             writeFile.WriteNewLine();
-                            // The values are copied before writing. Even so, the foreach casts
-                            // every entry to List, so an IList of another type would throw here.
-                            var templists = new List<IList>(_lists.Values);
                             foreach (List list in templists)
                             {
                                 writeFile.Write(list.ListType.ToString());
@@ -532,9 +560,9 @@ namespace MelbeMex.Transport.CE.Gui
                             }
                             writeFile.Write(ListTypes.Poi.ToString());
                             writeFile.WriteSplitChar('|');
-                            writeFile.Write(_poiLists.Count);
+                            writeFile.Write(poiLists.Count);
                             writeFile.WriteNewLine();
-                            foreach (var value in _poiLists)
+                            foreach (var value in poiLists)
                             {
                                 if(value != null)
                                 {
@@ -555,9 +583,9 @@ namespace MelbeMex.Transport.CE.Gui
 
                             writeFile.Write(ListTypes.PoiCategory.ToString());
                             writeFile.WriteSplitChar('|');
-                            writeFile.Write(_categoryLists.Count);
+                            writeFile.Write(categoryLists.Count);
                             writeFile.WriteNewLine();
-                            foreach (var value in _categoryLists)
+                            foreach (var value in categoryLists)
                             {
                                 if (value != null)
                                 {
@@ -588,11 +616,15 @@ namespace MelbeMex.Transport.CE.Gui
             }
             finally
             {
-                // Cleared under the same lock that SaveListsToFile tests, so a new call either
-                // sets the flag in time or starts a fresh thread.
+                // Cleared under the same lock that SaveListsToFile tests; a request that came in
+                // after the loop's last check starts a fresh thread.
                 lock (_syncLockSaveList)
                 {
                     _currentlySavingList = false;
+                    if (_newListToSaveRequest)
+                    {
+                        SaveListsToFile();
+                    }
                 }
             }
         }
@@ -832,7 +864,10 @@ namespace MelbeMex.Transport.CE.Gui
                     }
                     if (!isBeingUsed)
                     {
-                        _lists.Remove(id);
+                        lock (_lists)
+                        {
+                            _lists.Remove(id);
+                        }
                         needToSaveList = true;
                     }
                 }
@@ -930,9 +965,12 @@ namespace MelbeMex.Transport.CE.Gui
                     {
                         // Only lists already cached are added here. Requested ones are added by
                         // ListReceived when they arrive.
-                        if (!_poiLists.Contains(tList.Id))
+                        lock (_lists)
                         {
-                            _poiLists.Add(tList.Id);
+                            if (!_poiLists.Contains(tList.Id))
+                            {
+                                _poiLists.Add(tList.Id);
+                            }
                         }
                     }
                     else
@@ -944,7 +982,10 @@ namespace MelbeMex.Transport.CE.Gui
                 var isPoiListRemoved = false;
                 foreach (var poiListId in removalList)
                 {
-                    _poiLists.Remove(poiListId);
+                    lock (_lists)
+                    {
+                        _poiLists.Remove(poiListId);
+                    }
                     isPoiListRemoved = true;
                     _log.DebugFormat("Poi List Removed. ListId: {0}, Version: {1}", poiListId.Id, poiListId.Version);
                 }
