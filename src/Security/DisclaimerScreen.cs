@@ -98,8 +98,7 @@ namespace MelbeMex.Transport.CE.Gui.Security
             buttonFlow.Add(new ControlCell(ok, Alignment.Centre, new Rectangle(10, 2, 10, 2), -1, -1));
 
 
-            // Both buttons are created with the same KeyCodesASCII.OK key code.
-            PictureButton cancel = new PictureButtonColor(KeyCodesASCII.OK, PictureButtonColor.ButtonColor.White, "Cancel");
+            PictureButton cancel = new PictureButtonColor(KeyCodesASCII.None, PictureButtonColor.ButtonColor.White, "Cancel");
             cancel.Click += new EventHandler(Cancel_Click);
             _buttonList.Controls.Add(cancel);
             buttonFlow.Add(new ControlCell(cancel, Alignment.Centre, new Rectangle(10, 2, 10, 2), -1, -1));
