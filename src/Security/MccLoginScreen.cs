@@ -297,9 +297,9 @@ namespace MelbeMex.Transport.CE.Gui.Security
 
 			Rectangle keypadRectangle = ClientRectangle;
 			keypadRectangle.Y = loginRectange.Bottom;
-			// The keypad starts below the entry row and its height is reduced by the same text
-			// height, which keeps it inside the client area.
-			keypadRectangle.Height -= textHeight;
+			// The keypad starts below the entry row and its height is reduced by the same
+			// offset, which keeps it inside the client area.
+			keypadRectangle.Height -= loginRectange.Bottom;
 			_numberPanel.Bounds = keypadRectangle;
 		}
 
@@ -567,9 +567,9 @@ namespace MelbeMex.Transport.CE.Gui.Security
 				_messageScreen.Reveal();
 				return;
 			}
-			// Until the disclaimer has been acknowledged this screen redirects to it;
-			// DisclaimerAcknowledged sets the flag and reveals this screen again.
-			if (!_disclaimer)
+			// Until the disclaimer has been acknowledged this screen redirects to it, when one is
+			// configured; DisclaimerAcknowledged sets the flag and reveals this screen again.
+			if (!_disclaimer && _screenController.ContainsScreen("Disclaimer"))
 			{
 				_screenController.RevealScreen("Disclaimer");
 				return;
