@@ -268,6 +268,11 @@ namespace MelbeMex.Transport.CE.Gui.Security
 				writer.Write4ByteInteger(phoneModel.FleetPhoneBookId.Version);
 				writer.Write4ByteInteger(phoneModel.GetDriversPhoneBookId(driverId).Version);
 			}
+			else
+			{
+				writer.Write4ByteInteger(0);
+				writer.Write4ByteInteger(0);
+			}
 			IJobsModel jobsModel = GetModel("Jobs") as IJobsModel;
 			if (jobsModel!=null)
 			{
@@ -982,14 +987,14 @@ namespace MelbeMex.Transport.CE.Gui.Security
 					{
 						writer.WriteByte(0x00);
 					}
-					if (delivery.RejectedPallets.Count == 0)
+					if (delivery.ReturnedPallets.Count == 0)
 					{
 						writer.WriteByte(0x00);
 					}
 					else
 					{
 						writer.WriteByte(0x01);
-						foreach (PalletLoad pallet in delivery.RejectedPallets)
+						foreach (PalletLoad pallet in delivery.ReturnedPallets)
 						{
 							writer.WriteByte(0x0c);
 							writer.Write4ByteInteger(pallet.PalletType);
