@@ -21,8 +21,8 @@ namespace MelbeMex.Transport.CE.Tests
 	/// The program started once more with protocol 2, as README says to select it: over a copy of
 	/// the test output whose TransportShell.config has the commented LogisticsDataHandlerProtocol2
 	/// section in place of LogisticsDataHandler and ports of its own, in an application domain of its
-	/// own (the services and the window are one per domain). Its ShellFixture starts the MCC stand-in
-	/// with --protocol2.
+	/// own (the services and the window are one per domain), and, as a unit may be set up, without a
+	/// disclaimer screen. Its ShellFixture starts the MCC stand-in with --protocol2.
 	/// </summary>
 	public class Protocol2ShellFixture : IDisposable
 	{
@@ -53,6 +53,8 @@ namespace MelbeMex.Transport.CE.Tests
 				port.Value = (int.Parse(port.Value) + 10).ToString();
 			}
 			config.SelectSingleNode("//Item[@Key='MdtServerAddress']/@Value").Value = "127.0.0.1:5110";
+			XmlNode disclaimer = config.SelectSingleNode("//Section[@Name='Disclaimer']");
+			disclaimer.ParentNode.RemoveChild(disclaimer);
 			config.Save(configFile);
 
 			AppDomainSetup setup = new AppDomainSetup();
@@ -160,8 +162,9 @@ namespace MelbeMex.Transport.CE.Tests
 
 		public void DriverLogsInAndOutOnTheKeypadWithTheFailuresOfProtocol1AndIsForcedOut()
 		{
+			// No disclaimer screen configured: the login screen shows at once.
 			_shell.Invoke(delegate { ShellFixture.Logins.Login("MccLoginProvider", null, null); return null; });
-			_shell.Press("I agree");
+			Assert.Equal("Login", _shell.CurrentScreen.Name);
 			FailedLogin("123456", "9999", "Invalid Pin");
 			_shell.WaitForServer("LOGIN driver 123456 pin 9999 unit 100200 build");
 			FailedLogin("999999", "1234", "Invalid Driver Id");
@@ -170,7 +173,8 @@ namespace MelbeMex.Transport.CE.Tests
 			_shell.TypeOnKeypad("1234");
 			ShellFixture.Wait(delegate { return ShellFixture.LoggedIn() == "123456"; }, 10000);
 			_shell.WaitForServer("-> LOGIN RESPONSE LoggedIn driver 123456 Jane Citizen");
-			Assert.Contains("odometer 120345 fuel 5400", _shell.ServerOutput);
+			// No phone model: the phone books' versions go as zeros, the lists after them in place.
+			Assert.Contains("odometer 120345 fuel 5400 phonebooks 0,0 lists", _shell.ServerOutput);
 			Assert.Equal("Jane", Handler.LoginData.DriverName);
 			Assert.True(Handler.AllowFreeDial);
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
@@ -360,6 +364,7 @@ namespace MelbeMex.Transport.CE.Tests
 			delivered.RejectListId = new ListId(209, 1);
 			delivered.ExchangedPalletsOrderNumber = "EX-99";
 			delivered.ExchangedPallets.Add(JobTrafficTests.Load(1, 3));
+			delivered.ReturnedPallets.Add(JobTrafficTests.Load(2, 2));
 			PalletsQuestionCompletedAction deliveryAnswers = new PalletsQuestionCompletedAction();
 			deliveryAnswers.AnsweredQuestions = new AnsweredQuestions(new ListId(0, 0), new List<Answer>(), null);
 			deliveryAnswers.Pod = "J Smith";
@@ -367,7 +372,7 @@ namespace MelbeMex.Transport.CE.Tests
 			deliveryLeg.CompletedActions.Add(deliveryAnswers);
 			Handler.SendLegCompleted(deliveryLeg);
 			_shell.WaitForServer("DELIVERY DONE dispatch 1001 leg 2 return rejected False no delay reject list 209v1 reason 2 odometer 120345 fuel 5400 pod \"J Smith\" "
-				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 1x1 no answers signature 0 bytes");
+				+ "pallet list 208v1 pallets 1x9 rejected 1x1 exchange order \"EX-99\" exchanged 1x3 returned 2x2 no answers signature 0 bytes");
 
 			// Version 3's fuel price in thousandths; the vehicle usage list with its id.
 			Handler.SendFuelReport(4, 2, 7, 1.855f, 120.5f, 222.93f, 0);
