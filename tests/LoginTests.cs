@@ -193,6 +193,11 @@ namespace MelbeMex.Transport.CE.Tests
 			ShellFixture.Wait(delegate { return _shell.CurrentScreen.Name == "About"; }, 5000);
 			Assert.Contains("123456|1234|", File.ReadAllText(Path.Combine(ShellFixture.BaseDirectory, "login.dat")));
 
+			// The MCC clears the cached logins while the driver is in: asked for, the driver info
+			// is not there any more, and asking does not throw.
+			ServerCommand("predef clearcache", "PREDEF RESULT ClearCachedLogin");
+			Assert.Null(_shell.Invoke(delegate { return Provider.GetDriverInfo(); }));
+
 			// Logging out again leaves the shell as the other tests expect it: the disclaimer first.
 			_shell.Invoke(delegate { ShellFixture.Logins.LogoutAllUsersAllProviders(); return null; });
 			ShellFixture.Wait(delegate { return ShellFixture.Logins.UsersLoggedIn("MccLoginProvider").Length == 0; }, 10000);

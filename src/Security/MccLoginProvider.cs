@@ -149,7 +149,7 @@ namespace MelbeMex.Transport.CE.Gui.Security
 		/// <returns></returns>
 		public IDriverInfo GetDriverInfo()
 		{
-			if (_user == null)
+			if (_user == null || !_cachedLogins.ContainsKey(_user.UserName))
 				return null;
 			CachedLogin login = _cachedLogins[_user.UserName];
 			return new DriverInfo(login.LoginResponseData.DriverId, Convert.ToInt32(login.UserName), Convert.ToInt32(login.Password), login.LoginTime.ToUniversalTime(), login.LoginResponseData.DriverName);
@@ -776,7 +776,10 @@ namespace MelbeMex.Transport.CE.Gui.Security
 		{
 			if(function == PredefinedFunction.ClearCachedLogin)
 			{
-				_cachedLogins.Clear();
+				lock (_cachedLogins)
+				{
+					_cachedLogins.Clear();
+				}
 				SaveCachedLogins();
 				_dataHandler.SendPredefinedFunctionResult(function, true, new byte[] { 1 });
 			}
@@ -1113,7 +1116,12 @@ namespace MelbeMex.Transport.CE.Gui.Security
 						Monitor.Enter(_syncLockSaveCachedLoginThread, ref lockTaken);
 						using (var writer = new WriteDatFile(_cachedLoginFileName, 2))
 						{
-							var list = new List<CachedLogin>(_cachedLogins.Values);
+							List<CachedLogin> list;
+							// the window's thread changes the cache while this copy is taken
+							lock (_cachedLogins)
+							{
+								list = new List<CachedLogin>(_cachedLogins.Values);
+							}
 
 							writer.Write(list.Count);
 							writer.WriteNewLine();
@@ -1197,6 +1205,11 @@ namespace MelbeMex.Transport.CE.Gui.Security
                 {
                     Monitor.Enter(_syncLockSaveCachedLogin,ref lockTaken);
 					_currentlySavingCachedLogin = false;
+					// a request made after the loop's last check would otherwise never be written
+					if (_newCachedLoginToSaveRequest)
+					{
+						SaveCachedLogins();
+					}
 				}
 				finally
                 {
@@ -1216,7 +1229,10 @@ namespace MelbeMex.Transport.CE.Gui.Security
 			_loginProcessing.AllowFreeDial = allowFreeDial;
 			if (_loginProcessing.UserName != null)
 			{
-				_cachedLogins[_loginProcessing.UserName] = _loginProcessing;
+				lock (_cachedLogins)
+				{
+					_cachedLogins[_loginProcessing.UserName] = _loginProcessing;
+				}
 			}
 			SaveCachedLogins();
 		}
@@ -1247,7 +1263,10 @@ namespace MelbeMex.Transport.CE.Gui.Security
 
 		private void RemoveCachedLogin()
 		{
-			_cachedLogins.Remove(_loginProcessing.UserName);
+			lock (_cachedLogins)
+			{
+				_cachedLogins.Remove(_loginProcessing.UserName);
+			}
 			SaveCachedLogins();
 		}
 
