@@ -23,40 +23,51 @@ namespace MelbeMex.Transport.CE.Gui
 
 		public object Pop()
 		{
-			// The empty check runs outside the lock, so two waiting threads may both wake for one
-			// push; the locked recheck below makes the loser return null.
-			while (_stack != null && _stack.Count == 0)
+			// The empty check and the pop run under the lock. A thread that wakes to find the item
+			// taken by another waits again; one that leaves items behind, or finds the stack
+			// disposed, sets the event again so the next waiting thread wakes too.
+			while (true)
+			{
+				lock(_sync)
+				{
+					if (_stack == null || _stack.Count > 1)
+						_pushEvent.Set();
+					if (_stack == null)
+						return null;
+					if (_stack.Count > 0)
+						return _stack.Pop();
+				}
 				// wait for item to be pushed
 				_pushEvent.WaitOne();
-			lock(_sync)
-			{
-				if (_stack != null && _stack.Count > 0)
-					return _stack.Pop();
 			}
-			return null;
 		}
 
 		public void Push(object o)
 		{
-			if (_stack != null)
+			lock(_sync)
 			{
-				_stack.Push(o);
-				// signal that item pushed to thread(s)
-				_pushEvent.Set();
+				if (_stack != null)
+				{
+					_stack.Push(o);
+					// signal that item pushed to thread(s)
+					_pushEvent.Set();
+				}
 			}
 		}
 
 		public void Dispose()
 		{
 			Clear();
-			_stack = null;
+			lock(_sync)
+			{
+				_stack = null;
+			}
 			if (_pushEvent != null)
 			{
-				// Setting the event before closing it wakes a thread blocked in Pop so it sees the
-				// null stack and returns.
+				// Setting the event wakes a thread blocked in Pop so it sees the null stack, sets
+				// the event for the next one and returns. The event stays open, as threads still
+				// waking wait on it.
 				_pushEvent.Set();
-				_pushEvent.Close();
-				_pushEvent = null;
 			}
 		}
 

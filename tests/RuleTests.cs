@@ -1,18 +1,21 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 
 using MelbeMex.Sys.Config;
 using MelbeMex.Sys.Threading;
+using MelbeMex.Transport.CE.Core;
 using MelbeMex.Transport.CE.Gui;
 using Xunit;
 
 namespace MelbeMex.Transport.CE.Tests
 {
 	/// <summary>
-	/// The rules the start rests on: configuration defaults, types and filters, the response
-	/// timer, and the menu's slots. In the shell's collection, so that the program's own
-	/// configuration is the first one loaded.
+	/// The rules the start rests on: configuration defaults, types and filters, the theme's closest
+	/// match, the response timer, the bitmap cache and its load stack, and the menu's slots. In
+	/// the shell's collection, so that the program's own configuration is the first one loaded.
 	/// </summary>
 	[Collection("Shell")]
 	public class RuleTests
@@ -88,6 +91,30 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 
 			Assert.Equal(new object[] { "kept=1", "42=3" }, expired.ToArray());
+		}
+
+		[Fact]
+		public void AtomicStackGivesEveryItemPushedAtOnceToOnePopAndDisposeWakesEveryWaiter()
+		{
+			AtomicStack stack = new AtomicStack();
+			int popped = 0;
+			List<Thread> poppers = new List<Thread>();
+			for (int i = 0; i < 3; i++)
+			{
+				Thread popper = new Thread(delegate() { while (stack.Pop() != null) { Interlocked.Increment(ref popped); } });
+				popper.IsBackground = true;
+				popper.Start();
+				poppers.Add(popper);
+			}
+
+			System.Threading.Tasks.Parallel.For(0, 100000, delegate(int i) { stack.Push(i); });
+			ShellFixture.Wait(delegate { return popped == 100000; }, 5000);
+			Thread.Sleep(200);
+			stack.Dispose();
+			foreach (Thread popper in poppers)
+			{
+				Assert.True(popper.Join(2000), "a Pop still waits");
+			}
 		}
 
 		[Fact]
