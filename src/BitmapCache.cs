@@ -240,6 +240,7 @@ namespace MelbeMex.Transport.CE.Gui
 									}
 									_cacheByIndex.Clear();
 									_cache.Clear();
+									_currentCacheSize = 0;
 								}
 								catch(Exception e1)
 								{
@@ -249,6 +250,8 @@ namespace MelbeMex.Transport.CE.Gui
 								
 								GC.Collect();
 								_bitmapLoadStack.Push(keyedBitmap);
+								// Not cached now, so the re-queued request is loaded again.
+								continue;
 							}
 							else if (_logIsInfoEnabled)
 								_log.Info("BitmapCache Out of Memory, Cache already Empty. BitmapLoad aborted");
@@ -317,6 +320,7 @@ namespace MelbeMex.Transport.CE.Gui
 				}
 				_cacheByIndex.Clear();
 				_cache.Clear();
+				_currentCacheSize = 0;
 			}
 
 			_bitmapLoadStack.Clear();

@@ -117,6 +117,55 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 		}
 
+		/// <summary>
+		/// Bitmaps of 30 bytes; the first load of "big" runs out of memory.
+		/// </summary>
+		private class Loader : IBitmapLoader
+		{
+			private bool _failed;
+
+			public Bitmap AlphaBlend(Bitmap opaqueBitmap, byte alpha, Color color) { return null; }
+			public void Render(Stream bitmapStream, Bitmap destBitmap, Rectangle destRect) { }
+
+			public Stream LoadFromFile(string fileName)
+			{
+				if (fileName == "big" && !_failed)
+				{
+					_failed = true;
+					throw new OutOfMemoryException();
+				}
+				return new MemoryStream(new byte[30]);
+			}
+		}
+
+		[Fact]
+		public void BitmapCacheKeepsWhatFitsAfterAClearAndLoadsAgainAfterRunningOutOfMemory()
+		{
+			Events loaded = new Events();
+			BitmapCache.BitmapEvent handler = delegate(BitmapCache sender, BitmapCache.KeyedBitmap bitmap)
+			{
+				loaded.Add("{0} {1}", bitmap.FileName, bitmap.Render(null, Rectangle.Empty, GraphicsUnit.Pixel, null));
+			};
+			using (BitmapCache cache = new BitmapCache(new Loader()))
+			{
+				Action<string> load = delegate(string name)
+				{
+					Assert.Null(cache.GetBitmap(name, null, handler));
+					Assert.Equal(name + " True", loaded.Next<string>());
+				};
+				cache.MaxCacheSize = 100;
+				load("a");
+				load("b");
+				cache.Clear();
+				load("c");
+				load("d");
+				// Three bitmaps fit, so after the Clear c stays when d comes.
+				Assert.NotNull(cache.GetBitmap("c", null, handler));
+				// Running out of memory flushes the cache, and big is loaded again.
+				load("big");
+			}
+		}
+
 		[Fact]
 		public void SubMenuKeepsItemsInTheirSlots()
 		{
