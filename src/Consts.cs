@@ -453,11 +453,16 @@ namespace MelbeMex.Transport.CE.Gui
 			/// <summary>
 			/// Returns the stored item whose key scores highest against the requested key, and
 			/// caches the result under the requested key so later calls skip the search. Ties go to
-			/// whichever key the Hashtable yields first, which is not a fixed order. This expects
-			/// _objects to be loaded already, because it does not call loadFromConfig itself.
+			/// whichever key the Hashtable yields first, which is not a fixed order. Like Get, it
+			/// loads the section on first use.
 			/// </summary>
 			protected object matchClosest( string key)
 			{
+				if( _objects == null )
+				{
+					loadFromConfig();
+				}
+
 				ConstItem item = (ConstItem)_objects[key];
 				if( item == null )
 				{
@@ -477,7 +482,7 @@ namespace MelbeMex.Transport.CE.Gui
 					if( bestMatch == null)
 					{
 						// With no match the default is used; for images and custom nodes that
-						// default is null, and reading item.Object below then throws.
+						// default is null, so null is returned, as Get does.
 						item = defaultObject;
 					}
 					else
@@ -485,6 +490,10 @@ namespace MelbeMex.Transport.CE.Gui
 						item = (ConstItem)_objects[bestMatch];
 					}
 					_objects[key] = item;
+				}
+				if( item == null )
+				{
+					return null;
 				}
 				return item.Object;
 			}
@@ -1171,7 +1180,11 @@ namespace MelbeMex.Transport.CE.Gui
 					}
 					if( alpha > 0 )
 					{
-						return _imagesImpl.GetAlphaBlendedImage(filename, bmp, alpha, color);
+						// The blend is a new bitmap, so the opaque one loaded here is disposed.
+						using( bmp )
+						{
+							return _imagesImpl.GetAlphaBlendedImage(filename, bmp, alpha, color);
+						}
 					}
 
 					return bmp;

@@ -94,6 +94,15 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		[Fact]
+		public void ThemeMatchClosestLoadsItsSectionAndGivesNoImageForAKeyThatMatchesNone()
+		{
+			IConfigSection unit = Load(null, null).GetConfigSection("Unit");
+
+			Assert.Equal("7", new Consts.StringImpl(unit).MatchClosest("Count.Big"));
+			Assert.Null(new Consts.ImagesImpl(unit.GetSections()[0]).MatchClosest("Logo"));
+		}
+
+		[Fact]
 		public void AtomicStackGivesEveryItemPushedAtOnceToOnePopAndDisposeWakesEveryWaiter()
 		{
 			AtomicStack stack = new AtomicStack();
