@@ -856,8 +856,9 @@ namespace MelbeMex.Transport.CE.Gui
 
                     _currentTask.StopTask();
                     // Unhooked before switching, so the stopped task finishing does not restart
-                    // the queue.
+                    // the queue, and its timeout cancelled, so it cannot stop the new task.
                     _currentTask.TaskFinished -= new Task.TaskEvent(CurrentTaskFinished);
+                    _winCEProcess.Timer.ClearTimer(this);
 
                     _log.InfoFormat("ALERT - task {0} restartable {1}", _currentTask.Name, _currentTask.TaskRestartable);
                     {
@@ -877,7 +878,7 @@ namespace MelbeMex.Transport.CE.Gui
             _currentTask.TaskFinished += new Task.TaskEvent(CurrentTaskFinished);
 
             // The shared timer is started only for tasks that have a timeout. The timer of a
-            // previous task is not cancelled here.
+            // replaced task was cancelled above.
             if (_currentTask.Timeout != Task.NO_TIMEOUT)
             {
                 _winCEProcess.Timer.SetTimer(this, TASK_DATA, _currentTask.Timeout);
@@ -889,6 +890,7 @@ namespace MelbeMex.Transport.CE.Gui
             // restart any overridden tasks
             _log.InfoFormat("ALERT - current task {0} finished", _currentTask.Name);
             _currentTask.TaskFinished -= new Task.TaskEvent(CurrentTaskFinished);
+            _winCEProcess.Timer.ClearTimer(this);
 
             _currentTask = null;
             RestartOldTasks();
@@ -947,8 +949,9 @@ namespace MelbeMex.Transport.CE.Gui
             }
             else if (data.Equals(ALERT_DATA))
             {
-                // Alerts start only while no task is running; a task always takes precedence.
-                if (_currentTask == null)
+                // Alerts start only while no task and no other alert is running; a task always
+                // takes precedence.
+                if (_currentTask == null && _currentAlert == null)
                 {
                     StartNextAlert();
                 }

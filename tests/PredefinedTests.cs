@@ -374,7 +374,7 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		[Fact]
-		public void AnAlertThatSwitchesTheScreenOnWakesItAndTellsTheNec()
+		public void AnAlertThatSwitchesTheScreenOnWakesItTellsTheNecAndStartsOnceAroundATask()
 		{
 			DimScreenControl dim = DimControl();
 			_shell.Invoke(delegate { _shell.Process.DimScreen(); return null; });
@@ -382,6 +382,8 @@ namespace MelbeMex.Transport.CE.Tests
 			ScreenController controller = (ScreenController)typeof(WinCEProcess)
 				.GetField("_screenController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_shell.Process);
 			Alert alert = new Alert(AlertPriority.High, "WakeTest", true);
+			int started = 0;
+			alert.AlertStarted += delegate { started++; };
 
 			_shell.Invoke(delegate
 			{
@@ -393,6 +395,21 @@ namespace MelbeMex.Transport.CE.Tests
 				ShellFixture.Wait(delegate { return !(bool)_shell.Invoke(delegate { return dim.Visible; }); }, 5000);
 				Assert.True(Count(ShellFixture.ReadLog(), "Send switch screen on message to NEC") > switches);
 				Assert.Matches(@"NEC sent CommandRecord: [0-9A-F-]*-10-01", ShellFixture.ReadLog());
+
+				// A task with a timeout replaced by a higher one without: the timeout stops neither,
+				// and the alert still showing when the higher one finishes is not started again.
+				Task timed = new Task(TaskPriority.Priority1, 300, "TimedTest", false);
+				Task higher = new Task(TaskPriority.Priority0, Task.NO_TIMEOUT, "HigherTest", false);
+				bool stopped = false;
+				higher.TaskStopped += delegate { stopped = true; };
+				MethodInfo created = typeof(ScreenController).GetMethod("NewTaskCreated", BindingFlags.NonPublic | BindingFlags.Instance);
+				_shell.Invoke(delegate { created.Invoke(controller, new object[] { timed }); created.Invoke(controller, new object[] { higher }); return null; });
+				System.Threading.Thread.Sleep(800);
+				Assert.False(stopped);
+				_shell.Invoke(delegate { higher.FinishTask(); return null; });
+				// The alerts resume 1.5 s after the last task.
+				System.Threading.Thread.Sleep(2000);
+				Assert.Equal(1, started);
 			}
 			finally
 			{
