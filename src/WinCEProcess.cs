@@ -227,7 +227,7 @@ namespace MelbeMex.Transport.CE.Gui
                     _screenController.Initialise(_configurationSection.GetConfigSection("ScreenController"), this);
 
                     // If we are an IAP build then add that as a model, and initialise all the IAP screens
-                    if (statusModel.IAPBuild)
+                    if (statusModel != null && statusModel.IAPBuild)
                     {
                         if (_modelList.GetModel("IAP") == null)
                         {
@@ -987,7 +987,7 @@ namespace MelbeMex.Transport.CE.Gui
                 if (logFile.Exists)
                 {
                     FileInfo logCopyFile = new FileInfo(SatelliteFile.ResolveFileName("log_copy.txt"));
-                    File.Copy(logFile.FullName, logCopyFile.FullName);
+                    File.Copy(logFile.FullName, logCopyFile.FullName, true);
                     ByteStreamReader stream = new ByteStreamReader(parameters);
                     int maxBytesWanted = stream.Read4ByteInteger();
 

@@ -17,6 +17,7 @@ using MelbeMex.Transport.CE.Core;
 using MelbeMex.Transport.CE.Core.Security;
 using MelbeMex.Transport.CE.Gui;
 using MelbeMex.Transport.CE.Gui.Controls;
+using MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction;
 using Xunit;
 
 namespace MelbeMex.Transport.CE.Tests
@@ -200,6 +201,17 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void SendLogFileSendsTheWholeLogZipped()
 		{
+			// A request with too short parameters is answered empty and does not fail the next one.
+			Regex empty = new Regex("PREDEF RESULT SendLogFile complete True 0 bytes");
+			int before = empty.Matches(_shell.ServerOutput).Count;
+			_shell.Invoke(delegate
+			{
+				typeof(WinCEProcess).GetMethod("PredefinedFunctionStart", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(_shell.Process, new object[] { PredefinedFunction.SendLogFile, true, new byte[1] });
+				return null;
+			});
+			ShellFixture.Wait(delegate { return empty.Matches(_shell.ServerOutput).Count > before; }, 15000);
+
 			string name;
 			string text = Unzip(Predef("sendlog 0", "SendLogFile"), out name);
 
