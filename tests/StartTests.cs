@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
@@ -78,6 +81,25 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.Equal("Can't find screen Map", text.Text);
 			_shell.Press("Ok");
 			Assert.Equal("About", _shell.CurrentScreen.Name);
+
+			// Two more messages with the Ok button, each with a user menu of its own, the first
+			// with an image: each shows its own image (or none) and its own menu.
+			foreach (string item in new string[] { "First", "Second" })
+			{
+				bool showsImage = (bool)_shell.Invoke(delegate
+				{
+					SubMenu menu = new SubMenu("User", 6);
+					menu.AddMenuItem(item, 1);
+					message.SetMessage("Test", item, "User menu", item == "First" ? new System.Drawing.Bitmap(10, 10) : null, MessageScreenButtons.OK, MessageScreenMenu.UserDefined, menu);
+					message.Reveal();
+					object image = typeof(MessageScreen).GetField("_imageCell", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+					return new List<object>(((IEnumerable)typeof(MessageScreen).GetField("_rows", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message)).Cast<object>()).Contains(image);
+				});
+				Assert.Equal(item == "First", showsImage);
+				_shell.Press(item);
+				_shell.Press("Main");
+				Assert.Equal("About", _shell.CurrentScreen.Name);
+			}
 		}
 
 		[Fact]
