@@ -360,8 +360,9 @@ namespace MelbeMex.Transport.CE.Gui.StatusBar
 			}
 			else
 			{
-				// Without a jobs model the jobs flag list is left visible.
+				// Without a jobs model nothing can be unread, so both flags are hidden.
 				_driverMessageList.Visible = false;	// no job model available 
+				_jobsList.Visible = false;
 			}
 
 			Screen.OnRevealed += new Screen.ScreenEvent(ScreenRevealed);
@@ -893,6 +894,11 @@ namespace MelbeMex.Transport.CE.Gui.StatusBar
 
         private void jobStateModel_OnJobStateChanged(IJobState currentState)
         {
+            // The cell's brush is this bar's own, so the one it replaces is disposed.
+            if (_jobStateCell.BackgroundBrush != null)
+            {
+                _jobStateCell.BackgroundBrush.Dispose();
+            }
             // An empty colour means no background, rather than a brush built from Color.Empty.
             if (currentState.Colour.Equals(Color.Empty) == true)
             {
