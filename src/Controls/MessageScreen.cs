@@ -349,89 +349,91 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 			{
 				// The rows are rebuilt for every message, so one with the same buttons as the last
 				// still shows its own image, header and button labels.
-				// The previous buttons' controls are detached, and their labels reset to Ok
-				// and Cancel, before the new set is applied.
-				switch ( _visibleButtons )
 				{
-					case MessageScreenButtons.OK:
-						_messageList.Controls.Remove( _okButton );
-						break;
+					// The previous buttons' controls are detached, and their labels reset to Ok
+					// and Cancel, before the new set is applied.
+					switch ( _visibleButtons )
+					{
+						case MessageScreenButtons.OK:
+							_messageList.Controls.Remove( _okButton );
+							break;
 
-					case MessageScreenButtons.OK_CANCEL:
-					case MessageScreenButtons.YES_NO:
-					case MessageScreenButtons.DETAIL_CANCEL:
-						_messageList.Controls.Remove( _okButton );
-						_messageList.Controls.Remove( _cancelButton );
-						// make sure labels are normal
-						_okButton.TextObject = "Ok";
-						_cancelButton.TextObject = "Cancel";
-						break;
-					case MessageScreenButtons.USER_DEFINED_OK:
-						_okButton.TextObject = "Ok";
-						_messageList.Controls.Remove( _okButton );
-						break;
-				}
+						case MessageScreenButtons.OK_CANCEL:
+						case MessageScreenButtons.YES_NO:
+						case MessageScreenButtons.DETAIL_CANCEL:
+							_messageList.Controls.Remove( _okButton );
+							_messageList.Controls.Remove( _cancelButton );
+							// make sure labels are normal
+							_okButton.TextObject = "Ok";
+							_cancelButton.TextObject = "Cancel";
+							break;
+						case MessageScreenButtons.USER_DEFINED_OK:
+							_okButton.TextObject = "Ok";
+							_messageList.Controls.Remove( _okButton );
+							break;
+					}
 
-				_visibleButtons = value;
+					_visibleButtons = value;
 
-				_rows.Clear();
-				if ( _imageCell.Image != null )
-				{
-					_rows.Add( _imageCell );
-				}
+					_rows.Clear();
+					if ( _imageCell.Image != null )
+					{
+						_rows.Add( _imageCell );
+					}
 
-				if ( _headerText.Visible )
-				{
-					_rows.Add( _headerText );
-				}
-				_rows.Add( _messageText );
+					if ( _headerText.Visible )
+					{
+						_rows.Add( _headerText );
+					}
+					_rows.Add( _messageText );
 
-				// The buttons are real controls, and they are also placed as cells so the
-				// message layout knows their height.
-				_okCancelButtonFlow.Clear();
-				switch ( _visibleButtons )
-				{
-					case MessageScreenButtons.OK:
-						_messageList.Controls.Add( _okButton );
-						_okCancelButtonFlow.Add( _okButtonCell );
-						break;
+					// The buttons are real controls, and they are also placed as cells so the
+					// message layout knows their height.
+					_okCancelButtonFlow.Clear();
+					switch ( _visibleButtons )
+					{
+						case MessageScreenButtons.OK:
+							_messageList.Controls.Add( _okButton );
+							_okCancelButtonFlow.Add( _okButtonCell );
+							break;
 
-					case MessageScreenButtons.OK_CANCEL:
-						_messageList.Controls.Add( _okButton );
-						_messageList.Controls.Add( _cancelButton );
-						_okCancelButtonFlow.Add( _okButtonCell );
-						_okCancelButtonFlow.Add( _cancelButtonCell );
-						break;
+						case MessageScreenButtons.OK_CANCEL:
+							_messageList.Controls.Add( _okButton );
+							_messageList.Controls.Add( _cancelButton );
+							_okCancelButtonFlow.Add( _okButtonCell );
+							_okCancelButtonFlow.Add( _cancelButtonCell );
+							break;
 
-					case MessageScreenButtons.YES_NO:
-						_okButton.TextObject = "Yes";
-						_cancelButton.TextObject = "No";
-						_messageList.Controls.Add( _okButton );
-						_messageList.Controls.Add( _cancelButton );
-						_okCancelButtonFlow.Add( _okButtonCell );
-						_okCancelButtonFlow.Add( _cancelButtonCell );
-						break;
+						case MessageScreenButtons.YES_NO:
+							_okButton.TextObject = "Yes";
+							_cancelButton.TextObject = "No";
+							_messageList.Controls.Add( _okButton );
+							_messageList.Controls.Add( _cancelButton );
+							_okCancelButtonFlow.Add( _okButtonCell );
+							_okCancelButtonFlow.Add( _cancelButtonCell );
+							break;
 
-					case MessageScreenButtons.DETAIL_CANCEL:
-						_okButton.TextObject = "Detail";
-						_cancelButton.TextObject = "Cancel";
-						_messageList.Controls.Add( _okButton );
-						_messageList.Controls.Add( _cancelButton );
-						_okCancelButtonFlow.Add( _okButtonCell );
-						_okCancelButtonFlow.Add( _cancelButtonCell );
-						break;
+						case MessageScreenButtons.DETAIL_CANCEL:
+							_okButton.TextObject = "Detail";
+							_cancelButton.TextObject = "Cancel";
+							_messageList.Controls.Add( _okButton );
+							_messageList.Controls.Add( _cancelButton );
+							_okCancelButtonFlow.Add( _okButtonCell );
+							_okCancelButtonFlow.Add( _cancelButtonCell );
+							break;
 
-					case MessageScreenButtons.USER_DEFINED_OK:
-						_okButton.TextObject = _userDefinedOkText;
-						_messageList.Controls.Add( _okButton );
-						_okCancelButtonFlow.Add( _okButtonCell );
-						break;
-				}
+						case MessageScreenButtons.USER_DEFINED_OK:
+							_okButton.TextObject = _userDefinedOkText;
+							_messageList.Controls.Add( _okButton );
+							_okCancelButtonFlow.Add( _okButtonCell );
+							break;
+					}
 
-				// With MessageScreenButtons.None, no button row is added.
-				if (_okCancelButtonFlow.Count > 0)
-				{
-					_rows.Add(_okCancelButtonFlow);
+					// With MessageScreenButtons.None, no button row is added.
+					if (_okCancelButtonFlow.Count > 0)
+					{
+						_rows.Add(_okCancelButtonFlow);
+					}
 				}
 			}
 		}
