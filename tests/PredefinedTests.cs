@@ -17,6 +17,7 @@ using MelbeMex.Transport.CE.Core;
 using MelbeMex.Transport.CE.Core.Security;
 using MelbeMex.Transport.CE.Gui;
 using MelbeMex.Transport.CE.Gui.Controls;
+using MelbeMex.Transport.GenericProtocol.Logistics.PreDefinedFunction;
 using Xunit;
 
 namespace MelbeMex.Transport.CE.Tests
@@ -200,6 +201,17 @@ namespace MelbeMex.Transport.CE.Tests
 		[Fact]
 		public void SendLogFileSendsTheWholeLogZipped()
 		{
+			// A request with too short parameters is answered empty and does not fail the next one.
+			Regex empty = new Regex("PREDEF RESULT SendLogFile complete True 0 bytes");
+			int before = empty.Matches(_shell.ServerOutput).Count;
+			_shell.Invoke(delegate
+			{
+				typeof(WinCEProcess).GetMethod("PredefinedFunctionStart", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(_shell.Process, new object[] { PredefinedFunction.SendLogFile, true, new byte[1] });
+				return null;
+			});
+			ShellFixture.Wait(delegate { return empty.Matches(_shell.ServerOutput).Count > before; }, 15000);
+
 			string name;
 			string text = Unzip(Predef("sendlog 0", "SendLogFile"), out name);
 
@@ -374,7 +386,7 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		[Fact]
-		public void AnAlertThatSwitchesTheScreenOnWakesItAndTellsTheNec()
+		public void AnAlertThatSwitchesTheScreenOnWakesItTellsTheNecAndStartsOnceAroundATask()
 		{
 			DimScreenControl dim = DimControl();
 			_shell.Invoke(delegate { _shell.Process.DimScreen(); return null; });
@@ -382,6 +394,8 @@ namespace MelbeMex.Transport.CE.Tests
 			ScreenController controller = (ScreenController)typeof(WinCEProcess)
 				.GetField("_screenController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_shell.Process);
 			Alert alert = new Alert(AlertPriority.High, "WakeTest", true);
+			int started = 0;
+			alert.AlertStarted += delegate { started++; };
 
 			_shell.Invoke(delegate
 			{
@@ -393,6 +407,21 @@ namespace MelbeMex.Transport.CE.Tests
 				ShellFixture.Wait(delegate { return !(bool)_shell.Invoke(delegate { return dim.Visible; }); }, 5000);
 				Assert.True(Count(ShellFixture.ReadLog(), "Send switch screen on message to NEC") > switches);
 				Assert.Matches(@"NEC sent CommandRecord: [0-9A-F-]*-10-01", ShellFixture.ReadLog());
+
+				// A task with a timeout replaced by a higher one without: the timeout stops neither,
+				// and the alert still showing when the higher one finishes is not started again.
+				Task timed = new Task(TaskPriority.Priority1, 300, "TimedTest", false);
+				Task higher = new Task(TaskPriority.Priority0, Task.NO_TIMEOUT, "HigherTest", false);
+				bool stopped = false;
+				higher.TaskStopped += delegate { stopped = true; };
+				MethodInfo created = typeof(ScreenController).GetMethod("NewTaskCreated", BindingFlags.NonPublic | BindingFlags.Instance);
+				_shell.Invoke(delegate { created.Invoke(controller, new object[] { timed }); created.Invoke(controller, new object[] { higher }); return null; });
+				System.Threading.Thread.Sleep(800);
+				Assert.False(stopped);
+				_shell.Invoke(delegate { higher.FinishTask(); return null; });
+				// The alerts resume 1.5 s after the last task.
+				System.Threading.Thread.Sleep(2000);
+				Assert.Equal(1, started);
 			}
 			finally
 			{

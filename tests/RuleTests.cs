@@ -1,18 +1,21 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 
 using MelbeMex.Sys.Config;
 using MelbeMex.Sys.Threading;
+using MelbeMex.Transport.CE.Core;
 using MelbeMex.Transport.CE.Gui;
 using Xunit;
 
 namespace MelbeMex.Transport.CE.Tests
 {
 	/// <summary>
-	/// The rules the start rests on: configuration defaults, types and filters, the response
-	/// timer, and the menu's slots. In the shell's collection, so that the program's own
-	/// configuration is the first one loaded.
+	/// The rules the start rests on: configuration defaults, types and filters, the theme's closest
+	/// match, the response timer, the bitmap cache and its load stack, and the menu's slots. In
+	/// the shell's collection, so that the program's own configuration is the first one loaded.
 	/// </summary>
 	[Collection("Shell")]
 	public class RuleTests
@@ -88,6 +91,88 @@ namespace MelbeMex.Transport.CE.Tests
 			}
 
 			Assert.Equal(new object[] { "kept=1", "42=3" }, expired.ToArray());
+		}
+
+		[Fact]
+		public void ThemeMatchClosestLoadsItsSectionAndGivesNoImageForAKeyThatMatchesNone()
+		{
+			IConfigSection unit = Load(null, null).GetConfigSection("Unit");
+
+			Assert.Equal("7", new Consts.StringImpl(unit).MatchClosest("Count.Big"));
+			Assert.Null(new Consts.ImagesImpl(unit.GetSections()[0]).MatchClosest("Logo"));
+		}
+
+		[Fact]
+		public void AtomicStackGivesEveryItemPushedAtOnceToOnePopAndDisposeWakesEveryWaiter()
+		{
+			AtomicStack stack = new AtomicStack();
+			int popped = 0;
+			List<Thread> poppers = new List<Thread>();
+			for (int i = 0; i < 3; i++)
+			{
+				Thread popper = new Thread(delegate() { while (stack.Pop() != null) { Interlocked.Increment(ref popped); } });
+				popper.IsBackground = true;
+				popper.Start();
+				poppers.Add(popper);
+			}
+
+			System.Threading.Tasks.Parallel.For(0, 100000, delegate(int i) { stack.Push(i); });
+			ShellFixture.Wait(delegate { return popped == 100000; }, 5000);
+			Thread.Sleep(200);
+			stack.Dispose();
+			foreach (Thread popper in poppers)
+			{
+				Assert.True(popper.Join(2000), "a Pop still waits");
+			}
+		}
+
+		/// <summary>
+		/// Bitmaps of 30 bytes; the first load of "big" runs out of memory.
+		/// </summary>
+		private class Loader : IBitmapLoader
+		{
+			private bool _failed;
+
+			public Bitmap AlphaBlend(Bitmap opaqueBitmap, byte alpha, Color color) { return null; }
+			public void Render(Stream bitmapStream, Bitmap destBitmap, Rectangle destRect) { }
+
+			public Stream LoadFromFile(string fileName)
+			{
+				if (fileName == "big" && !_failed)
+				{
+					_failed = true;
+					throw new OutOfMemoryException();
+				}
+				return new MemoryStream(new byte[30]);
+			}
+		}
+
+		[Fact]
+		public void BitmapCacheKeepsWhatFitsAfterAClearAndLoadsAgainAfterRunningOutOfMemory()
+		{
+			Events loaded = new Events();
+			BitmapCache.BitmapEvent handler = delegate(BitmapCache sender, BitmapCache.KeyedBitmap bitmap)
+			{
+				loaded.Add("{0} {1}", bitmap.FileName, bitmap.Render(null, Rectangle.Empty, GraphicsUnit.Pixel, null));
+			};
+			using (BitmapCache cache = new BitmapCache(new Loader()))
+			{
+				Action<string> load = delegate(string name)
+				{
+					Assert.Null(cache.GetBitmap(name, null, handler));
+					Assert.Equal(name + " True", loaded.Next<string>());
+				};
+				cache.MaxCacheSize = 100;
+				load("a");
+				load("b");
+				cache.Clear();
+				load("c");
+				load("d");
+				// Three bitmaps fit, so after the Clear c stays when d comes.
+				Assert.NotNull(cache.GetBitmap("c", null, handler));
+				// Running out of memory flushes the cache, and big is loaded again.
+				load("big");
+			}
 		}
 
 		[Fact]

@@ -150,7 +150,7 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 			_okButton.Click += new EventHandler( Ok_Click );
 			_okButtonCell = new ControlCell( _okButton, Alignment.Centre, new Rectangle( 10, 2, 10, 2 ) );
 
-			_cancelButton = new PictureButtonColor( KeyCodesASCII.OK, PictureButtonColor.ButtonColor.LargeWhite, "Cancel" );
+			_cancelButton = new PictureButtonColor( KeyCodesASCII.None, PictureButtonColor.ButtonColor.LargeWhite, "Cancel" );
 			_cancelButton.Click += new EventHandler( Cancel_Click );
 			_cancelButtonCell = new ControlCell( _cancelButton, Alignment.Centre, new Rectangle( 10, 2, 10, 2 ) );
 
@@ -301,8 +301,9 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 		private void ShowMenu( MessageScreenMenu menuType, SubMenu userMenu )
 		{
 			// Exactly one of the main, blank or user menu is registered with the controller at a
-			// time. The old one is removed before the new one is added.
-			if ( _lastMenu != menuType )
+			// time. The old one is removed before the new one is added, also when a user menu
+			// replaces another user menu.
+			if ( _lastMenu != menuType || ( menuType == MessageScreenMenu.UserDefined && _userMenu != userMenu ) )
 			{
 				switch ( _lastMenu )
 				{
@@ -346,10 +347,8 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 			}
 			set
 			{
-				// The rows are rebuilt only when the button set changes. A new message with the
-				// same buttons but a different image or header visibility keeps the old row
-				// layout.
-				if ( _visibleButtons != value )
+				// The rows are rebuilt for every message, so one with the same buttons as the last
+				// still shows its own image, header and button labels.
 				{
 					// The previous buttons' controls are detached, and their labels reset to Ok
 					// and Cancel, before the new set is applied.
