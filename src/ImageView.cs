@@ -494,7 +494,9 @@ namespace MelbeMex.Transport.CE.Gui
 				if (!object.ReferenceEquals(_backgroundBrush, value))
 				{
 					_backgroundBrush = value;
-					// Rebuilds the word, link and position lists from _text.
+					// Rebuilds the word, link and position lists from _text, so the cached size is
+					// dropped too and the next draw lays the words out again.
+					_cachedMeasuredSize = Size.Empty;
 					this.CheckForHighLights();
 					raiseChanged();
 				}
@@ -654,6 +656,7 @@ namespace MelbeMex.Transport.CE.Gui
 			}
 
 			// Go through the string
+			_positions.Clear();
 			int newX = 0;
 			int newY = 0;
 
@@ -683,8 +686,8 @@ namespace MelbeMex.Transport.CE.Gui
 				// Needs to make sure that the newLine detection happens otherwise it will never move to the next line.
 				if (i != nextNewLine && (newX + measuredSize.Width) < layoutWidth)
 				{
-					// Positions are appended and not cleared here. They stay indexed by word
-					// number only while this list holds one entry per word.
+					// Positions are appended to the list emptied above, so it holds one entry per
+					// word, indexed by word number.
 					_positions.Add(new Rectangle(newX, newY, measuredSize.Width, measuredSize.Height));
 					newX += measuredSize.Width + spaceWidth;
 					if (currentRowHeight < measuredSize.Height)
@@ -890,12 +893,12 @@ namespace MelbeMex.Transport.CE.Gui
 					// Re-set the variables
 					currentNumber = string.Empty;
 					// Add a new line if it's a new number
-					if (i == nextNewLine)
+					if (nextNewLine != -1 && i >= nextNewLine)
 					{
 						if (firstNumber)
 						{
-							// The held-back break is recorded after the number's words, so the
-							// next line starts after them.
+							// A break held back at this or an earlier word of the number is
+							// recorded after the number's words, so the next line starts after them.
 							newLineWordNumber.Add(words.Count);
 						
 							if (_newLineWordNumber.Count > nextNewLineIndex)
@@ -933,7 +936,7 @@ namespace MelbeMex.Transport.CE.Gui
 
 						currentNumber = string.Empty;
 						// Add a new line if it's a new number
-						if (i == nextNewLine)
+						if (nextNewLine != -1 && i >= nextNewLine)
 						{
 							newLineWordNumber.Add(words.Count);
 						

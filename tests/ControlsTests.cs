@@ -397,10 +397,23 @@ namespace MelbeMex.Transport.CE.Tests
 				{
 					Size size = cell.MeasureSize(g, bitmap.Size);
 					cell.Draw(g, new Rectangle(Point.Empty, size));
+					// A new background and then a new font lay the words out again.
+					cell.BackgroundBrush = Brushes.Navy;
+					cell.Draw(g, new Rectangle(Point.Empty, size));
+					cell.Font = SystemFonts.DefaultFont;
+					cell.Draw(g, new Rectangle(Point.Empty, cell.MeasureSize(g, bitmap.Size)));
+
+					// A number carried onto the next line is joined to it, and the lines still break
+					// after it: "Call 0412345678", "now", "Bye".
+					HyperLinkTextCell lines = new HyperLinkTextCell(HyperLinkCellType.PhoneNumberAndPosition, "Call 0412 345\n678 now\nBye", Consts.Fonts["CellData"], Consts.Fonts["CellData"], Brushes.White, Alignment.Left);
+					lines.Draw(g, new Rectangle(Point.Empty, lines.MeasureSize(g, bitmap.Size)));
+					List<Rectangle> rows = (List<Rectangle>)typeof(HyperLinkTextCell).GetField("_positions", PRIVATE).GetValue(lines);
+					Assert.Equal(3, rows.Select(delegate(Rectangle row) { return row.Y; }).Distinct().Count());
 				}
-				// The words stand on one row with a space between each two.
+				// The words stand on one row with a space between each two, one position each.
 				List<Rectangle> positions = (List<Rectangle>)typeof(HyperLinkTextCell).GetField("_positions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell);
 				int words = ((List<string>)typeof(HyperLinkTextCell).GetField("_words", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell)).Count;
+				Assert.Equal(words, positions.Count);
 				for (int i = 1; i < words; i++)
 				{
 					Assert.True(positions[i].X > positions[i - 1].Right, "word " + i + " runs into the one before");
