@@ -291,7 +291,8 @@ namespace MelbeMex.Transport.CE.Gui
 					_header[index].Changed -= new InformationCellMethod(InformationCell_Changed);
 				}
 			}
-			_header = list;
+			// A null header is kept as an empty one, so the paint has a header to go through.
+			_header = list != null ? list : new IInformationCell[0];
 			if(_header != null)
 			{
 				for(int index = 0; index < _header.Length;index++)
@@ -443,6 +444,7 @@ namespace MelbeMex.Transport.CE.Gui
 				if(_topIndex > _list.Length)
 				{
 					_topIndex = 0;
+					entryIndex = 0;
 				}
 				
 				for(int repeatIndex = _topIndex;repeatIndex<regularEntries;repeatIndex++)

@@ -340,6 +340,29 @@ namespace MelbeMex.Transport.CE.Tests
 				Assert.True(check.HitTest(5, 5));
 				Assert.False(check.HitTest(check.LastBounds.Right - 5, 5));
 
+				// A list without a header shows rows 50 high three to a page of 200. A shorter list
+				// set while a later page shows starts again at the top, the rest on the next page.
+				InformationList list = new InformationList(1, false, false);
+				list.Bounds = new Rectangle(0, 0, 300, 200);
+				list.SetHeader(null);
+				Func<int, IInformationCell[]> rows = delegate(int count) { return Enumerable.Range(0, count).Select(delegate(int i) { return (IInformationCell)new TextCell("Row " + i, Consts.Fonts["CellData"], Brushes.White, Alignment.Left, Rectangle.Empty, -1, 50); }).ToArray(); };
+				using (Bitmap bitmap = new Bitmap(300, 200))
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					Action paint = delegate { typeof(InformationList).GetMethod("RenderForeground", PRIVATE).Invoke(list, new object[] { new PaintEventArgs(g, list.ClientRectangle) }); };
+					list.SetList(rows(10));
+					paint();
+					list.Down();
+					paint();
+					list.Down();
+					paint();
+					list.SetList(rows(5));
+					paint();
+				}
+				Assert.Equal(0, list.GetTopIndex());
+				Assert.Equal(3, list.GetNextPageIndex());
+				Assert.True(list.EnableDown);
+
 				// Dragging the handle up raises the value and reports it on release.
 				FaderControl fader = new FaderControl();
 				fader.Bounds = new Rectangle(0, 0, 40, 320);
