@@ -60,11 +60,11 @@ namespace MelbeMex.Transport.CE.Gui
                     {
                         value = 0;
                     }
-                    // With an empty list this yields -1, so an empty list leaves the selection at
+                    // With an empty list, or none yet, this yields -1, so the selection is left at
                     // -1 rather than 0.
-                    if (value >= _list.Length)
+                    if (_list == null || value >= _list.Length)
                     {
-                        value = _list.Length - 1;
+                        value = (_list == null ? 0 : _list.Length) - 1;
                     }
 
 
@@ -273,7 +273,12 @@ namespace MelbeMex.Transport.CE.Gui
                             }
                             fontSize -= 1;
 
-                            // Each loop pass creates a new Font and none of them is disposed.
+                            // Each loop pass creates a new Font; the one made by the pass before is
+                            // disposed, and the last one once the row is drawn.
+                            if (font != _font)
+                            {
+                                font.Dispose();
+                            }
                             font = new Font(_font.Name, fontSize, _font.Style);
                         }
 
@@ -283,6 +288,10 @@ namespace MelbeMex.Transport.CE.Gui
                             font,
                             _selectedTextBrush,
                             row);
+                        if (font != _font)
+                        {
+                            font.Dispose();
+                        }
                     }
                     else
                     {

@@ -316,6 +316,11 @@ namespace MelbeMex.Transport.CE.Tests
 
 			_shell.Press("Back");
 			Assert.Equal("About", _shell.CurrentScreen.Name);
+
+			// A list cell given no list yet takes the plus key and selects nothing.
+			ListCell unfilled = new ListCell(3, Alignment.Left, Rectangle.Empty, 200, -1);
+			unfilled.ConsumeKey(Keys.Add);
+			Assert.Equal(-1, unfilled.SelectedIndex);
 		}
 
 		[Fact]
