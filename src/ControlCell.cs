@@ -71,7 +71,15 @@ namespace MelbeMex.Transport.CE.Gui
             {
                 if (_control != value)
                 {
+                    if (_control != null)
+                    {
+                        _control.Resize -= _control_Resize;
+                    }
                     _control = value;
+                    if (_control != null)
+                    {
+                        _control.Resize += _control_Resize;
+                    }
                     raiseChanged();
                 }
 
@@ -109,8 +117,8 @@ namespace MelbeMex.Transport.CE.Gui
         }
 
         /// <summary>
-        /// Measures as control size plus margins unless a fixed width or height is set; with a
-        /// fixed width, that width is capped by maxSize.
+        /// Measures as control size plus margins (Left + Width across, Top + Height down) unless a
+        /// fixed width or height is set; with a fixed width, that width is capped by maxSize.
         /// </summary>
         public override Size MeasureSize(Graphics g, Size maxSize)
         {
@@ -118,15 +126,15 @@ namespace MelbeMex.Transport.CE.Gui
 
             if (_fixedWidth == -1 && _fixedHeight == -1)
             {
-                return new Size(_control.Width + _margin.Left + _margin.Right, _control.Height + _margin.Top + _margin.Bottom);
+                return new Size(_control.Width + _margin.Right, _control.Height + _margin.Bottom);
             }
             if (_fixedWidth != -1)
             {
-                return new Size(Math.Min(_fixedWidth, maxSize.Width), _control.Height + _margin.Top + _margin.Bottom);
+                return new Size(Math.Min(_fixedWidth, maxSize.Width), _fixedHeight != -1 ? _fixedHeight : _control.Height + _margin.Bottom);
             }
             // Reached only when just the fixed height is set; the margins are then not added to
             // the height.
-            return new Size(_control.Width + _margin.Left + _margin.Right, _fixedHeight);
+            return new Size(_control.Width + _margin.Right, _fixedHeight);
         }
 
         public override void Dispose()

@@ -14,6 +14,7 @@ namespace MelbeMex.Transport.CE.Gui
 	{
 		private Alignment _alignment;
 		private Rectangle  _lastBounds;
+		private Size _measuredSize;
 
 		public FlowLayoutManager() : this(Alignment.Left)
 		{}
@@ -25,9 +26,9 @@ namespace MelbeMex.Transport.CE.Gui
 
 		public  override void Draw(Graphics g, Rectangle bounds)
 		{
+			// The measured size is kept apart from the drawn bounds, and only MeasureSize marks the
+			// layout unchanged, so a later MeasureSize still returns the measured content size.
 			_lastBounds = bounds;
-			// Marking the layout unchanged here lets MeasureSize keep returning the cached size.
-			_changed = false;
 			if (!_enabled) return;
 			if (_cells != null)
 			{
@@ -44,7 +45,7 @@ namespace MelbeMex.Transport.CE.Gui
 					cellCount--;
 					if (cell.Visible)
 					{
-						Size cellSize = cell.MeasureSize(g, new Size(bounds.Width, bounds.Height - (bounds.Top - y)));							
+						Size cellSize = cell.MeasureSize(g, new Size(bounds.Width, bounds.Height - (y - bounds.Top)));							
 						// Y is kept relative to the top of bounds while rows are built; the top is
 						// added back when drawing.
 						Rectangle cellBounds = new Rectangle(x, y - bounds.Top, cellSize.Width, cellSize.Height);
@@ -61,9 +62,9 @@ namespace MelbeMex.Transport.CE.Gui
 							cellRow = new ArrayList(cellCount);
 							cellRows.Add(cellRow);
 							x = bounds.Left;
-							// y moves down by the last cell's height, not by the row's tallest
-							// cell, so later cells are measured against that space.
-							y += cellBounds.Height;
+							// y moves down by the row's tallest cell, the height every cell of
+							// the row is drawn with, so later cells are measured against the rest.
+							y += maxCellHeight;
 							totalHeight += maxCellHeight;
 							maxCellHeight = 0;
 						}
@@ -126,11 +127,12 @@ namespace MelbeMex.Transport.CE.Gui
 							Rectangle cellBounds = new Rectangle(x, y, cellSize.Width, cellSize.Height);
 							x += cellBounds.Width;
 							// Unlike Draw, MeasureSize resets the overflowing cell's height to
-							// zero, and a wrapped row reports the full maximum width.
+							// zero, and a wrapped row reports the full maximum width. The next row
+							// starts below the row's tallest cell, as Draw places it.
 							if (x > maxSize.Width)
 							{
 								x = 0;					
-								y += cellBounds.Height;
+								y = System.Math.Max(maxHeight, y + cellBounds.Height);
 								cellBounds.Height = 0;
 								maxRowWidth = maxSize.Width;
 							}
@@ -145,10 +147,10 @@ namespace MelbeMex.Transport.CE.Gui
 						}
 					}
 				}
-				_lastBounds.Size = new Size(maxRowWidth, maxHeight);
+				_measuredSize = new Size(maxRowWidth, maxHeight);
 				_changed = false;
 			}
-			return _lastBounds.Size;
+			return _measuredSize;
 		}
 
 		public override Rectangle LastBounds

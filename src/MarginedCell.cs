@@ -181,8 +181,8 @@ namespace MelbeMex.Transport.CE.Gui
             }
             else
             {
-                // Uses Left + Right here, unlike draw, which uses Left and Width.
-                maxSize.Width = Math.Min( _margin.Left + _margin.Right, maxSize.Width );
+                // Right is Left + Width, the leading and trailing offsets draw uses.
+                maxSize.Width = Math.Min( _margin.Right, maxSize.Width );
             }
 
             if( _fixedHeight != -1 )
@@ -191,7 +191,7 @@ namespace MelbeMex.Transport.CE.Gui
             }
             else
             {
-                maxSize.Height =  Math.Min( _margin.Top + _margin.Bottom, maxSize.Height );
+                maxSize.Height =  Math.Min( _margin.Bottom, maxSize.Height );
             }
             return maxSize;
         }

@@ -15,6 +15,7 @@ namespace MelbeMex.Transport.CE.Gui
         private bool _useMinumumSize;
 
         private Rectangle _lastBounds;
+        private Size _measuredSize;
 
         public RowLayoutManager(Alignment alignment)
             : this(alignment, -1) //draw one under the other
@@ -49,9 +50,9 @@ namespace MelbeMex.Transport.CE.Gui
         public override void Draw(Graphics g, Rectangle bounds)
         {
             // Bounds are stored even when disabled, so LastBounds always reflects the most recent
-            // Draw call.
+            // Draw call. The measured size is kept apart and only MeasureSize marks the layout
+            // unchanged.
             _lastBounds = bounds;
-            _changed = false;
 
             if (!_enabled)
             {
@@ -67,9 +68,13 @@ namespace MelbeMex.Transport.CE.Gui
                 Size cellSize;
                 foreach (IInformationCell cell in _cells)
                 {
-                    // This first pass measures every cell, hidden ones included, so a hidden cell
-                    // still shifts centred or bottom-aligned rows. Here y equals bounds.Top, so
-                    // the height offered is the full bounds height.
+                    // This first pass measures the visible cells, the ones drawn below, so a
+                    // hidden cell does not shift centred or bottom-aligned rows. Here y equals
+                    // bounds.Top, so the height offered is the full bounds height.
+                    if (!cell.Visible)
+                    {
+                        continue;
+                    }
                     cellSize = cell.MeasureSize(g,
                                 new Size(bounds.Width, bounds.Height - (bounds.Top - y)));
 
@@ -108,7 +113,7 @@ namespace MelbeMex.Transport.CE.Gui
                         // The height offered shrinks by how far y has moved below Top, so later
                         // cells are offered less room.
                         cellSize = cell.MeasureSize(g,
-                                new Size(bounds.Width, bounds.Height - (bounds.Top - y)));
+                                new Size(bounds.Width, bounds.Height - (y - bounds.Top)));
 
                         Rectangle cellSpace = new Rectangle(x, y, cellSize.Width, cellSize.Height);
 
@@ -143,8 +148,7 @@ namespace MelbeMex.Transport.CE.Gui
         public override Size MeasureSize(Graphics g, Size maxSize)
         {
             // The cached size is reused until _changed is set, either by UseMinumumSize or by the
-            // base class. Draw also clears _changed, so a later measure returns the size stored
-            // earlier.
+            // base class. Draw leaves it, so a later measure returns the size stored earlier.
             if (_changed)
             {
                 int totalHeight = 0;
@@ -158,9 +162,9 @@ namespace MelbeMex.Transport.CE.Gui
                     {
                         if (cell.Visible)
                         {
-                            // Unlike the first pass in Draw, only visible cells count here, and
-                            // each cell is offered the height that is left after the cells above
-                            // it.
+                            // As in the first pass in Draw, only visible cells count here; unlike
+                            // it, each cell is offered the height that is left after the cells
+                            // above it.
                             cellSize = cell.MeasureSize(g,
                                     new Size(maxSize.Width, maxSize.Height - totalHeight));
 
@@ -178,22 +182,22 @@ namespace MelbeMex.Transport.CE.Gui
                 // UseMinumumSize is set, otherwise the whole available width.
                 if (_fixedWidth != -1)
                 {
-                    _lastBounds.Size = new Size(
+                    _measuredSize = new Size(
                         Math.Min(_fixedWidth, maxSize.Width), totalHeight);
                 }
                 else if (_useMinumumSize)
                 {
-                    _lastBounds.Size = new Size(minWidth, totalHeight);
+                    _measuredSize = new Size(minWidth, totalHeight);
                 }
                 else
                 {
-                    _lastBounds.Size = new Size(maxSize.Width, totalHeight);
+                    _measuredSize = new Size(maxSize.Width, totalHeight);
                 }
 
                 _changed = false;
             }
 
-            return _lastBounds.Size;
+            return _measuredSize;
         }
 
         public override Rectangle LastBounds

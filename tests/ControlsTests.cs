@@ -612,6 +612,74 @@ namespace MelbeMex.Transport.CE.Tests
 		}
 
 		[Fact]
+		public void LayoutsPlaceTheirVisibleCellsByTheirRules()
+		{
+			On(delegate
+			{
+				using (Bitmap bitmap = new Bitmap(200, 200))
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					// Flow: cells 60 wide wrap after the second in 100. A row is as tall as its
+					// tallest cell, the next row starts below it, and its cells get the height left.
+					MarginedCell[] cells = { new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 40), new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 20), new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 70) };
+					FlowLayoutManager flow = new FlowLayoutManager(Alignment.TopLeft);
+					Array.ForEach(cells, flow.Add);
+					flow.Draw(g, new Rectangle(0, 0, 100, 100));
+					Assert.Equal(new Rectangle(60, 0, 60, 40), cells[1].LastBounds);
+					Assert.Equal(new Rectangle(0, 40, 60, 60), cells[2].LastBounds);
+					// Measured, such rows stack the same way: 40 + 70 high.
+					FlowLayoutManager controls = new FlowLayoutManager();
+					foreach (int height in new int[] { 40, 20, 70 })
+					{
+						controls.Add(new ControlCell(new Panel { Size = new Size(60, height) }));
+					}
+					Assert.Equal(new Size(100, 110), controls.MeasureSize(g, new Size(100, 200)));
+
+					// Row, centred: a hidden cell takes no room, so the two others start (100 - 40) / 2
+					// down, each centred across.
+					MarginedCell[] stacked = { new MarginedCell(Alignment.Left, Rectangle.Empty, 50, 20), new MarginedCell(Alignment.Left, Rectangle.Empty, 50, 40), new MarginedCell(Alignment.Left, Rectangle.Empty, 50, 20) };
+					stacked[1].Visible = false;
+					RowLayoutManager row = new RowLayoutManager(Alignment.Centre);
+					Array.ForEach(stacked, row.Add);
+					Size rowSize = row.MeasureSize(g, new Size(100, 100));
+					row.Draw(g, new Rectangle(0, 0, 100, 100));
+					Assert.Equal(new Rectangle(25, 30, 50, 20), stacked[0].LastBounds);
+					Assert.Equal(new Rectangle(25, 50, 50, 20), stacked[2].LastBounds);
+
+					// Measured again after a draw in larger bounds, a layout gives its content's size.
+					Assert.Equal(rowSize, row.MeasureSize(g, new Size(100, 100)));
+					FlowLayoutManager measured = new FlowLayoutManager(Alignment.TopLeft);
+					measured.Add(new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 40));
+					Size flowSize = measured.MeasureSize(g, new Size(100, 100));
+					measured.Draw(g, new Rectangle(0, 0, 200, 200));
+					Assert.Equal(flowSize, measured.MeasureSize(g, new Size(100, 100)));
+
+					// Margins lead by Left and Top and trail by Width and Height: a bare cell
+					// measures their sums, a control cell adds them to its control, and a control
+					// cell keeps a fixed height beside a fixed width.
+					Panel panel = new Panel();
+					panel.Size = new Size(40, 30);
+					Assert.Equal(new Size(30, 20), new MarginedCell(Alignment.Left, new Rectangle(10, 5, 20, 15), -1, -1).MeasureSize(g, new Size(100, 100)));
+					Assert.Equal(new Size(70, 50), new ControlCell(panel, Alignment.Left, new Rectangle(10, 5, 20, 15)).MeasureSize(g, new Size(100, 100)));
+					Assert.Equal(new Size(70, 50), new ControlCell(panel, Alignment.Centre, Rectangle.Empty, 70, 50).MeasureSize(g, new Size(100, 100)));
+				}
+
+				// A control cell given another control relays out when that one resizes, no longer
+				// when the old one does.
+				Panel first = new Panel();
+				ControlCell swapped = new ControlCell(first);
+				swapped.Control = new Panel();
+				int changes = 0;
+				swapped.Changed += delegate { changes++; };
+				first.Width = 50;
+				Assert.Equal(0, changes);
+				swapped.Control.Width = 50;
+				Assert.Equal(1, changes);
+				return 0;
+			});
+		}
+
+		[Fact]
 		public void HyperlinksAreEightOrTenDigitsOrCoordinatePairs()
 		{
 			// Digit groups join; 8 and 10 digits are numbers, 9 get a leading zero; others are text.
