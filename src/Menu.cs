@@ -128,6 +128,13 @@ namespace MelbeMex.Transport.CE.Gui
         {
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The static reveal event would otherwise keep this control and call it once disposed.
+            Screen.OnRevealed -= new Screen.ScreenEvent(ScreenRevealed);
+            base.Dispose(disposing);
+        }
+
         private void Menu_Resize(object sender, EventArgs e)
         {
             foreach (SubMenu m in _subMenus.Values)
@@ -138,9 +145,10 @@ namespace MelbeMex.Transport.CE.Gui
 
         private void SetBoundsForSubMenu(SubMenu menu)
         {
-            // The sub-menu fills this control's bounds but is placed at left 0 inside it.
+            // The sub-menu fills this control's bounds but is placed at the top left inside it.
             menu.Bounds = this.Bounds;
             menu.Left = 0;
+            menu.Top = 0;
         }
 
 

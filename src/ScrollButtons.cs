@@ -53,6 +53,9 @@ namespace MelbeMex.Transport.CE.Gui
         /// </summary>
         private void Deinit()
         {
+            // The static reveal event would otherwise keep this control and call it once disposed.
+            Screen.OnRevealed -= new Screen.ScreenEvent(ScreenRevealed);
+
             if(_upButton != null)
             {
                 _upButton.Dispose(); 
@@ -207,7 +210,9 @@ namespace MelbeMex.Transport.CE.Gui
 
                 this.Resize += new EventHandler(ScrollButtons_Resize);
 
-                Screen.OnRevealed += new Screen.ScreenEvent(ScreenRevealed);
+                // Reveals are followed only when InitButtons made the buttons and the extra cell.
+                if (_extraCell != null)
+                    Screen.OnRevealed += new Screen.ScreenEvent(ScreenRevealed);
             }
             catch (Exception ex)
             {

@@ -78,6 +78,24 @@ namespace MelbeMex.Transport.CE.Tests
 			Assert.Equal("Can't find screen Map", text.Text);
 			_shell.Press("Ok");
 			Assert.Equal("About", _shell.CurrentScreen.Name);
+
+			// A menu placed lower in the window shows its sub-menu inside itself; a menu and scroll
+			// buttons disposed again follow no more reveals.
+			object[] made = (object[])_shell.Invoke(delegate
+			{
+				ScreenController controller = (ScreenController)typeof(WinCEProcess).GetField("_screenController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_shell.Process);
+				Menu menu = new Menu(controller);
+				menu.Bounds = new System.Drawing.Rectangle(0, 400, 800, 80);
+				SubMenu below = new SubMenu("Below", -1);
+				menu.AddSubMenu(below);
+				ScrollButtons buttons = new ScrollButtons();
+				buttons.Configure(controller, null);
+				menu.Dispose();
+				buttons.Dispose();
+				return new object[] { below.Bounds, System.Array.Find(Screen.OnRevealed.GetInvocationList(), delegate(System.Delegate d) { return d.Target == menu || d.Target == buttons; }) };
+			});
+			Assert.Equal(new System.Drawing.Rectangle(0, 0, 800, 80), made[0]);
+			Assert.Null(made[1]);
 		}
 
 		[Fact]
