@@ -247,7 +247,7 @@ namespace MelbeMex.Transport.CE.Gui
 			foreach (Control child in control.Controls)
 			{
 				ITranslateKeyPress iTranslateKeyPress = child as ITranslateKeyPress;
-				if (iTranslateKeyPress != null && iTranslateKeyPress.Translate(ascii))
+				if (iTranslateKeyPress != null && child.Visible && child.Enabled && iTranslateKeyPress.Translate(ascii))
 					return true;
 				else if (TranslateChild(ascii, child))
 					return true;
