@@ -133,7 +133,7 @@ namespace MelbeMex.Transport.CE.Gui
 				}
 				// White text on the pressed image, black otherwise.
 				g.DrawString(_text, _font, 
-					_isMouseDown ? new SolidBrush(Color.White) : new SolidBrush(Color.Black), 
+					_isMouseDown ? Brushes.White : Brushes.Black, 
 					(float)((layoutRectangle.Left + layoutRectangle.Right)/2 - _textCenterOffset.X),
 					(float)((layoutRectangle.Top + layoutRectangle.Bottom)/2 - _textCenterOffset.Y)
 					);

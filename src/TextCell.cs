@@ -282,6 +282,7 @@ namespace MelbeMex.Transport.CE.Gui
                 if (_useFixedSize != value)
                 {
                     _useFixedSize = value;
+                    this._cachedMeasuredSize = Size.Empty;
                     this.raiseChanged();
                 }
             }
