@@ -316,6 +316,11 @@ namespace MelbeMex.Transport.CE.Tests
 
 			_shell.Press("Back");
 			Assert.Equal("About", _shell.CurrentScreen.Name);
+
+			// A list cell given no list yet takes the plus key and selects nothing.
+			ListCell unfilled = new ListCell(3, Alignment.Left, Rectangle.Empty, 200, -1);
+			unfilled.ConsumeKey(Keys.Add);
+			Assert.Equal(-1, unfilled.SelectedIndex);
 		}
 
 		[Fact]
@@ -339,6 +344,29 @@ namespace MelbeMex.Transport.CE.Tests
 				// Only the box is a hit, not the text beside it.
 				Assert.True(check.HitTest(5, 5));
 				Assert.False(check.HitTest(check.LastBounds.Right - 5, 5));
+
+				// A list without a header shows rows 50 high three to a page of 200. A shorter list
+				// set while a later page shows starts again at the top, the rest on the next page.
+				InformationList list = new InformationList(1, false, false);
+				list.Bounds = new Rectangle(0, 0, 300, 200);
+				list.SetHeader(null);
+				Func<int, IInformationCell[]> rows = delegate(int count) { return Enumerable.Range(0, count).Select(delegate(int i) { return (IInformationCell)new TextCell("Row " + i, Consts.Fonts["CellData"], Brushes.White, Alignment.Left, Rectangle.Empty, -1, 50); }).ToArray(); };
+				using (Bitmap bitmap = new Bitmap(300, 200))
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					Action paint = delegate { typeof(InformationList).GetMethod("RenderForeground", PRIVATE).Invoke(list, new object[] { new PaintEventArgs(g, list.ClientRectangle) }); };
+					list.SetList(rows(10));
+					paint();
+					list.Down();
+					paint();
+					list.Down();
+					paint();
+					list.SetList(rows(5));
+					paint();
+				}
+				Assert.Equal(0, list.GetTopIndex());
+				Assert.Equal(3, list.GetNextPageIndex());
+				Assert.True(list.EnableDown);
 
 				// Dragging the handle up raises the value and reports it on release.
 				FaderControl fader = new FaderControl();
@@ -397,10 +425,23 @@ namespace MelbeMex.Transport.CE.Tests
 				{
 					Size size = cell.MeasureSize(g, bitmap.Size);
 					cell.Draw(g, new Rectangle(Point.Empty, size));
+					// A new background and then a new font lay the words out again.
+					cell.BackgroundBrush = Brushes.Navy;
+					cell.Draw(g, new Rectangle(Point.Empty, size));
+					cell.Font = SystemFonts.DefaultFont;
+					cell.Draw(g, new Rectangle(Point.Empty, cell.MeasureSize(g, bitmap.Size)));
+
+					// A number carried onto the next line is joined to it, and the lines still break
+					// after it: "Call 0412345678", "now", "Bye".
+					HyperLinkTextCell lines = new HyperLinkTextCell(HyperLinkCellType.PhoneNumberAndPosition, "Call 0412 345\n678 now\nBye", Consts.Fonts["CellData"], Consts.Fonts["CellData"], Brushes.White, Alignment.Left);
+					lines.Draw(g, new Rectangle(Point.Empty, lines.MeasureSize(g, bitmap.Size)));
+					List<Rectangle> rows = (List<Rectangle>)typeof(HyperLinkTextCell).GetField("_positions", PRIVATE).GetValue(lines);
+					Assert.Equal(3, rows.Select(delegate(Rectangle row) { return row.Y; }).Distinct().Count());
 				}
-				// The words stand on one row with a space between each two.
+				// The words stand on one row with a space between each two, one position each.
 				List<Rectangle> positions = (List<Rectangle>)typeof(HyperLinkTextCell).GetField("_positions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell);
 				int words = ((List<string>)typeof(HyperLinkTextCell).GetField("_words", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell)).Count;
+				Assert.Equal(words, positions.Count);
 				for (int i = 1; i < words; i++)
 				{
 					Assert.True(positions[i].X > positions[i - 1].Right, "word " + i + " runs into the one before");
@@ -566,6 +607,74 @@ namespace MelbeMex.Transport.CE.Tests
 				timeLength.Increment = 0;
 				Tap(timeLength, "+", "+", "+");
 				Assert.Equal("90", timeLength.Answer);
+				return 0;
+			});
+		}
+
+		[Fact]
+		public void LayoutsPlaceTheirVisibleCellsByTheirRules()
+		{
+			On(delegate
+			{
+				using (Bitmap bitmap = new Bitmap(200, 200))
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					// Flow: cells 60 wide wrap after the second in 100. A row is as tall as its
+					// tallest cell, the next row starts below it, and its cells get the height left.
+					MarginedCell[] cells = { new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 40), new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 20), new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 70) };
+					FlowLayoutManager flow = new FlowLayoutManager(Alignment.TopLeft);
+					Array.ForEach(cells, flow.Add);
+					flow.Draw(g, new Rectangle(0, 0, 100, 100));
+					Assert.Equal(new Rectangle(60, 0, 60, 40), cells[1].LastBounds);
+					Assert.Equal(new Rectangle(0, 40, 60, 60), cells[2].LastBounds);
+					// Measured, such rows stack the same way: 40 + 70 high.
+					FlowLayoutManager controls = new FlowLayoutManager();
+					foreach (int height in new int[] { 40, 20, 70 })
+					{
+						controls.Add(new ControlCell(new Panel { Size = new Size(60, height) }));
+					}
+					Assert.Equal(new Size(100, 110), controls.MeasureSize(g, new Size(100, 200)));
+
+					// Row, centred: a hidden cell takes no room, so the two others start (100 - 40) / 2
+					// down, each centred across.
+					MarginedCell[] stacked = { new MarginedCell(Alignment.Left, Rectangle.Empty, 50, 20), new MarginedCell(Alignment.Left, Rectangle.Empty, 50, 40), new MarginedCell(Alignment.Left, Rectangle.Empty, 50, 20) };
+					stacked[1].Visible = false;
+					RowLayoutManager row = new RowLayoutManager(Alignment.Centre);
+					Array.ForEach(stacked, row.Add);
+					Size rowSize = row.MeasureSize(g, new Size(100, 100));
+					row.Draw(g, new Rectangle(0, 0, 100, 100));
+					Assert.Equal(new Rectangle(25, 30, 50, 20), stacked[0].LastBounds);
+					Assert.Equal(new Rectangle(25, 50, 50, 20), stacked[2].LastBounds);
+
+					// Measured again after a draw in larger bounds, a layout gives its content's size.
+					Assert.Equal(rowSize, row.MeasureSize(g, new Size(100, 100)));
+					FlowLayoutManager measured = new FlowLayoutManager(Alignment.TopLeft);
+					measured.Add(new MarginedCell(Alignment.Left, Rectangle.Empty, 60, 40));
+					Size flowSize = measured.MeasureSize(g, new Size(100, 100));
+					measured.Draw(g, new Rectangle(0, 0, 200, 200));
+					Assert.Equal(flowSize, measured.MeasureSize(g, new Size(100, 100)));
+
+					// Margins lead by Left and Top and trail by Width and Height: a bare cell
+					// measures their sums, a control cell adds them to its control, and a control
+					// cell keeps a fixed height beside a fixed width.
+					Panel panel = new Panel();
+					panel.Size = new Size(40, 30);
+					Assert.Equal(new Size(30, 20), new MarginedCell(Alignment.Left, new Rectangle(10, 5, 20, 15), -1, -1).MeasureSize(g, new Size(100, 100)));
+					Assert.Equal(new Size(70, 50), new ControlCell(panel, Alignment.Left, new Rectangle(10, 5, 20, 15)).MeasureSize(g, new Size(100, 100)));
+					Assert.Equal(new Size(70, 50), new ControlCell(panel, Alignment.Centre, Rectangle.Empty, 70, 50).MeasureSize(g, new Size(100, 100)));
+				}
+
+				// A control cell given another control relays out when that one resizes, no longer
+				// when the old one does.
+				Panel first = new Panel();
+				ControlCell swapped = new ControlCell(first);
+				swapped.Control = new Panel();
+				int changes = 0;
+				swapped.Changed += delegate { changes++; };
+				first.Width = 50;
+				Assert.Equal(0, changes);
+				swapped.Control.Width = 50;
+				Assert.Equal(1, changes);
 				return 0;
 			});
 		}
