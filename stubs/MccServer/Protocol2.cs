@@ -116,7 +116,7 @@ namespace MelbeMex.Stubs.MccServer
 			int odometer = reader.Read4ByteInteger();
 			int fuel = reader.Read4ByteInteger();
 			reader.Read2ByteInteger();
-			// The phone books' versions come only when the terminal has a phone model.
+			// The phone books' versions, zeros when the terminal has no phone model; a frame without them is read too.
 			int listValues = _version == 3 ? 28 : 23;
 			string phone = reader.Remaining >= (listValues + 2) * 4 ? " phonebooks " + reader.Read4ByteInteger() + "," + reader.Read4ByteInteger() : "";
 			StringBuilder lists = new StringBuilder();
