@@ -166,9 +166,9 @@ namespace MelbeMex.Transport.CE.Gui
 
             // TickFrequency must be nonzero and no larger than the span, or this or the next line
             // divides by zero. With 0..100 at 10, Height 120 and handle 60, spacer is 6 and 11
-            // lines are drawn from 30 to 90.
-            int ticks = (Math.Abs(_minValue) + Math.Abs(_maxValue)) / _tickFrequency;
-            int spacer = (Height - picSlider.Height) / ticks;
+            // lines are drawn from 30 to 90. More ticks than pixels still step one pixel.
+            int ticks = (_maxValue - _minValue) / _tickFrequency;
+            int spacer = Math.Max(1, (Height - picSlider.Height) / ticks);
             int position = picSlider.Height / 2;
             int endPosition = (Height - position);
             int index = 0;
@@ -235,10 +235,10 @@ namespace MelbeMex.Transport.CE.Gui
 
         private void MoveSlider()
         {
-            // The span is |Minimum| + |Maximum|, and the top of the track is the maximum. With
+            // The span is Maximum - Minimum, and the top of the track is the maximum. With
             // 0..100, value 25 and Height 120 with a 60-pixel handle: percent 0.25, reverse 0.75,
             // Top = 60 * 0.75 = 45.
-            var percent = (_value - _minValue)/(float)(Math.Abs(_minValue) + Math.Abs(_maxValue));
+            var percent = (_value - _minValue)/(float)(_maxValue - _minValue);
 
             var revPercent = 1 - percent;
 
@@ -253,8 +253,8 @@ namespace MelbeMex.Transport.CE.Gui
             // This inverts the mapping in MoveSlider(). Top 45 of a 60-pixel travel gives 0.75, so
             // val is 75 and the value is 100 - 75 = 25. Convert.ToInt32 rounds to the nearest
             // integer.
-            var val = Convert.ToInt32(percent*(Math.Abs(_maxValue) + Math.Abs(_minValue)));
-            _value = (_maxValue >= 0) ? _maxValue - val : _maxValue + val;
+            var val = Convert.ToInt32(percent*(_maxValue - _minValue));
+            _value = _maxValue - val;
         }
 
         #endregion

@@ -76,6 +76,27 @@ namespace MelbeMex.Transport.CE.Tests
 			typeof(Control).GetMethod(handler, PRIVATE).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
 		}
 
+		private static Bitmap Drawn(int width, int height, Action<Graphics> draw)
+		{
+			Bitmap bitmap = new Bitmap(width, height);
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				draw(g);
+			}
+			return bitmap;
+		}
+
+		/// <summary>
+		/// The control's own drawing, without the shared background and buffer.
+		/// </summary>
+		private static Bitmap Rendered(Control control)
+		{
+			return Drawn(control.Width, control.Height, delegate(Graphics g)
+			{
+				control.GetType().GetMethod("RenderForeground", PRIVATE).Invoke(control, new object[] { new PaintEventArgs(g, control.ClientRectangle) });
+			});
+		}
+
 		private static byte[] Encode(SignatureBitmap signature, bool resize)
 		{
 			byte[] encoded = null;
@@ -353,6 +374,22 @@ namespace MelbeMex.Transport.CE.Tests
 				Mouse(handle, "OnMouseUp", 20, -100);
 				Assert.True(fader.Value > 5);
 				Assert.Equal(fader.Value, reported);
+				// From 20 to 100, 100 puts the handle at the top, and dragged to the bottom it gives 20.
+				fader.Maximum = 100;
+				fader.Minimum = 20;
+				fader.Value = 100;
+				Assert.Equal(0, handle.Top);
+				Mouse(handle, "OnMouseDown", 20, 30);
+				Mouse(handle, "OnMouseMove", 20, 1000);
+				Mouse(handle, "OnMouseUp", 20, 1000);
+				Assert.Equal(20, fader.Value);
+				// A tick for each of 0..100 on the 60 pixels of a 120-high fader: painting ends.
+				FaderControl dense = new FaderControl();
+				dense.TickFrequency = 1;
+				Thread paint = new Thread(delegate() { Rendered(dense); });
+				paint.IsBackground = true;
+				paint.Start();
+				Assert.True(paint.Join(10000), "painting the fader does not end");
 
 				SignalStrengthControl signal = new SignalStrengthControl();
 				signal.Maximum = 5;
