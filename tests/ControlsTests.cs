@@ -349,6 +349,11 @@ namespace MelbeMex.Transport.CE.Tests
 				slider.Value = 40;
 				slider.MaxValue = 30;
 				Assert.Equal(30, slider.Value);
+				// From 50 to 100 in bars of 10, 100 fills the five bars of the bounds and no more.
+				slider.MinValue = 50;
+				slider.MaxValue = 100;
+				slider.Value = 100;
+				Assert.Equal(0, Drawn(200, 15, delegate(Graphics g) { slider.Draw(g, new Rectangle(0, 0, 100, 15)); }).GetPixel(150, 7).A);
 
 				CheckCell check = new CheckCell("Doors locked", Alignment.Left);
 				using (Bitmap bitmap = new Bitmap(400, 100))

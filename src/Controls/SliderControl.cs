@@ -118,9 +118,9 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 		}
 		protected override void draw(Graphics g, Rectangle bounds)
 		{
-			// Counts bars from zero, not from MinValue; e.g. Value 45 with BarSize 10 gives 4
-			// bars, and the remainder is not drawn.
-			int barCount = Value / _barSize;
+			// Counts bars from MinValue; e.g. Value 45 with BarSize 10 gives 4 bars from 0, and
+			// the remainder is not drawn.
+			int barCount = (Value - _minValue) / _barSize;
 
 			g.FillRectangle(Consts.Brushes[_fillColor, _fillColor], bounds);
 			g.DrawRectangle(Consts.Pens[_frameColor, _frameColor], bounds);
