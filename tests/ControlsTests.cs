@@ -413,6 +413,20 @@ namespace MelbeMex.Transport.CE.Tests
 				Mouse(scrollbar, "OnMouseUp", 5, 315);
 				Assert.Equal(2, scrollbar.Value);
 				Assert.Equal(1, scrolled);
+				// From 50 to 100, 100 puts the thumb at the bottom; the up arrow moves it 48 of 240 pixels.
+				scrollbar.Maximum = 100;
+				scrollbar.Minimum = 50;
+				scrollbar.Value = 100;
+				int redrawn = 0;
+				scrollbar.Invalidated += delegate { redrawn++; };
+				scrollbar.CreateControl();
+				Mouse(scrollbar, "OnMouseDown", 5, 5);
+				Mouse(scrollbar, "OnMouseUp", 5, 5);
+				Assert.Equal(90, scrollbar.Value);
+				// The arrow pressed and released, the thumb pressed and dragged: each redraws the control.
+				Mouse(scrollbar, "OnMouseDown", 5, 16 + 192 + 5);
+				Mouse(scrollbar, "OnMouseMove", 5, 116);
+				Assert.Equal(4, redrawn);
 
 				string clicked = null;
 				BorderFrameButton frame = new BorderFrameButton(KeyCodesASCII.None, Color.Yellow, "Note", "Frame", 16);

@@ -122,6 +122,7 @@ namespace MelbeMex.Transport.CE.Gui.Scrollbar
 			_thumbDragging = false;
 			_topPressed = false;
 			_bottomPressed = false;
+			Invalidate();
 		}
 
 		void CustomScrollbar_MouseLeave(object sender, EventArgs e)
@@ -186,10 +187,10 @@ namespace MelbeMex.Transport.CE.Gui.Scrollbar
 					else
 						_thumbTop -= _smallChange;
 
-					// With availableRange 200, _thumbTop 100 and _maximum 100, the value becomes
+					// With availableRange 200, _thumbTop 100 and range 0..100, the value becomes
 					// 50. Truncation means a small move can leave the value unchanged.
 					float thumbPos = (float)_thumbTop / (float)availableRange;
-					float value = thumbPos * _maximum;
+					float value = _minimum + thumbPos * range;
 					if (_value != (int)value)
 					{
 						_value = (int)value;
@@ -217,7 +218,7 @@ namespace MelbeMex.Transport.CE.Gui.Scrollbar
 						_thumbTop += _smallChange;
 
 					float thumbPos = (float)_thumbTop / (float)availableRange;
-					float value = thumbPos * _maximum;
+					float value = _minimum + thumbPos * range;
 					if (_value != (int)value)
 					{
 						_value = (int)value;
@@ -227,6 +228,7 @@ namespace MelbeMex.Transport.CE.Gui.Scrollbar
 					}
 				}
 			}
+			Invalidate();
 		}
 
 		#region public Properties
@@ -245,7 +247,7 @@ namespace MelbeMex.Transport.CE.Gui.Scrollbar
 				float thumbPos = 0;
 				// A zero range leaves the thumb at the top instead of dividing by zero.
 				if (range != 0)
-					thumbPos = (float)_value / (float)range;
+					thumbPos = (float)(_value - _minimum) / (float)range;
 
 				// Maps the value back to a pixel offset. A 300px control with 20px arrows and a
 				// 60px thumb gives availableRange 200, so value 25 of a range of 100 gives
@@ -330,9 +332,10 @@ namespace MelbeMex.Transport.CE.Gui.Scrollbar
 				{
 					_thumbTop = y - (_upImage.Height + clickPoint);
 				}
+				Invalidate();
 
 				float thumbPos = (float)_thumbTop / (float)availableRange;
-				int value = (int)(thumbPos * _maximum);
+				int value = (int)(_minimum + thumbPos * range);
 				if (_value != value)
 				{
 					_value = value;
