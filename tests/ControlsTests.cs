@@ -606,6 +606,12 @@ namespace MelbeMex.Transport.CE.Tests
 
 				// The answer is UTC whatever the local zone; a bad answer is local midnight.
 				DateTimeQuestion dateTime = new DateTimeQuestion("Arrived?");
+				// Unset, the answer of 06:00 shows; its AM/PM key moves it twelve hours and reports it.
+				int moved = 0;
+				dateTime.OnAnswerChanged += delegate { moved++; };
+				Buttons(dateTime, DateTime.Today.ToString("tt"))[0].Press();
+				Assert.Equal(DateTime.Today.AddHours(18).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"), dateTime.Answer);
+				Assert.Equal(1, moved);
 				dateTime.Answer = "2024-12-31 23:30:00";
 				Tap(dateTime, "+");
 				Assert.Equal("2025-01-01 23:30:00", dateTime.Answer);

@@ -45,8 +45,7 @@ namespace MelbeMex.Transport.CE.Gui.Controls
         private DateTime _timeAnswer;
         private int _textBoxHeight = 0;
         /// <summary>
-        /// Raised after every plus or minus button change, but not by the AM/PM toggle or by
-        /// setting Answer.
+        /// Raised after every plus, minus or AM/PM button change, but not by setting Answer.
         /// </summary>
         public event AnswerChanged OnAnswerChanged;
         /// <summary>
@@ -196,10 +195,9 @@ namespace MelbeMex.Transport.CE.Gui.Controls
                 // their values.
                 bottomManager.Add(new MarginedCell(Alignment.Centre, Rectangle.Empty, 70, 10));
                 rowManager.Add(bottomManager);
-                // The display texts stay empty until UpdateDisplayTimeControls runs, and the
-                // constructor does not call it.
                 _dateTimeList.SetList(new IInformationCell[] { rowManager });
             }
+            UpdateDisplayTimeControls();
         }
 
         private void DateMinusButton_Click(object sender, EventArgs e)
@@ -334,6 +332,8 @@ namespace MelbeMex.Transport.CE.Gui.Controls
                 _timeAnswer = _timeAnswer.AddHours(12);
             }
             UpdateDisplayTimeControls();
+            if (OnAnswerChanged != null)
+                OnAnswerChanged(this);
         }
 
         public string QuestionText
