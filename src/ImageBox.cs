@@ -67,6 +67,7 @@ namespace MelbeMex.Transport.CE.Gui
 				if(!object.ReferenceEquals(_buttonImage, value))
 				{
 					_buttonImage = value;
+					_imageAttributes = null;
 					Width = _buttonImage.Width;
 					Height = _buttonImage.Height;
 					Invalidate();
@@ -80,8 +81,8 @@ namespace MelbeMex.Transport.CE.Gui
 			{
 				if(_buttonImage == null) return;
 				
-				// Pixel (0,0) is read on the first paint, and every pixel of that colour is drawn
-				// transparent.
+				// Pixel (0,0) is read on the first paint of each image, and every pixel of that
+				// colour is drawn transparent.
 				if(_imageAttributes == null)
 				{
 					_imageAttributes = new ImageAttributes();

@@ -235,8 +235,9 @@ namespace MelbeMex.Transport.CE.Gui
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            // Ordinary key presses are not passed to the base, so typed characters never reach the
-            // text. Input only arrives through PressKey.
+            // Ordinary key presses are marked handled, so typed characters never reach the text.
+            // Input only arrives through PressKey.
+            e.Handled = true;
             this.Select(_mask.Length, 0);
         }
     }

@@ -46,9 +46,9 @@ namespace MelbeMex.Transport.CE.Gui
 		protected string		 _textFontStyle;
 		protected Size[]		 _cachedMeasuredText;
 		protected int            _index;
-		protected SolidBrush     _textPressedBrush;
-		protected SolidBrush     _textUnpressedBrush;
-		protected SolidBrush     _textDisabledBrush;
+		protected SolidBrush     _textPressedBrush = new SolidBrush(Color.White);
+		protected SolidBrush     _textUnpressedBrush = new SolidBrush(Color.Black);
+		protected SolidBrush     _textDisabledBrush = new SolidBrush(Color.Gray);
 		protected string			  _note = String.Empty;
 		protected string		 _noteFontStyle;
 		protected int _noteSize = 16;
@@ -128,6 +128,7 @@ namespace MelbeMex.Transport.CE.Gui
 				if (_textFontStyle != value)
 				{
 					_textFontStyle = value;
+					_cachedMeasuredText = null;
 					Invalidate();
 				}
 			}
@@ -335,6 +336,7 @@ namespace MelbeMex.Transport.CE.Gui
 				if (_unpressedImage != value)
 				{
 					_unpressedImage = value;
+					_imageAttributes = null;
 					Invalidate();
 				}
 			}
@@ -535,8 +537,8 @@ namespace MelbeMex.Transport.CE.Gui
 				/*images must be set*/
 				{
 					// The top-left pixel of the unpressed image becomes the transparent colour key
-					// for all three state images. The key is cached, so it must be reset when the
-					// images change.
+					// for all three state images. The key is cached; the ImageUnpressed setter
+					// resets it.
 					if (_imageAttributes == null)
 					{
 						_imageAttributes = new ImageAttributes();
@@ -583,8 +585,6 @@ namespace MelbeMex.Transport.CE.Gui
 							0, 0, _additionalImage.Width, _additionalImage.Height, GraphicsUnit.Pixel, _additionalImageAttributes);
 					}
 				}
-				// A colour getter must have run before this point, because a brush stays null
-				// until its property is first read or set.
 				Brush brush = Enabled 
 					? (_pressed ? _textPressedBrush : _textUnpressedBrush) 
 					: _textDisabledBrush;

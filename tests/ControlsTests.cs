@@ -437,6 +437,33 @@ namespace MelbeMex.Transport.CE.Tests
 				digital.Click += delegate { clicked = "Digital"; };
 				digital.Press();
 				Assert.Equal("Digital", clicked);
+
+				// A button whose text colours were never set draws its text.
+				PictureButton plain = new PictureButton(KeyCodesASCII.None);
+				plain.ImagePressed = plain.ImageUnpressed = new Bitmap(100, 60);
+				plain.Size = new Size(100, 60);
+				plain.TextObject = "OK";
+				Bitmap shown = Rendered(plain);
+				Assert.Contains(Enumerable.Range(0, 6000), delegate(int i) { return shown.GetPixel(i % 100, i / 100).A > 0; });
+
+				// A new image takes its own corner colour as the transparent one.
+				ImageBox box = new ImageBox(Drawn(4, 4, delegate(Graphics g) { g.Clear(Color.Red); }));
+				Rendered(box);
+				Bitmap marked = Drawn(4, 4, delegate(Graphics g) { g.Clear(Color.White); });
+				marked.SetPixel(2, 2, Color.Red);
+				box.ImageButton = marked;
+				Assert.Equal(Color.Red.ToArgb(), Rendered(box).GetPixel(2, 2).ToArgb());
+
+				// A keypad disabled before it is laid out shows its keys disabled.
+				TimePanel time = new TimePanel(new TextBox(), 200, false);
+				time.EnableKeyPad = false;
+				Sized(time);
+				Assert.False(Buttons(time, "1")[0].Enabled);
+
+				// A key typed on a keyboard into the number box leaves its mask as it is.
+				MaskedNumberEdit number = new MaskedNumberEdit(4, 0);
+				typeof(Control).GetMethod("WndProc", PRIVATE).Invoke(number, new object[] { Message.Create(number.Handle, 0x0102, (IntPtr)'7', IntPtr.Zero) });
+				Assert.Equal("____", ((TextBox)number).Text);
 				return 0;
 			});
 		}

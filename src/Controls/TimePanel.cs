@@ -27,7 +27,8 @@ namespace MelbeMex.Transport.CE.Gui.Controls
             };
 
 		protected TextBox _inputTextBox;
-		private List<PictureButton> _buttons;
+		private List<PictureButton> _buttons = new List<PictureButton>();
+		private bool _keyPadEnabled = true;
 		private int _textBoxWidth;
 		private bool _padLeft;
 		private bool _largeButtons;
@@ -65,6 +66,7 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 		{
 			set
 			{
+				_keyPadEnabled = value;
 				foreach (PictureButton button in _buttons)
 				{
 					button.Enabled = value;
@@ -94,7 +96,7 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 			}
 			_inputTextBox.Width = _textBoxWidth;
 
-			// EnableKeyPad relies on this list, so setting it before the first resize fails.
+			// EnableKeyPad set before the first resize is kept for the buttons made here.
 			if (firstTime)
 			{
 				_buttons = new List<PictureButton>();
@@ -173,6 +175,7 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 						if (button != null)
 						{
 							button.BackColor = BackColor;
+							button.Enabled = _keyPadEnabled;
 							Controls.Add(button);
 						}
 					}
