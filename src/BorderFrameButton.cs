@@ -117,7 +117,6 @@ namespace MelbeMex.Transport.CE.Gui
 
 		protected void InitButton(Color boarderColor, Color textColor, string sText, int iTextSize, string imageKey)
 		{
-			try
 			{
 				// The border colour is stored as the alpha blend colour used by setImages.
 				_alphaColor = boarderColor;
@@ -135,8 +134,6 @@ namespace MelbeMex.Transport.CE.Gui
 				if (iTextSize > 0)
 					this.TextSize = iTextSize;
 			}
-			catch
-			{}
 		}
 
 	}

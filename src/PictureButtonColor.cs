@@ -100,7 +100,6 @@ namespace MelbeMex.Transport.CE.Gui
 
 		private void InitButton(PictureButtonColor.ButtonColor tButtonColor, string sText, int iTextSize)
 		{
-			try 
 			{
 				switch(tButtonColor)
 				{
@@ -162,7 +161,7 @@ namespace MelbeMex.Transport.CE.Gui
 				{
 					TextSize = iTextSize;
 				}
-			} catch {}
+			}
         }
     }
 }
