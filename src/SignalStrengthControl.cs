@@ -188,9 +188,11 @@ namespace MelbeMex.Transport.CE.Gui
                 {
                     barColor = _barColorDimmed;
                 }
-                this._graphics.FillRectangle(new SolidBrush(barColor),
+                SolidBrush brush = new SolidBrush(barColor);
+                this._graphics.FillRectangle(brush,
                     itemWidth / 2 + itemWidth * i * 2, Height - (itemHeight / 2 + itemHeight * (i + 1)),
                     itemWidth, itemHeight / 2 + itemHeight * (i + 1));
+                brush.Dispose();
 
             }
             // redraw the picture buffer 
@@ -206,6 +208,11 @@ namespace MelbeMex.Transport.CE.Gui
             if (!(this._bmp != null && Width == this._bmp.Width && Height == this._bmp.Height))
             {
                 // create Bitmap and graphics handle to it
+                if (this._bmp != null)
+                {
+                    this._graphics.Dispose();
+                    this._bmp.Dispose();
+                }
                 this._bmp = new Bitmap(Width, Height);
                 this._graphics = Graphics.FromImage(this._bmp);
             }

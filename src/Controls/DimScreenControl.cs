@@ -34,10 +34,19 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 
         private void InitBitmap()
         {
+            if (_bmp != null)
+                _bmp.Dispose();
             _bmp = new Bitmap(Width, Height);
-            // This Graphics object is not disposed.
             Graphics g = Graphics.FromImage(_bmp);
             g.Clear(Color.Black);
+            g.Dispose();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _bmp != null)
+                _bmp.Dispose();
+            base.Dispose(disposing);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)

@@ -66,6 +66,7 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 				g.Clear(Color.White);
 				
 				g.DrawImage(_signature.Bitmap, rect, new Rectangle(0, 0, _signature.Bitmap.Width, _signature.Bitmap.Height), GraphicsUnit.Pixel);
+				g.Dispose();
 
                 _signature = new SignatureBitmap(bmp);
                 // The bounding box becomes the whole scaled bitmap, so Encode scans every pixel of
@@ -660,9 +661,9 @@ namespace MelbeMex.Transport.CE.Gui.Controls
 			else
 			{
 				((cEncodingOption)oEncodingOptions[0]).iBlackBits = 15; 
-				((cEncodingOption)oEncodingOptions[0]).iAverageBlack = 16383; 
+				((cEncodingOption)oEncodingOptions[0]).iAverageBlack = 32767; 
 				((cEncodingOption)oEncodingOptions[1]).iBlackBits = 15; 
-				((cEncodingOption)oEncodingOptions[1]).iAverageBlack = 16383; 
+				((cEncodingOption)oEncodingOptions[1]).iAverageBlack = 32767; 
 				((cEncodingOption)oEncodingOptions[2]).iBlackBits = 16; 
 				((cEncodingOption)oEncodingOptions[2]).iAverageBlack = 65535; 
 				((cEncodingOption)oEncodingOptions[3]).iBlackBits = 16; 
