@@ -76,6 +76,27 @@ namespace MelbeMex.Transport.CE.Tests
 			typeof(Control).GetMethod(handler, PRIVATE).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
 		}
 
+		private static Bitmap Drawn(int width, int height, Action<Graphics> draw)
+		{
+			Bitmap bitmap = new Bitmap(width, height);
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				draw(g);
+			}
+			return bitmap;
+		}
+
+		/// <summary>
+		/// The control's own drawing, without the shared background and buffer.
+		/// </summary>
+		private static Bitmap Rendered(Control control)
+		{
+			return Drawn(control.Width, control.Height, delegate(Graphics g)
+			{
+				control.GetType().GetMethod("RenderForeground", PRIVATE).Invoke(control, new object[] { new PaintEventArgs(g, control.ClientRectangle) });
+			});
+		}
+
 		private static byte[] Encode(SignatureBitmap signature, bool resize)
 		{
 			byte[] encoded = null;
@@ -333,6 +354,11 @@ namespace MelbeMex.Transport.CE.Tests
 				slider.Value = 40;
 				slider.MaxValue = 30;
 				Assert.Equal(30, slider.Value);
+				// From 50 to 100 in bars of 10, 100 fills the five bars of the bounds and no more.
+				slider.MinValue = 50;
+				slider.MaxValue = 100;
+				slider.Value = 100;
+				Assert.Equal(0, Drawn(200, 15, delegate(Graphics g) { slider.Draw(g, new Rectangle(0, 0, 100, 15)); }).GetPixel(150, 7).A);
 
 				CheckCell check = new CheckCell("Doors locked", Alignment.Left);
 				using (Bitmap bitmap = new Bitmap(400, 100))
@@ -381,6 +407,22 @@ namespace MelbeMex.Transport.CE.Tests
 				Mouse(handle, "OnMouseUp", 20, -100);
 				Assert.True(fader.Value > 5);
 				Assert.Equal(fader.Value, reported);
+				// From 20 to 100, 100 puts the handle at the top, and dragged to the bottom it gives 20.
+				fader.Maximum = 100;
+				fader.Minimum = 20;
+				fader.Value = 100;
+				Assert.Equal(0, handle.Top);
+				Mouse(handle, "OnMouseDown", 20, 30);
+				Mouse(handle, "OnMouseMove", 20, 1000);
+				Mouse(handle, "OnMouseUp", 20, 1000);
+				Assert.Equal(20, fader.Value);
+				// A tick for each of 0..100 on the 60 pixels of a 120-high fader: painting ends.
+				FaderControl dense = new FaderControl();
+				dense.TickFrequency = 1;
+				Thread paint = new Thread(delegate() { Rendered(dense); });
+				paint.IsBackground = true;
+				paint.Start();
+				Assert.True(paint.Join(10000), "painting the fader does not end");
 
 				SignalStrengthControl signal = new SignalStrengthControl();
 				signal.Maximum = 5;
@@ -399,6 +441,20 @@ namespace MelbeMex.Transport.CE.Tests
 				Mouse(scrollbar, "OnMouseUp", 5, 315);
 				Assert.Equal(2, scrollbar.Value);
 				Assert.Equal(1, scrolled);
+				// From 50 to 100, 100 puts the thumb at the bottom; the up arrow moves it 48 of 240 pixels.
+				scrollbar.Maximum = 100;
+				scrollbar.Minimum = 50;
+				scrollbar.Value = 100;
+				int redrawn = 0;
+				scrollbar.Invalidated += delegate { redrawn++; };
+				scrollbar.CreateControl();
+				Mouse(scrollbar, "OnMouseDown", 5, 5);
+				Mouse(scrollbar, "OnMouseUp", 5, 5);
+				Assert.Equal(90, scrollbar.Value);
+				// The arrow pressed and released, the thumb pressed and dragged: each redraws the control.
+				Mouse(scrollbar, "OnMouseDown", 5, 16 + 192 + 5);
+				Mouse(scrollbar, "OnMouseMove", 5, 116);
+				Assert.Equal(4, redrawn);
 
 				string clicked = null;
 				BorderFrameButton frame = new BorderFrameButton(KeyCodesASCII.None, Color.Yellow, "Note", "Frame", 16);
@@ -409,6 +465,33 @@ namespace MelbeMex.Transport.CE.Tests
 				digital.Click += delegate { clicked = "Digital"; };
 				digital.Press();
 				Assert.Equal("Digital", clicked);
+
+				// A button whose text colours were never set draws its text.
+				PictureButton plain = new PictureButton(KeyCodesASCII.None);
+				plain.ImagePressed = plain.ImageUnpressed = new Bitmap(100, 60);
+				plain.Size = new Size(100, 60);
+				plain.TextObject = "OK";
+				Bitmap shown = Rendered(plain);
+				Assert.Contains(Enumerable.Range(0, 6000), delegate(int i) { return shown.GetPixel(i % 100, i / 100).A > 0; });
+
+				// A new image takes its own corner colour as the transparent one.
+				ImageBox box = new ImageBox(Drawn(4, 4, delegate(Graphics g) { g.Clear(Color.Red); }));
+				Rendered(box);
+				Bitmap marked = Drawn(4, 4, delegate(Graphics g) { g.Clear(Color.White); });
+				marked.SetPixel(2, 2, Color.Red);
+				box.ImageButton = marked;
+				Assert.Equal(Color.Red.ToArgb(), Rendered(box).GetPixel(2, 2).ToArgb());
+
+				// A keypad disabled before it is laid out shows its keys disabled.
+				TimePanel time = new TimePanel(new TextBox(), 200, false);
+				time.EnableKeyPad = false;
+				Sized(time);
+				Assert.False(Buttons(time, "1")[0].Enabled);
+
+				// A key typed on a keyboard into the number box leaves its mask as it is.
+				MaskedNumberEdit number = new MaskedNumberEdit(4, 0);
+				typeof(Control).GetMethod("WndProc", PRIVATE).Invoke(number, new object[] { Message.Create(number.Handle, 0x0102, (IntPtr)'7', IntPtr.Zero) });
+				Assert.Equal("____", ((TextBox)number).Text);
 				return 0;
 			});
 		}
@@ -591,6 +674,12 @@ namespace MelbeMex.Transport.CE.Tests
 
 				// The answer is UTC whatever the local zone; a bad answer is local midnight.
 				DateTimeQuestion dateTime = new DateTimeQuestion("Arrived?");
+				// Unset, the answer of 06:00 shows; its AM/PM key moves it twelve hours and reports it.
+				int moved = 0;
+				dateTime.OnAnswerChanged += delegate { moved++; };
+				Buttons(dateTime, DateTime.Today.ToString("tt"))[0].Press();
+				Assert.Equal(DateTime.Today.AddHours(18).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"), dateTime.Answer);
+				Assert.Equal(1, moved);
 				dateTime.Answer = "2024-12-31 23:30:00";
 				Tap(dateTime, "+");
 				Assert.Equal("2025-01-01 23:30:00", dateTime.Answer);
