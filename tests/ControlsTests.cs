@@ -419,10 +419,10 @@ namespace MelbeMex.Transport.CE.Tests
 				// A tick for each of 0..100 on the 60 pixels of a 120-high fader: painting ends.
 				FaderControl dense = new FaderControl();
 				dense.TickFrequency = 1;
-				Thread paint = new Thread(delegate() { Rendered(dense); });
-				paint.IsBackground = true;
-				paint.Start();
-				Assert.True(paint.Join(10000), "painting the fader does not end");
+				Thread painter = new Thread(delegate() { Rendered(dense); });
+				painter.IsBackground = true;
+				painter.Start();
+				Assert.True(painter.Join(10000), "painting the fader does not end");
 
 				SignalStrengthControl signal = new SignalStrengthControl();
 				signal.Maximum = 5;
